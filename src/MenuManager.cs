@@ -4,12 +4,12 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using RALNOFEN.Audio;
-using RALNOFEN.Scripting;
-using RALNOFEN.UI.Dialogs;
-using RALNOFEN.Utility;
-using RALNOFEN.Web;
-using RALNOFEN.Web.Utility;
+using BGC.Audio;
+using BGC.Scripting;
+using BGC.UI.Dialogs;
+using BGC.Utility;
+using BGC.Web;
+using BGC.Web.Utility;
 using Cognitive.MatrixReasoning;
 using Cognitive.CorsiBlocks;
 using Lameback;
@@ -17,8 +17,8 @@ using PL;
 using PL.Periphery;
 using PL.LandoltC;
 using PL.TL;
-using RALNOFEN.MonoUtility;
-using RALNOFEN.Users;
+using BGC.MonoUtility;
+using BGC.Users;
 using Cognitive.DogsAndMonkeys;
 using KnowledgeBuilder;
 using Pod;
@@ -31,7 +31,7 @@ using ACT.Drawing;
 using ACT.TrailMaking;
 using ACT.WordList;
 using ACT.Question;
-using RALNOFEN.UI.Panels;
+using BGC.UI.Panels;
 
 public class MenuManager : MonoBehaviour
 {

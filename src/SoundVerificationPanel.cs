@@ -6,9 +6,9 @@ using UnityEngine.UI;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 
-using RALNOFEN.Audio;
-using RALNOFEN.Audio.Audiometry;
-using RALNOFEN.UI.Dialogs;
+using BGC.Audio;
+using BGC.Audio.Audiometry;
+using BGC.UI.Dialogs;
 using Stimuli.Pod;
 
 public class SoundVerificationPanel : SubFrame
@@ -408,13 +408,13 @@ You can start with a granular search to find around where the peak is, and then 
                 // A pending change has a non-zero time. Moving that time to now makes the next
                 // line apply it immediately instead of after the two-second delay.
                 if (this.oscillatorFrequencyAdjustementApplyTime != 0)
-                    this.oscillatorFrequencyAdjustementApplyTime = RALNOFEN.Utility.Epoch.Time;
+                    this.oscillatorFrequencyAdjustementApplyTime = BGC.Utility.Epoch.Time;
 
                 if (this.oscillatorLeftFilterAdjustementApplyTime != 0)
-                    this.oscillatorLeftFilterAdjustementApplyTime = RALNOFEN.Utility.Epoch.Time;
+                    this.oscillatorLeftFilterAdjustementApplyTime = BGC.Utility.Epoch.Time;
 
                 if (this.oscillatorRightFilterAdjustementApplyTime != 0)
-                    this.oscillatorRightFilterAdjustementApplyTime = RALNOFEN.Utility.Epoch.Time;
+                    this.oscillatorRightFilterAdjustementApplyTime = BGC.Utility.Epoch.Time;
 
                 // Adjustments are sent before playback starts, so the first tone already uses
                 // them.
@@ -665,7 +665,7 @@ You can start with a granular search to find around where the peak is, and then 
 
         adjustment = System.Math.Clamp(adjustment, -127, 127);
 
-        this.oscillatorFrequencyAdjustementApplyTime = RALNOFEN.Utility.Epoch.Time + 2000.0;
+        this.oscillatorFrequencyAdjustementApplyTime = BGC.Utility.Epoch.Time + 2000.0;
         // The edit is held for two seconds. Each new keystroke pushes the apply time back, so only
         // the value left standing for two seconds reaches the Pod; the clamp keeps it inside the
         // Pod's -127..127 range.
@@ -687,7 +687,7 @@ You can start with a granular search to find around where the peak is, and then 
 
         // Filter edits mark the filter as adjusted, so the next Play asks for confirmation.
         this.adjustedOscillatorFilter = true;
-        this.oscillatorLeftFilterAdjustementApplyTime = RALNOFEN.Utility.Epoch.Time + 2000.0;
+        this.oscillatorLeftFilterAdjustementApplyTime = BGC.Utility.Epoch.Time + 2000.0;
         this.oscillatorLeftFilterAdjustementApplyValue = adjustment;   
     }
 
@@ -705,7 +705,7 @@ You can start with a granular search to find around where the peak is, and then 
         adjustment = System.Math.Clamp(adjustment, -127, 127);
 
         this.adjustedOscillatorFilter = true;
-        this.oscillatorRightFilterAdjustementApplyTime = RALNOFEN.Utility.Epoch.Time + 2000.0;
+        this.oscillatorRightFilterAdjustementApplyTime = BGC.Utility.Epoch.Time + 2000.0;
         this.oscillatorRightFilterAdjustementApplyValue = adjustment;
     }
 
@@ -714,7 +714,7 @@ You can start with a granular search to find around where the peak is, and then 
         if (!this.usingPod)
             return;
 
-        this.oscillatorLeftFilterTypeApplyTime = RALNOFEN.Utility.Epoch.Time + 2000.0;
+        this.oscillatorLeftFilterTypeApplyTime = BGC.Utility.Epoch.Time + 2000.0;
         this.oscillatorLeftFilterTypeApplyValue = FilterTypeDropdownToEnum(value);
     }
 
@@ -723,33 +723,33 @@ You can start with a granular search to find around where the peak is, and then 
         if (!this.usingPod)
             return;
 
-        this.oscillatorRightFilterTypeApplyTime = RALNOFEN.Utility.Epoch.Time + 2000.0;
+        this.oscillatorRightFilterTypeApplyTime = BGC.Utility.Epoch.Time + 2000.0;
         this.oscillatorRightFilterTypeApplyValue = FilterTypeDropdownToEnum(value);
     }
 
     private bool HaveOscillatorFrequencyAdjustment()
     {
-        return this.oscillatorFrequencyAdjustementApplyValue != int.MaxValue && this.oscillatorFrequencyAdjustementApplyTime != 0 && RALNOFEN.Utility.Epoch.Time >= this.oscillatorFrequencyAdjustementApplyTime;
+        return this.oscillatorFrequencyAdjustementApplyValue != int.MaxValue && this.oscillatorFrequencyAdjustementApplyTime != 0 && BGC.Utility.Epoch.Time >= this.oscillatorFrequencyAdjustementApplyTime;
     }
 
     private bool HaveOscillatorLeftFilterAdjustment()
     {
-        return this.oscillatorLeftFilterAdjustementApplyValue != int.MaxValue && this.oscillatorLeftFilterAdjustementApplyTime != 0 && RALNOFEN.Utility.Epoch.Time >= this.oscillatorLeftFilterAdjustementApplyTime;
+        return this.oscillatorLeftFilterAdjustementApplyValue != int.MaxValue && this.oscillatorLeftFilterAdjustementApplyTime != 0 && BGC.Utility.Epoch.Time >= this.oscillatorLeftFilterAdjustementApplyTime;
     }
 
     private bool HaveOscillatorRightFilterAdjustment()
     {
-        return this.oscillatorRightFilterAdjustementApplyValue != int.MaxValue && this.oscillatorRightFilterAdjustementApplyTime != 0 && RALNOFEN.Utility.Epoch.Time >= this.oscillatorRightFilterAdjustementApplyTime;
+        return this.oscillatorRightFilterAdjustementApplyValue != int.MaxValue && this.oscillatorRightFilterAdjustementApplyTime != 0 && BGC.Utility.Epoch.Time >= this.oscillatorRightFilterAdjustementApplyTime;
     }
 
     private bool HaveOscillatorLeftFilterType()
     {
-        return this.oscillatorLeftFilterTypeApplyValue != OscillatorFilterType.MAX && this.oscillatorLeftFilterTypeApplyTime != 0 && RALNOFEN.Utility.Epoch.Time >= this.oscillatorLeftFilterTypeApplyTime;
+        return this.oscillatorLeftFilterTypeApplyValue != OscillatorFilterType.MAX && this.oscillatorLeftFilterTypeApplyTime != 0 && BGC.Utility.Epoch.Time >= this.oscillatorLeftFilterTypeApplyTime;
     }
 
     private bool HaveOscillatorRightFilterType()
     {
-        return this.oscillatorRightFilterTypeApplyValue != OscillatorFilterType.MAX && this.oscillatorRightFilterTypeApplyTime != 0 && RALNOFEN.Utility.Epoch.Time >= this.oscillatorRightFilterTypeApplyTime;
+        return this.oscillatorRightFilterTypeApplyValue != OscillatorFilterType.MAX && this.oscillatorRightFilterTypeApplyTime != 0 && BGC.Utility.Epoch.Time >= this.oscillatorRightFilterTypeApplyTime;
     }
 
     private async void ApplyOscillatorAdjustmentAsAsyncVoid()

@@ -1,9 +1,9 @@
 using System.Threading.Tasks;
 using UnityEngine;
-using RALNOFEN.MonoUtility;
-using RALNOFEN.Users;
-using RALNOFEN.IO;
-using RALNOFEN.IO.Compression;
+using BGC.MonoUtility;
+using BGC.Users;
+using BGC.IO;
+using BGC.IO.Compression;
 using System.IO;
 
 namespace Cognitive.MatrixReasoning

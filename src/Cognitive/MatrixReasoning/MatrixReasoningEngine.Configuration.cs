@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using RALNOFEN.Parameters;
+using BGC.Parameters;
 using Stimuli;
 
 namespace Cognitive.MatrixReasoning

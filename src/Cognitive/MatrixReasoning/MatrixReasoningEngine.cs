@@ -1,16 +1,16 @@
 using System.Collections.Generic;
 
-using RALNOFEN.IO;
+using BGC.IO;
 
 using UnityEngine;
 using UnityEngine.UI;
 
-using RALNOFEN.UI.Panels;
-using RALNOFEN.UI.Dialogs;
+using BGC.UI.Panels;
+using BGC.UI.Dialogs;
 
-using RALNOFEN.Parameters;
-using RALNOFEN.Scripting;
-using RALNOFEN.Users;
+using BGC.Parameters;
+using BGC.Scripting;
+using BGC.Users;
 
 namespace Cognitive.MatrixReasoning
 {
@@ -350,7 +350,7 @@ namespace Cognitive.MatrixReasoning
 
             // The start time is taken after the first item is shown and becomes the timestamp of
             // the battery log entry in Submit.
-            assessmentStartTime = RALNOFEN.Utility.Epoch.Time;
+            assessmentStartTime = BGC.Utility.Epoch.Time;
         }
 
         /// <summary>
@@ -366,7 +366,7 @@ namespace Cognitive.MatrixReasoning
                     { "CurrentResponse", selectionList[currentIndex] },
                     { "CorrectResponse", matrixAssets.GetAnswerIndex(datasetList[currentIndex]) },
                     { "NavDirection", navigationDirection },
-                    { "Time", RALNOFEN.Utility.Epoch.Time }
+                    { "Time", BGC.Utility.Epoch.Time }
             });
         }
 
