@@ -469,7 +469,7 @@ public class DichoticSentencesTaskEngine : ModePanel
 
 			// Button i takes sentence i from the list for the selected language, so there must be
 			// no more buttons than sentences (six).
-			if (dichoticSentencesStim.GetSelectedLanguage() == DichoticSentencesRenderer.Language.ENGLISH)
+			if (dichoticSentencesStim.GetSelectedLanguage() == SentenceLanguage.English)
 				taskButtons[i].GetComponentInChildren<Text>().text = sentencesEN[i];
 
 			else

@@ -51,8 +51,7 @@ namespace Theme {
                 case TabButtonState.Flashing: return HighlightTextColor;
                 default:
                     Debug.LogError($"Unexpected TabButtonState: {state}");
-                    // This fallback returns the button colour, not a text colour.
-                    return EnabledButtonColor;
+                    return EnabledTextColor;
             }
         }
     }

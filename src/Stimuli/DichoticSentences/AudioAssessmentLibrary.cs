@@ -15,7 +15,7 @@ namespace Stimuli.DichoticSentences
     /// </summary>
     public static class AudioAssessmentLibrary
     {
-        private const string BASE_ADDRESS = "https://gamefiles.example/PART/Audio";
+        private static string BASE_ADDRESS => BGC.Settings.BaseSettingsMenu.GetSettingString("ModuleServerURL");
         private const int MAX_STIMULI_INDEX = 9092;
 
         private static string audioAssessmentModuleDirectory;
@@ -52,7 +52,7 @@ namespace Stimuli.DichoticSentences
                 Directory.CreateDirectory(AudioAssessmentModuleDirectory);
             }
 
-            Uri audioAssessmentResource = new Uri("https://gamefiles.example/PART/Audio/SSN_babble_s.wav");
+            Uri audioAssessmentResource = new Uri(BASE_ADDRESS + "/SSN_babble_s.wav");
             try
             {
                 using (HttpClient client = new HttpClient())

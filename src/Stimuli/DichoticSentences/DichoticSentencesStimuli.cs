@@ -20,7 +20,7 @@ namespace Stimuli.DichoticSentences
     /// </summary>
     public static class DichoticSentencesLibrary
     {
-        private const string BASE_ADDRESS = "https://gamefiles.example/PART/Modules";
+        private static string BASE_ADDRESS => BGC.Settings.BaseSettingsMenu.GetSettingString("ModuleServerURL");
         /// <summary>
         /// Silent samples added at both the start and the end of each sentence.
         /// </summary>

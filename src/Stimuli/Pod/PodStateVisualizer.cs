@@ -160,7 +160,7 @@ namespace Stimuli.Pod
             // escapes this async void handler.
             if (slm == null)
             {
-                slm = new SoundLevelMeter("192.168.254.95", "admin", "PASSWORD_PLACEHOLDER", true);
+                slm = new SoundLevelMeter(new System.Uri(BGC.Settings.BaseSettingsMenu.GetSettingString("SoundLevelMeterURL")).Authority, "admin", "PASSWORD_PLACEHOLDER", true);
                 await slm.Connect("Channel1", cts.Token);
             }
 

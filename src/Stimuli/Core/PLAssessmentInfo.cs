@@ -1,0 +1,30 @@
+using BGC.Parameters;
+
+namespace Stimuli.PL
+{
+    public enum PLTaskType
+    {
+        ABTask = 0,
+        YesNoTask,
+        PeripheryTask,
+        TLTask,
+        LandoltCTask,
+        MAX
+    }
+
+    /// <summary>
+    /// A pupillometry assessment: which task runs it, and its testing features.
+    /// </summary>
+    [StringFieldDisplay(nameof(Name), "Name")]
+    [EnumDropdownDisplay(nameof(TaskType), "Task Type", PLTaskType.ABTask, "")]
+    public class PLAssessmentInfo : CommonPropertyGroup
+    {
+        [DisplayInputField(nameof(Name))]
+        public string Name { get; set; }
+
+        [DisplayInputField(nameof(TaskType))]
+        public PLTaskType TaskType { get; set; }
+
+        public TestingFeatures PLTestingFeatures { get; set; }
+    }
+}

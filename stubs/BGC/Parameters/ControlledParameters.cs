@@ -1,0 +1,60 @@
+// Replaces the maker's BGC.Parameters controlled-parameter support: parameters stepped by a control source.
+using System;
+using System.Collections.Generic;
+using BGC.Scripting;
+
+namespace BGC.Parameters
+{
+    /// <summary>
+    /// Complete is 0, so flags OR'd into it are kept.
+    /// </summary>
+    [Flags]
+    public enum StepStatus
+    {
+        Complete = 0,
+        NotComplete = 1
+    }
+
+    /// <summary>
+    /// A parameter whose value follows an integer step set by its control source (an algorithm or a
+    /// task). Subclasses map the step to their value and may refuse steps out of their range.
+    /// </summary>
+    public abstract class ControlledParameterTemplate : CommonPropertyGroup
+    {
+        /// <summary>The step last applied.</summary>
+        protected int currentStep;
+
+        /// <summary>The value the source finalized (e.g. a threshold step), set by FinalizeParameters.</summary>
+        protected double finalStepValue;
+
+        public virtual bool CouldStepTo(int stepNumber) => true;
+
+        public virtual StepStatus StepTo(int stepNumber)
+        {
+            currentStep = stepNumber;
+            return StepStatus.Complete;
+        }
+
+        public virtual void FinalizeParameters(double stepValue)
+        {
+            finalStepValue = stepValue;
+        }
+
+        public virtual void PopulateScriptContextOutputs(GlobalRuntimeContext scriptContext)
+        {
+            this.PopulateScriptOutputs(scriptContext);
+        }
+    }
+
+    /// <summary>
+    /// Steps the controlled parameters registered with it.
+    /// </summary>
+    public interface IControlSource
+    {
+        int GetSourceCount();
+        string GetSourcePathDisplayName(int index);
+        void RegisterControlledParameters(IEnumerable<ControlledParameterTemplate> controlledTemplates);
+        void CleanupLinks();
+        void PopulateScriptContext(GlobalRuntimeContext scriptContext);
+    }
+}

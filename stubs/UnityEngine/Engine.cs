@@ -1,0 +1,623 @@
+// Engine stand-in: the frame loop, life-cycle messages, coroutines, the main-thread SynchronizationContext,
+// Time and Debug.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+
+namespace UnityEngine
+{
+    static class Engine
+    {
+        [ThreadStatic] internal static GameObject constructing;
+        internal static readonly List<GameObject> roots = new List<GameObject>();
+        internal static readonly List<Object> destroyQueue = new List<Object>();
+        internal static readonly Stopwatch clock = Stopwatch.StartNew();
+        internal static readonly MainContext context = new MainContext();
+        internal static readonly StringBuilder log = new StringBuilder();
+        internal static int mainThread;
+        internal static int frameCount;
+        internal static float frameTime, deltaTime;
+        internal static bool busy;
+        static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+
+        internal static void EnsureMain()
+        {
+            mainThread = Environment.CurrentManagedThreadId;
+            SynchronizationContext.SetSynchronizationContext(context);
+        }
+
+        internal static Component Create(Type type, GameObject owner)
+        {
+            constructing = owner;
+            try
+            {
+                Component c = (Component)Activator.CreateInstance(type, true);
+                owner.Attach(c);
+                return c;
+            }
+            finally
+            {
+                constructing = null;
+            }
+        }
+
+        internal static int NewObjectScene() => SceneManagement.SceneManager.buildingScene ?? SceneManagement.SceneManager.activeHandle;
+
+        internal static List<Transform> RootTransforms(int scene) => roots.Where(r => r.sceneHandle == scene).Select(r => r.transform).ToList();
+
+        /// <summary>The object and its descendants, depth first; inactive ones only when asked.</summary>
+        internal static IEnumerable<GameObject> Tree(GameObject go, bool includeInactive)
+        {
+            if (!includeInactive && !go.activeInHierarchy)
+            {
+                yield break;
+            }
+            var stack = new Stack<GameObject>();
+            stack.Push(go);
+            while (stack.Count > 0)
+            {
+                GameObject g = stack.Pop();
+                yield return g;
+                for (int i = g.transform.children.Count - 1; i >= 0; i--)
+                {
+                    GameObject c = g.transform.children[i].gameObject;
+                    if (includeInactive || c.activeSelf)
+                    {
+                        stack.Push(c);
+                    }
+                }
+            }
+        }
+
+        internal static IEnumerable<GameObject> AllObjects(bool includeInactive) =>
+            roots.ToArray().SelectMany(r => Tree(r, includeInactive));
+
+        internal static string PathOf(GameObject go)
+        {
+            string path = go.name;
+            for (Transform t = go.transform.parentField; t != null; t = t.parentField)
+            {
+                path = t.name + "/" + path;
+            }
+            return path;
+        }
+
+        static MethodInfo Find(Type type, string name)
+        {
+            lock (methods)
+            {
+                if (!methods.TryGetValue((type, name), out MethodInfo m))
+                {
+                    for (Type t = type; m == null && t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+                    {
+                        m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                            .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == (name == "OnAudioFilterRead" ? 2 : 0));
+                    }
+                    methods[(type, name)] = m;
+                }
+                return m;
+            }
+        }
+
+        internal static bool Has(MonoBehaviour mb, string name) => Find(mb.GetType(), name) != null;
+
+        /// <summary>Sends a life-cycle message; an exception is logged, as the engine does.</summary>
+        internal static void Call(MonoBehaviour mb, string name)
+        {
+            MethodInfo m = Find(mb.GetType(), name);
+            if (m == null)
+            {
+                return;
+            }
+            try
+            {
+                object result = m.Invoke(mb, null);
+                if (result is IEnumerator routine)
+                {
+                    mb.StartCoroutine(routine);
+                }
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException);
+            }
+        }
+
+        internal static void Awaken(Component c)
+        {
+            if (!c.awoken)
+            {
+                c.awoken = true;
+                if (c is MonoBehaviour mb)
+                {
+                    Call(mb, "Awake");
+                }
+            }
+            if (c is MonoBehaviour b && b.enabled && b.gameObject.activeInHierarchy && !b.destroyed)
+            {
+                Call(b, "OnEnable");
+            }
+        }
+
+        /// <summary>Raises Awake/OnEnable or OnDisable down the tree after a change of activeInHierarchy.</summary>
+        internal static void ActiveChanged(GameObject go, bool was)
+        {
+            bool now = go.activeInHierarchy;
+            if (was == now)
+            {
+                return;
+            }
+            if (now)
+            {
+                foreach (Component c in go.components.ToArray())
+                {
+                    if (go.activeInHierarchy)
+                    {
+                        Awaken(c);
+                    }
+                }
+            }
+            else
+            {
+                foreach (Component c in go.components.ToArray())
+                {
+                    if (c is MonoBehaviour mb && mb.awoken && mb.enabled)
+                    {
+                        Call(mb, "OnDisable");
+                    }
+                }
+                Coroutines.StopObject(go);
+            }
+            foreach (Transform child in go.transform.children.ToArray())
+            {
+                if (child.gameObject.activeSelf)
+                {
+                    ActiveChanged(child.gameObject, was);
+                }
+            }
+        }
+
+        internal static void Destroy(Object obj)
+        {
+            if (!(obj is null) && !destroyQueue.Contains(obj))
+            {
+                destroyQueue.Add(obj);
+            }
+        }
+
+        internal static void DestroyNow(Object obj)
+        {
+            if (obj is null || obj.destroyed)
+            {
+                return;
+            }
+            if (obj is GameObject go)
+            {
+                if (go.activeInHierarchy)
+                {
+                    go.activeField = false;
+                    ActiveChanged(go, true);
+                }
+                foreach (GameObject g in Tree(go, true).ToArray())
+                {
+                    foreach (Component c in g.components.ToArray())
+                    {
+                        if (c is MonoBehaviour mb && mb.awoken)
+                        {
+                            Call(mb, "OnDestroy");
+                        }
+                        c.destroyed = true;
+                    }
+                    g.destroyed = true;
+                }
+                Transform parent = go.transform.parentField;
+                if (parent != null)
+                {
+                    parent.children.Remove(go.transform);
+                }
+                roots.Remove(go);
+            }
+            else if (obj is Component comp)
+            {
+                if (comp is MonoBehaviour mb && mb.awoken)
+                {
+                    if (mb.enabled && mb.gameObject.activeInHierarchy)
+                    {
+                        Call(mb, "OnDisable");
+                    }
+                    Coroutines.StopAll(mb);
+                    Call(mb, "OnDestroy");
+                }
+                comp.gameObject.components.Remove(comp);
+                comp.destroyed = true;
+            }
+            else
+            {
+                obj.destroyed = true;
+            }
+        }
+
+        /// <summary>Every enabled MonoBehaviour on an active object, in hierarchy order.</summary>
+        internal static List<MonoBehaviour> LiveBehaviours() =>
+            AllObjects(false).SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(b => b.enabled).ToList();
+
+        internal static void Frame()
+        {
+            frameCount++;
+            float now = (float)clock.Elapsed.TotalSeconds;
+            deltaTime = now - frameTime;
+            frameTime = now;
+            busy = context.Run() | SceneManagement.SceneManager.RunPending();
+
+            List<MonoBehaviour> live = LiveBehaviours();
+            foreach (MonoBehaviour b in live.Where(b => !b.started))
+            {
+                if (b.isActiveAndEnabled && !b.started)
+                {
+                    b.started = true;
+                    Call(b, "Start");
+                }
+            }
+            foreach (MonoBehaviour b in live)
+            {
+                if (b.isActiveAndEnabled && b.started)
+                {
+                    Call(b, "Update");
+                }
+            }
+            busy |= Coroutines.Run();
+            foreach (MonoBehaviour b in live)
+            {
+                if (b.isActiveAndEnabled && b.started)
+                {
+                    Call(b, "LateUpdate");
+                }
+            }
+            Input.EndFrame();
+            busy |= destroyQueue.Count > 0;
+            while (destroyQueue.Count > 0)
+            {
+                Object[] queued = destroyQueue.ToArray();
+                destroyQueue.Clear();
+                foreach (Object o in queued)
+                {
+                    DestroyNow(o);
+                }
+            }
+            Audio.Refresh(live);
+        }
+
+        internal static void Reset()
+        {
+            foreach (GameObject go in roots.ToArray())
+            {
+                DestroyNow(go);
+            }
+            roots.Clear();
+            destroyQueue.Clear();
+            Coroutines.all.Clear();
+            context.Clear();
+            SceneManagement.SceneManager.Reset();
+            Audio.Refresh(new List<MonoBehaviour>());
+            lock (log)
+            {
+                log.Clear();
+            }
+        }
+
+        internal static void Print(string line)
+        {
+            lock (log)
+            {
+                log.AppendLine(line);
+            }
+        }
+
+        internal static string TakeLog()
+        {
+            lock (log)
+            {
+                string s = log.ToString();
+                log.Clear();
+                return s;
+            }
+        }
+    }
+
+    /// <summary>Resumes awaits on the frame loop, as Unity's synchronization context does.</summary>
+    sealed class MainContext : SynchronizationContext
+    {
+        readonly Queue<(SendOrPostCallback, object)> queue = new Queue<(SendOrPostCallback, object)>();
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            lock (queue)
+            {
+                queue.Enqueue((d, state));
+            }
+        }
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (Environment.CurrentManagedThreadId == Engine.mainThread)
+            {
+                d(state);
+                return;
+            }
+            using var done = new ManualResetEventSlim();
+            Post(_ => { try { d(state); } finally { done.Set(); } }, null);
+            done.Wait();
+        }
+
+        public override SynchronizationContext CreateCopy() => this;
+
+        internal bool Run()
+        {
+            (SendOrPostCallback, object)[] work;
+            lock (queue)
+            {
+                work = queue.ToArray();
+                queue.Clear();
+            }
+            foreach (var (d, state) in work)
+            {
+                try
+                {
+                    d(state);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+            return work.Length > 0;
+        }
+
+        internal void Clear()
+        {
+            lock (queue)
+            {
+                queue.Clear();
+            }
+        }
+    }
+
+    public class YieldInstruction { }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal MonoBehaviour owner;
+        internal IEnumerator root;
+        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal object waitFor;
+        internal float resumeAt;
+        internal int steppedFrame;
+        internal bool done;
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    }
+
+    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        readonly float until;
+        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
+        public override bool keepWaiting => Time.realtimeSinceStartup < until;
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current => null;
+        public bool MoveNext() => keepWaiting;
+        public void Reset() { }
+    }
+
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting => !predicate();
+    }
+
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting => predicate();
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool isDone { get; internal set; }
+        public float progress => isDone ? 1f : 0f;
+        public bool allowSceneActivation { get; set; } = true;
+        public int priority { get; set; }
+        public event Action<AsyncOperation> completed;
+
+        internal void Finish()
+        {
+            isDone = true;
+            completed?.Invoke(this);
+        }
+    }
+
+    static class Coroutines
+    {
+        internal static readonly List<Coroutine> all = new List<Coroutine>();
+
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
+        {
+            if (!owner.gameObject.activeInHierarchy)
+            {
+                Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!");
+                return null;
+            }
+            var c = new Coroutine { owner = owner, root = routine };
+            c.stack.Push(routine);
+            all.Add(c);
+            Step(c);
+            return c;
+        }
+
+        static void Step(Coroutine c)
+        {
+            c.steppedFrame = Engine.frameCount;
+            c.waitFor = null;
+            while (!c.done)
+            {
+                if (c.stack.Count == 0)
+                {
+                    c.done = true;
+                    all.Remove(c);
+                    return;
+                }
+                IEnumerator top = c.stack.Peek();
+                bool moved;
+                try
+                {
+                    moved = top.MoveNext();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                    c.done = true;
+                    all.Remove(c);
+                    return;
+                }
+                if (!moved)
+                {
+                    c.stack.Pop();
+                    continue;
+                }
+                object y = top.Current;
+                if (y is IEnumerator inner && !(y is CustomYieldInstruction))
+                {
+                    c.stack.Push(inner);
+                    continue;
+                }
+                c.waitFor = y;
+                if (y is WaitForSeconds w)
+                {
+                    c.resumeAt = Engine.frameTime + w.seconds;
+                }
+                return;
+            }
+        }
+
+        static bool Ready(Coroutine c) => c.waitFor switch
+        {
+            WaitForSeconds _ => Engine.frameTime >= c.resumeAt,
+            CustomYieldInstruction y => !y.keepWaiting,
+            Coroutine other => other.done,
+            AsyncOperation op => op.isDone,
+            _ => c.steppedFrame < Engine.frameCount,
+        };
+
+        /// <summary>Resumes every coroutine whose wait is over; true when any ran.</summary>
+        internal static bool Run()
+        {
+            bool ran = false;
+            foreach (Coroutine c in all.ToArray())
+            {
+                if (c.done || c.steppedFrame == Engine.frameCount)
+                {
+                    continue;
+                }
+                bool ready;
+                try
+                {
+                    ready = Ready(c);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                    Stop(c);
+                    continue;
+                }
+                if (ready)
+                {
+                    ran = true;
+                    Step(c);
+                }
+            }
+            return ran;
+        }
+
+        static void Stop(Coroutine c)
+        {
+            c.done = true;
+            all.Remove(c);
+        }
+
+        internal static void Stop(MonoBehaviour owner, Coroutine routine, IEnumerator root)
+        {
+            foreach (Coroutine c in all.Where(c => c.owner == owner && (c == routine || (root != null && c.root == root))).ToArray())
+            {
+                Stop(c);
+            }
+        }
+
+        internal static void StopAll(MonoBehaviour owner)
+        {
+            foreach (Coroutine c in all.Where(c => ReferenceEquals(c.owner, owner)).ToArray())
+            {
+                Stop(c);
+            }
+        }
+
+        internal static void StopObject(GameObject go)
+        {
+            foreach (Coroutine c in all.Where(c => ReferenceEquals(c.owner.gameObject, go)).ToArray())
+            {
+                Stop(c);
+            }
+        }
+
+        internal static IEnumerator Delayed(MonoBehaviour owner, string method, float time)
+        {
+            yield return new WaitForSeconds(time);
+            owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(owner, null);
+        }
+    }
+
+    public static class Time
+    {
+        public static float time => Engine.frameTime;
+        public static float deltaTime => Engine.deltaTime;
+        public static float unscaledTime => Engine.frameTime;
+        public static float unscaledDeltaTime => Engine.deltaTime;
+        public static float realtimeSinceStartup => (float)Engine.clock.Elapsed.TotalSeconds;
+        public static double timeAsDouble => Engine.frameTime;
+        public static int frameCount => Engine.frameCount;
+        public static float timeScale { get; set; } = 1f;
+    }
+
+    public static class Debug
+    {
+        public static void Log(object message) => Engine.Print($"Log: {message}");
+        public static void Log(object message, Object context) => Log(message);
+        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
+        public static void LogWarning(object message) => Engine.Print($"Warning: {message}");
+        public static void LogWarning(object message, Object context) => LogWarning(message);
+        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
+        public static void LogError(object message) => Engine.Print($"Error: {message}");
+        public static void LogError(object message, Object context) => LogError(message);
+        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
+        public static void LogException(Exception exception) => Engine.Print($"Exception: {exception}");
+        public static void LogException(Exception exception, Object context) => LogException(exception);
+        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
+        public static bool isDebugBuild => true;
+    }
+}

@@ -1,0 +1,528 @@
+// Engine stand-in: Unity's object model (Object, GameObject, Component, Transform, RectTransform, Behaviour,
+// MonoBehaviour) with activation, Instantiate and Destroy.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine
+{
+    public class Object
+    {
+        [NonSerialized] internal bool destroyed;
+        [NonSerialized] string objectName;
+
+        public virtual string name { get => objectName; set => objectName = value; }
+
+        public int GetInstanceID() => RuntimeHelpers.GetHashCode(this);
+
+        public static bool operator ==(Object a, Object b)
+        {
+            bool aNull = a is null || a.destroyed, bNull = b is null || b.destroyed;
+            return aNull || bNull ? aNull && bNull : ReferenceEquals(a, b);
+        }
+
+        public static bool operator !=(Object a, Object b) => !(a == b);
+        public static implicit operator bool(Object o) => !(o is null) && !o.destroyed;
+        public override bool Equals(object other) => ReferenceEquals(this, other);
+        public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
+        public override string ToString() => $"{name} ({GetType().Name})";
+
+        public static void Destroy(Object obj) => Engine.Destroy(obj);
+        public static void Destroy(Object obj, float t) => Engine.Destroy(obj);
+        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
+        public static void DontDestroyOnLoad(Object obj) { }
+
+        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
+
+        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
+        {
+            GameObject source = original is Component c ? c.gameObject : original as GameObject;
+            if (source == null)
+            {
+                return (T)((Object)original).MemberwiseClone();
+            }
+            Dictionary<Object, Object> map = Cloner.Clone(source, parent, instantiateInWorldSpace);
+            return (T)map[original];
+        }
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object
+        {
+            T copy = Instantiate(original, parent, false);
+            GameObject go = copy is Component c ? c.gameObject : copy as GameObject;
+            go.transform.position = position;
+            return copy;
+        }
+
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+
+        public static T[] FindObjectsOfType<T>() where T : Object =>
+            Engine.AllObjects(false).SelectMany(g => g.components.OfType<T>()).ToArray();
+    }
+
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        internal bool activeField = true;
+        internal int sceneHandle;
+
+        public GameObject() : this("New Game Object") { }
+
+        public GameObject(string name, params Type[] components)
+        {
+            this.name = name;
+            sceneHandle = Engine.NewObjectScene();
+            transform = new RectTransform();
+            Attach(transform);
+            Engine.roots.Add(this);
+            foreach (Type t in components)
+            {
+                if (!typeof(Transform).IsAssignableFrom(t))
+                {
+                    AddComponent(t);
+                }
+            }
+        }
+
+        public Transform transform { get; private set; }
+        public bool activeSelf => activeField;
+        public bool activeInHierarchy => activeField && (transform.parentField == null || transform.parentField.gameObject.activeInHierarchy);
+        public bool isStatic { get; set; }
+        public string tag { get; set; } = "Untagged";
+        public int layer { get; set; }
+        public SceneManagement.Scene scene => new SceneManagement.Scene(sceneHandle);
+        public GameObject gameObject => this;
+
+        internal void Attach(Component c)
+        {
+            c.gameObjectField = this;
+            components.Add(c);
+        }
+
+        public void SetActive(bool value)
+        {
+            if (activeField == value)
+            {
+                return;
+            }
+            bool was = activeInHierarchy;
+            activeField = value;
+            Engine.ActiveChanged(this, was);
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(Type type)
+        {
+            Component c = Engine.Create(type, this);
+            if (activeInHierarchy)
+            {
+                Engine.Awaken(c);
+            }
+            return c;
+        }
+
+        public bool CompareTag(string t) => tag == t;
+        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+        public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
+        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(components.OfType<T>()); }
+        public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
+
+        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
+            Engine.Tree(this, includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
+
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
+        {
+            results.Clear();
+            results.AddRange(GetComponentsInChildren<T>(includeInactive));
+        }
+
+        public T GetComponentInParent<T>(bool includeInactive = false) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
+
+        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        {
+            var found = new List<T>();
+            for (Transform t = transform; t != null; t = t.parentField)
+            {
+                found.AddRange(t.gameObject.components.OfType<T>());
+            }
+            return found.ToArray();
+        }
+
+        public static GameObject Find(string name) =>
+            Engine.AllObjects(false).FirstOrDefault(g => g.name == name || Engine.PathOf(g).EndsWith("/" + name));
+    }
+
+    public class Component : Object
+    {
+        [NonSerialized] internal GameObject gameObjectField;
+        [NonSerialized] internal bool awoken;
+        [NonSerialized] internal bool started;
+
+        protected Component()
+        {
+            gameObjectField = Engine.constructing;
+        }
+
+        public GameObject gameObject => gameObjectField;
+        public Transform transform => gameObjectField.transform;
+        public override string name { get => gameObjectField.name; set => gameObjectField.name = value; }
+        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
+        public bool CompareTag(string t) => gameObject.tag == t;
+        public T GetComponent<T>() => gameObject.GetComponent<T>();
+        public Component GetComponent(Type type) => gameObject.GetComponent(type);
+        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
+        public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
+        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
+        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInChildren(includeInactive, results);
+        public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
+        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
+    }
+
+    public class Behaviour : Component
+    {
+        bool enabledField = true;
+
+        public bool enabled
+        {
+            get => enabledField;
+            set
+            {
+                if (enabledField == value)
+                {
+                    return;
+                }
+                enabledField = value;
+                if (awoken && gameObject.activeInHierarchy && this is MonoBehaviour mb)
+                {
+                    Engine.Call(mb, value ? "OnEnable" : "OnDisable");
+                }
+            }
+        }
+
+        public bool isActiveAndEnabled => enabledField && !destroyed && gameObject.activeInHierarchy;
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
+        public Coroutine StartCoroutine(string methodName) =>
+            StartCoroutine((IEnumerator)GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(this, null));
+        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine, null);
+        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, null, routine);
+        public void StopAllCoroutines() => Coroutines.StopAll(this);
+        public void Invoke(string methodName, float time) => StartCoroutine(Coroutines.Delayed(this, methodName, time));
+        public void CancelInvoke() => Coroutines.StopAll(this);
+        public bool useGUILayout { get; set; }
+        public static void print(object message) => Debug.Log(message);
+    }
+
+    public class Transform : Component, IEnumerable
+    {
+        [NonSerialized] internal Transform parentField;
+        [NonSerialized] internal List<Transform> children = new List<Transform>();
+
+        public Vector3 localPosition;
+        public Vector3 localScale = Vector3.one;
+        public Quaternion localRotation = Quaternion.identity;
+
+        public Transform parent { get => parentField; set => SetParent(value); }
+        public int childCount => children.Count;
+        public Transform GetChild(int index) => children[index];
+        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
+
+        public Transform root
+        {
+            get
+            {
+                Transform t = this;
+                while (t.parentField != null)
+                {
+                    t = t.parentField;
+                }
+                return t;
+            }
+        }
+
+        public Vector3 lossyScale => parentField == null ? localScale : Vector3.Scale(parentField.lossyScale, localScale);
+
+        public Vector3 position
+        {
+            get => parentField == null ? localPosition : parentField.TransformPoint(localPosition);
+            set => localPosition = parentField == null ? value : parentField.InverseTransformPoint(value);
+        }
+
+        public Quaternion rotation { get => localRotation; set => localRotation = value; }
+        public Vector3 eulerAngles { get => Vector3.zero; set { } }
+        public Vector3 localEulerAngles { get => Vector3.zero; set { } }
+
+        public Vector3 TransformPoint(Vector3 p) => position + Vector3.Scale(lossyScale, p);
+
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            Vector3 s = lossyScale, d = p - position;
+            return new Vector3(s.x == 0 ? 0 : d.x / s.x, s.y == 0 ? 0 : d.y / s.y, s.z == 0 ? 0 : d.z / s.z);
+        }
+
+        public void SetParent(Transform p) => SetParent(p, true);
+
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            GameObject go = gameObject;
+            bool was = go.activeInHierarchy;
+            Vector3 worldPos = position, worldScale = lossyScale;
+            if (parentField != null)
+            {
+                parentField.children.Remove(this);
+            }
+            else
+            {
+                Engine.roots.Remove(go);
+            }
+            parentField = p;
+            if (p != null)
+            {
+                p.children.Add(this);
+                go.sceneHandle = p.gameObject.sceneHandle;
+            }
+            else
+            {
+                Engine.roots.Add(go);
+            }
+            if (worldPositionStays)
+            {
+                position = worldPos;
+                Vector3 ps = p == null ? Vector3.one : p.lossyScale;
+                localScale = new Vector3(ps.x == 0 ? 0 : worldScale.x / ps.x, ps.y == 0 ? 0 : worldScale.y / ps.y, ps.z == 0 ? 0 : worldScale.z / ps.z);
+            }
+            Engine.ActiveChanged(go, was);
+        }
+
+        List<Transform> Siblings => parentField != null ? parentField.children : Engine.RootTransforms(gameObject.sceneHandle);
+        public int GetSiblingIndex() => Siblings.IndexOf(this);
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+
+        public void SetSiblingIndex(int index)
+        {
+            if (parentField == null)
+            {
+                return;
+            }
+            children.Remove(this);
+            parentField.children.Remove(this);
+            parentField.children.Insert(Math.Clamp(index, 0, parentField.children.Count), this);
+        }
+
+        public bool IsChildOf(Transform p)
+        {
+            for (Transform t = this; t != null; t = t.parentField)
+            {
+                if (t == p)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public Transform Find(string path)
+        {
+            Transform t = this;
+            foreach (string part in path.Split('/'))
+            {
+                t = t?.children.FirstOrDefault(c => c.name == part);
+            }
+            return t;
+        }
+
+        public void DetachChildren()
+        {
+            foreach (Transform c in children.ToArray())
+            {
+                c.SetParent(null);
+            }
+        }
+    }
+
+    public class RectTransform : Transform
+    {
+        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
+        public Vector2 sizeDelta = new Vector2(100, 100);
+        public Vector2 pivot = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchoredPosition
+        {
+            get => new Vector2(localPosition.x, localPosition.y);
+            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
+        }
+
+        public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
+
+        Vector2 ParentSize => parentField is RectTransform p ? p.rect.size : new Vector2(Screen.width, Screen.height);
+
+        public Rect rect
+        {
+            get
+            {
+                Vector2 size = sizeDelta + Vector2.Scale(anchorMax - anchorMin, ParentSize);
+                return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
+            }
+        }
+
+        public Vector2 offsetMin
+        {
+            get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
+            set
+            {
+                Vector2 d = value - offsetMin;
+                sizeDelta -= d;
+                anchoredPosition += Vector2.Scale(d, Vector2.one - pivot);
+            }
+        }
+
+        public Vector2 offsetMax
+        {
+            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
+            set
+            {
+                Vector2 d = value - offsetMax;
+                sizeDelta += d;
+                anchoredPosition += Vector2.Scale(d, pivot);
+            }
+        }
+
+        public enum Axis { Horizontal, Vertical }
+
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            Vector2 parentSize = ParentSize;
+            if (axis == Axis.Horizontal)
+            {
+                sizeDelta = new Vector2(size - (anchorMax.x - anchorMin.x) * parentSize.x, sizeDelta.y);
+            }
+            else
+            {
+                sizeDelta = new Vector2(sizeDelta.x, size - (anchorMax.y - anchorMin.y) * parentSize.y);
+            }
+        }
+
+        public void GetWorldCorners(Vector3[] corners)
+        {
+            Rect r = rect;
+            corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin));
+            corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
+            corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
+            corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
+        }
+
+        public void ForceUpdateRectTransforms() { }
+    }
+
+    /// <summary>Instantiate: copies a GameObject tree, remapping references inside it to the copies.</summary>
+    static class Cloner
+    {
+        internal static Dictionary<Object, Object> Clone(GameObject source, Transform parent, bool worldStays)
+        {
+            var map = new Dictionary<Object, Object>();
+            GameObject copy = CopyTree(source, parent, map);
+            copy.name = source.name + "(Clone)";
+            foreach (var pair in map.ToArray())
+            {
+                if (pair.Key is Component c)
+                {
+                    CopyFields(c, (Component)pair.Value, map);
+                }
+            }
+            Transform t = copy.transform;
+            if (worldStays)
+            {
+                t.position = source.transform.position;
+            }
+            if (copy.activeInHierarchy)
+            {
+                Engine.ActiveChanged(copy, false);
+            }
+            return map;
+        }
+
+        static GameObject CopyTree(GameObject source, Transform parent, Dictionary<Object, Object> map)
+        {
+            var go = new GameObject(source.name);
+            go.activeField = false;
+            go.tag = source.tag;
+            go.layer = source.layer;
+            go.transform.SetParent(parent, false);
+            map[source] = go;
+            map[source.transform] = go.transform;
+            foreach (Component c in source.components)
+            {
+                if (c is Transform)
+                {
+                    continue;
+                }
+                map[c] = Engine.Create(c.GetType(), go);
+            }
+            foreach (Transform child in source.transform.children)
+            {
+                CopyTree(child.gameObject, go.transform, map);
+            }
+            go.activeField = source.activeField;
+            return go;
+        }
+
+        static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
+        {
+            Assembly engine = typeof(Object).Assembly;
+            for (Type t = from.GetType(); t != typeof(Component); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    bool copied = t.Assembly == engine || f.IsPublic || f.IsDefined(typeof(SerializeField));
+                    if (!copied || f.IsNotSerialized || f.IsInitOnly || typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType))
+                    {
+                        continue;
+                    }
+                    f.SetValue(to, Remap(f.GetValue(from), map));
+                }
+            }
+        }
+
+        static object Remap(object value, Dictionary<Object, Object> map)
+        {
+            switch (value)
+            {
+                case Object o:
+                    return map.TryGetValue(o, out Object mapped) ? mapped : o;
+                case Array a:
+                    var array = (Array)a.Clone();
+                    if (!a.GetType().GetElementType().IsValueType)
+                    {
+                        for (int i = 0; i < a.Length; i++)
+                        {
+                            array.SetValue(Remap(a.GetValue(i), map), i);
+                        }
+                    }
+                    return array;
+                case IList list when value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>):
+                    var copy = (IList)Activator.CreateInstance(value.GetType());
+                    foreach (object item in list)
+                    {
+                        copy.Add(Remap(item, map));
+                    }
+                    return copy;
+                default:
+                    return value;
+            }
+        }
+    }
+}

@@ -1,0 +1,141 @@
+// Engine stand-in: scenes (SceneManager building the scenes the host registered, Scene) and UnityWebRequest.Result.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+
+    public struct Scene : IEquatable<Scene>
+    {
+        readonly int id;
+        internal Scene(int handle) { id = handle; }
+
+        public int handle => id;
+        public string name => SceneManager.names.TryGetValue(id, out string n) ? n : null;
+        public bool isLoaded => SceneManager.loaded.Contains(id);
+        public int buildIndex => -1;
+        public int rootCount => Engine.RootTransforms(id).Count;
+        public bool IsValid() => SceneManager.names.ContainsKey(id);
+        public GameObject[] GetRootGameObjects() => Engine.RootTransforms(id).Select(t => t.gameObject).ToArray();
+        public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
+        public static bool operator ==(Scene a, Scene b) => a.id == b.id;
+        public static bool operator !=(Scene a, Scene b) => a.id != b.id;
+        public bool Equals(Scene other) => id == other.id;
+        public override bool Equals(object o) => o is Scene s && s.id == id;
+        public override int GetHashCode() => id;
+    }
+
+    public static class SceneManager
+    {
+        internal static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
+        internal static readonly Dictionary<int, string> names = new Dictionary<int, string> { [0] = "" };
+        internal static readonly List<int> loaded = new List<int> { 0 };
+        static readonly List<Action> pending = new List<Action>();
+        static int nextHandle = 1;
+        internal static int? buildingScene;
+        internal static int activeHandle;
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene> sceneUnloaded;
+
+        public static int sceneCount => loaded.Count;
+        public static Scene GetSceneAt(int index) => new Scene(loaded[index]);
+        public static Scene GetActiveScene() => new Scene(activeHandle);
+        public static bool SetActiveScene(Scene scene) { activeHandle = scene.handle; return true; }
+        public static Scene GetSceneByName(string name) => new Scene(loaded.LastOrDefault(h => names[h] == name));
+
+        /// <summary>Builds a registered scene at once and raises sceneLoaded.</summary>
+        internal static Scene Build(string name, LoadSceneMode mode)
+        {
+            int handle = nextHandle++;
+            names[handle] = name;
+            loaded.Add(handle);
+            int? outer = buildingScene;
+            buildingScene = handle;
+            try
+            {
+                builders[name]();
+            }
+            finally
+            {
+                buildingScene = outer;
+            }
+            var scene = new Scene(handle);
+            sceneLoaded?.Invoke(scene, mode);
+            return scene;
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
+        {
+            if (!builders.ContainsKey(sceneName))
+            {
+                Debug.LogError($"Scene '{sceneName}' couldn't be loaded because it has not been added to the build settings");
+                return null;
+            }
+            var op = new AsyncOperation();
+            pending.Add(() =>
+            {
+                Build(sceneName, mode);
+                op.Finish();
+            });
+            return op;
+        }
+
+        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
+
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
+        {
+            var op = new AsyncOperation();
+            pending.Add(() =>
+            {
+                foreach (GameObject root in scene.GetRootGameObjects())
+                {
+                    Engine.DestroyNow(root);
+                }
+                loaded.Remove(scene.handle);
+                sceneUnloaded?.Invoke(scene);
+                op.Finish();
+            });
+            return op;
+        }
+
+        /// <summary>Frame start: runs the loads and unloads asked for during the last frame.</summary>
+        internal static bool RunPending()
+        {
+            Action[] work = pending.ToArray();
+            pending.Clear();
+            foreach (Action a in work)
+            {
+                try
+                {
+                    a();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+            return work.Length > 0;
+        }
+
+        internal static void Reset()
+        {
+            pending.Clear();
+            loaded.RemoveAll(h => h != 0);
+            activeHandle = 0;
+            sceneLoaded = null;
+            sceneUnloaded = null;
+        }
+    }
+}
+
+namespace UnityEngine.Networking
+{
+    public class UnityWebRequest
+    {
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+    }
+}
