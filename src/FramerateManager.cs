@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Keeps run-speed requests by token; the frame rate is raised while any Realtime request is held.
+/// Keeps run-speed requests by token; the frame rate is raised to 60 while any Realtime request is
+/// held, and left at the platform default (-1) otherwise.
 /// </summary>
 public class FramerateManager
 {
@@ -15,7 +16,7 @@ public class FramerateManager
     public static readonly FramerateManager instance = new FramerateManager();
 
     private const int RealtimeFrameRate = 60;
-    private const int NormalFrameRate = 30;
+    private const int NormalFrameRate = -1;
 
     private readonly Dictionary<int, ApplicationRunSpeed> requests = new Dictionary<int, ApplicationRunSpeed>();
     private int nextToken;

@@ -39,10 +39,15 @@ public class EmptyPlotData : PlotData
 public static class PlotUtility
 {
     /// <summary>
-    /// Draws a line between two pixels (Bresenham); pixels outside the texture are skipped.
+    /// Draws a line between two pixels (Bresenham); pixels outside the texture are skipped, and
+    /// ends far outside it are pulled to its border first.
     /// </summary>
     public static void DrawLine(int x1, int y1, int x2, int y2, Texture2D tex, Color color)
     {
+        x1 = System.Math.Clamp(x1, -1, tex.width);
+        x2 = System.Math.Clamp(x2, -1, tex.width);
+        y1 = System.Math.Clamp(y1, -1, tex.height);
+        y2 = System.Math.Clamp(y2, -1, tex.height);
         int dx = System.Math.Abs(x2 - x1);
         int dy = -System.Math.Abs(y2 - y1);
         int stepX = x1 < x2 ? 1 : -1;

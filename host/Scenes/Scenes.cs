@@ -41,7 +41,6 @@ public static class Scenes
         ("CRMGridTaskScene", typeof(SpatialReleaseEngine)),
         ("SwipeTaskScene", typeof(SwipeTaskEngine)),
         ("DialTaskScene", typeof(DialTaskEngine)),
-        ("DichoticSentencesTaskScene", typeof(DichoticSentencesTaskEngine)),
         ("DigitSequenceTaskScene", typeof(DigitSequenceEngine)),
         ("YesNoTaskScene", typeof(global::YesNoTaskEngine)),
         ("OpenIntervalTaskScene", typeof(OpenIntervalTaskEngine)),
@@ -112,6 +111,7 @@ public static class Scenes
         Player.RegisterScene("SettingsMenuScene", SettingsScene.Build);
         Player.RegisterScene("MatrixReasoningTaskScene", MatrixReasoningScene.Build);
         Player.RegisterScene("CorsiTaskScene", CorsiScene.Build);
+        Player.RegisterScene("DichoticSentencesTaskScene", DichoticSentencesTaskScene.Build);
         Player.RegisterScene("PodAmbientNoiseMonitoringScene", AmbientNoiseScene.Build);
     }
 }

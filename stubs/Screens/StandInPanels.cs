@@ -47,7 +47,7 @@ public abstract class StandInEditorPanel : ModePanel
 
     public static string Describe(object content)
     {
-        string title = content is BatteryStageInfo stage ? stage.DisplayText + "\n" : "";
-        return content is CommonPropertyGroup group ? title + group.Serialize().ToString(true) : content?.ToString();
+        string title = content is BatteryStageInfo stage && !string.IsNullOrEmpty(stage.DisplayText) ? stage.DisplayText + "\n" : "";
+        return content is CommonPropertyGroup group ? title + group.Serialize().ToString() : content?.ToString();
     }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine
         public int samples { get; private set; }
         public int channels { get; private set; }
         public int frequency { get; private set; }
-        public float length => frequency == 0 ? 0 : samples / (float)frequency;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
             new AudioClip
@@ -52,19 +51,9 @@ namespace UnityEngine
         }
     }
 
-    public enum AudioSpeakerMode { Mono = 1, Stereo = 2 }
-
     public static class AudioSettings
     {
         public static int outputSampleRate => Audio.SampleRate;
-        public static AudioSpeakerMode speakerMode => AudioSpeakerMode.Stereo;
-        public static double dspTime => Audio.framesOut / (double)Audio.SampleRate;
-
-        public static void GetDSPBufferSize(out int bufferLength, out int numBuffers)
-        {
-            bufferLength = Audio.Block;
-            numBuffers = 4;
-        }
     }
 
     /// <summary>One device when $MICROPHONE_WAV names WAV files; each Start records the next file.</summary>
@@ -72,9 +61,6 @@ namespace UnityEngine
     {
         const string Device = "Microphone";
         static int next;
-        static AudioClip clip;
-        static bool loop;
-        static long startTicks;
 
         static string[] Files => (Environment.GetEnvironmentVariable("MICROPHONE_WAV") ?? "")
             .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
@@ -97,7 +83,7 @@ namespace UnityEngine
             var (rate, _) = Wav.Read(files[next++ % files.Length], out int channels, out float[] samples);
             frequency = frequency <= 0 ? rate : frequency;
             int frames = lengthSec * frequency;
-            clip = AudioClip.Create(Device, frames, channels, frequency, false);
+            AudioClip clip = AudioClip.Create(Device, frames, channels, frequency, false);
             var buffer = new float[frames * channels];
             int fileFrames = samples.Length / channels;
             for (int f = 0; f < frames; f++)
@@ -115,19 +101,11 @@ namespace UnityEngine
                 }
             }
             clip.SetData(buffer, 0);
-            Microphone.loop = loop;
-            startTicks = Stopwatch.GetTimestamp();
             return clip;
         }
 
-        static long Elapsed => clip == null ? 0 : (long)(Stopwatch.GetElapsedTime(startTicks).TotalSeconds * clip.frequency);
-
-        public static void End(string deviceName) => clip = null;
-
-        public static bool IsRecording(string deviceName) => clip != null && (loop || Elapsed < clip.samples);
-
-        public static int GetPosition(string deviceName) =>
-            clip == null ? 0 : loop ? (int)(Elapsed % clip.samples) : (int)Math.Min(Elapsed, clip.samples);
+        /// <summary>The recording is in the clip from the start, so ending it changes nothing.</summary>
+        public static void End(string deviceName) { }
     }
 
     static class Wav
@@ -187,14 +165,12 @@ namespace UnityEngine
         static volatile (MonoBehaviour, MethodInfo)[] filters = new (MonoBehaviour, MethodInfo)[0];
         static Thread thread;
         static FileStream wav;
-        internal static long framesOut;
+        static string wavPath;
 
         /// <summary>Main thread, each frame: the enabled behaviours on active objects that filter audio.</summary>
         internal static void Refresh(List<MonoBehaviour> live)
         {
-            filters = live.Where(b => Engine.Has(b, "OnAudioFilterRead"))
-                .Select(b => (b, b.GetType().GetMethod("OnAudioFilterRead", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)))
-                .ToArray();
+            filters = live.Select(b => (b, Engine.Find(b.GetType(), "OnAudioFilterRead"))).Where(f => f.Item2 != null).ToArray();
             if (filters.Length > 0 && thread == null)
             {
                 thread = new Thread(Loop) { IsBackground = true, Name = "Audio", Priority = ThreadPriority.AboveNormal };
@@ -235,7 +211,6 @@ namespace UnityEngine
                             mix[i] += buffer[i];
                         }
                     }
-                    framesOut += Block;
                     Write(mix);
                 }
                 Thread.Sleep(2);
@@ -249,8 +224,10 @@ namespace UnityEngine
             {
                 return;
             }
-            if (wav == null)
+            if (wav == null || path != wavPath)
             {
+                wav?.Dispose();
+                wavPath = path;
                 wav = new FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
                 var h = new BinaryWriter(wav);
                 h.Write("RIFF".ToCharArray()); h.Write(36); h.Write("WAVEfmt ".ToCharArray()); h.Write(16);

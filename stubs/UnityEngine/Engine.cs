@@ -21,7 +21,7 @@ namespace UnityEngine
         internal static readonly StringBuilder log = new StringBuilder();
         internal static int mainThread;
         internal static int frameCount;
-        internal static float frameTime, deltaTime;
+        internal static float frameTime;
         internal static bool busy;
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
@@ -77,17 +77,7 @@ namespace UnityEngine
         internal static IEnumerable<GameObject> AllObjects(bool includeInactive) =>
             roots.ToArray().SelectMany(r => Tree(r, includeInactive));
 
-        internal static string PathOf(GameObject go)
-        {
-            string path = go.name;
-            for (Transform t = go.transform.parentField; t != null; t = t.parentField)
-            {
-                path = t.name + "/" + path;
-            }
-            return path;
-        }
-
-        static MethodInfo Find(Type type, string name)
+        internal static MethodInfo Find(Type type, string name)
         {
             lock (methods)
             {
@@ -103,8 +93,6 @@ namespace UnityEngine
                 return m;
             }
         }
-
-        internal static bool Has(MonoBehaviour mb, string name) => Find(mb.GetType(), name) != null;
 
         /// <summary>Sends a life-cycle message; an exception is logged, as the engine does.</summary>
         internal static void Call(MonoBehaviour mb, string name)
@@ -250,7 +238,6 @@ namespace UnityEngine
         {
             frameCount++;
             float now = (float)clock.Elapsed.TotalSeconds;
-            deltaTime = now - frameTime;
             frameTime = now;
             busy = context.Run() | SceneManagement.SceneManager.RunPending();
 
@@ -406,50 +393,10 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
-
-        internal void Finish()
-        {
-            isDone = true;
-            completed?.Invoke(this);
-        }
+        internal void Finish() => isDone = true;
     }
 
     static class Coroutines
@@ -501,7 +448,7 @@ namespace UnityEngine
                     continue;
                 }
                 object y = top.Current;
-                if (y is IEnumerator inner && !(y is CustomYieldInstruction))
+                if (y is IEnumerator inner)
                 {
                     c.stack.Push(inner);
                     continue;
@@ -518,7 +465,6 @@ namespace UnityEngine
         static bool Ready(Coroutine c) => c.waitFor switch
         {
             WaitForSeconds _ => Engine.frameTime >= c.resumeAt,
-            CustomYieldInstruction y => !y.keepWaiting,
             Coroutine other => other.done,
             AsyncOperation op => op.isDone,
             _ => c.steppedFrame < Engine.frameCount,
@@ -560,14 +506,6 @@ namespace UnityEngine
             all.Remove(c);
         }
 
-        internal static void Stop(MonoBehaviour owner, Coroutine routine, IEnumerator root)
-        {
-            foreach (Coroutine c in all.Where(c => c.owner == owner && (c == routine || (root != null && c.root == root))).ToArray())
-            {
-                Stop(c);
-            }
-        }
-
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (Coroutine c in all.Where(c => ReferenceEquals(c.owner, owner)).ToArray())
@@ -584,40 +522,18 @@ namespace UnityEngine
             }
         }
 
-        internal static IEnumerator Delayed(MonoBehaviour owner, string method, float time)
-        {
-            yield return new WaitForSeconds(time);
-            owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(owner, null);
-        }
     }
 
     public static class Time
     {
         public static float time => Engine.frameTime;
-        public static float deltaTime => Engine.deltaTime;
-        public static float unscaledTime => Engine.frameTime;
-        public static float unscaledDeltaTime => Engine.deltaTime;
-        public static float realtimeSinceStartup => (float)Engine.clock.Elapsed.TotalSeconds;
-        public static double timeAsDouble => Engine.frameTime;
-        public static int frameCount => Engine.frameCount;
-        public static float timeScale { get; set; } = 1f;
     }
 
     public static class Debug
     {
         public static void Log(object message) => Engine.Print($"Log: {message}");
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Engine.Print($"Warning: {message}");
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Engine.Print($"Error: {message}");
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception exception) => Engine.Print($"Exception: {exception}");
-        public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
-        public static bool isDebugBuild => true;
     }
 }

@@ -16,8 +16,6 @@ namespace UnityEngine
 
         public virtual string name { get => objectName; set => objectName = value; }
 
-        public int GetInstanceID() => RuntimeHelpers.GetHashCode(this);
-
         public static bool operator ==(Object a, Object b)
         {
             bool aNull = a is null || a.destroyed, bNull = b is null || b.destroyed;
@@ -25,13 +23,11 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !(o is null) && !o.destroyed;
         public override bool Equals(object other) => ReferenceEquals(this, other);
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
         public override string ToString() => $"{name} ({GetType().Name})";
 
         public static void Destroy(Object obj) => Engine.Destroy(obj);
-        public static void Destroy(Object obj, float t) => Engine.Destroy(obj);
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object obj) { }
 
@@ -48,16 +44,6 @@ namespace UnityEngine
             Dictionary<Object, Object> map = Cloner.Clone(source, parent, instantiateInWorldSpace);
             return (T)map[original];
         }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object
-        {
-            T copy = Instantiate(original, parent, false);
-            GameObject go = copy is Component c ? c.gameObject : copy as GameObject;
-            go.transform.position = position;
-            return copy;
-        }
-
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
         public static T[] FindObjectsOfType<T>() where T : Object =>
             Engine.AllObjects(false).SelectMany(g => g.components.OfType<T>()).ToArray();
@@ -90,11 +76,7 @@ namespace UnityEngine
         public Transform transform { get; private set; }
         public bool activeSelf => activeField;
         public bool activeInHierarchy => activeField && (transform.parentField == null || transform.parentField.gameObject.activeInHierarchy);
-        public bool isStatic { get; set; }
-        public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
         public SceneManagement.Scene scene => new SceneManagement.Scene(sceneHandle);
-        public GameObject gameObject => this;
 
         internal void Attach(Component c)
         {
@@ -125,23 +107,13 @@ namespace UnityEngine
             return c;
         }
 
-        public bool CompareTag(string t) => tag == t;
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
-        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(components.OfType<T>()); }
-        public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
             Engine.Tree(this, includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponentsInChildren<T>(includeInactive));
-        }
 
         public T GetComponentInParent<T>(bool includeInactive = false) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
 
@@ -154,9 +126,6 @@ namespace UnityEngine
             }
             return found.ToArray();
         }
-
-        public static GameObject Find(string name) =>
-            Engine.AllObjects(false).FirstOrDefault(g => g.name == name || Engine.PathOf(g).EndsWith("/" + name));
     }
 
     public class Component : Object
@@ -173,18 +142,10 @@ namespace UnityEngine
         public GameObject gameObject => gameObjectField;
         public Transform transform => gameObjectField.transform;
         public override string name { get => gameObjectField.name; set => gameObjectField.name = value; }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-        public bool CompareTag(string t) => gameObject.tag == t;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInChildren(includeInactive, results);
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -214,15 +175,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
-        public Coroutine StartCoroutine(string methodName) =>
-            StartCoroutine((IEnumerator)GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(this, null));
-        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine, null);
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, null, routine);
         public void StopAllCoroutines() => Coroutines.StopAll(this);
-        public void Invoke(string methodName, float time) => StartCoroutine(Coroutines.Delayed(this, methodName, time));
-        public void CancelInvoke() => Coroutines.StopAll(this);
-        public bool useGUILayout { get; set; }
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class Transform : Component, IEnumerable
@@ -232,11 +185,8 @@ namespace UnityEngine
 
         public Vector3 localPosition;
         public Vector3 localScale = Vector3.one;
-        public Quaternion localRotation = Quaternion.identity;
 
         public Transform parent { get => parentField; set => SetParent(value); }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         public Transform root
@@ -259,10 +209,6 @@ namespace UnityEngine
             get => parentField == null ? localPosition : parentField.TransformPoint(localPosition);
             set => localPosition = parentField == null ? value : parentField.InverseTransformPoint(value);
         }
-
-        public Quaternion rotation { get => localRotation; set => localRotation = value; }
-        public Vector3 eulerAngles { get => Vector3.zero; set { } }
-        public Vector3 localEulerAngles { get => Vector3.zero; set { } }
 
         public Vector3 TransformPoint(Vector3 p) => position + Vector3.Scale(lossyScale, p);
 
@@ -306,34 +252,6 @@ namespace UnityEngine
             Engine.ActiveChanged(go, was);
         }
 
-        List<Transform> Siblings => parentField != null ? parentField.children : Engine.RootTransforms(gameObject.sceneHandle);
-        public int GetSiblingIndex() => Siblings.IndexOf(this);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void SetSiblingIndex(int index)
-        {
-            if (parentField == null)
-            {
-                return;
-            }
-            children.Remove(this);
-            parentField.children.Remove(this);
-            parentField.children.Insert(Math.Clamp(index, 0, parentField.children.Count), this);
-        }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.parentField)
-            {
-                if (t == p)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         public Transform Find(string path)
         {
             Transform t = this;
@@ -342,14 +260,6 @@ namespace UnityEngine
                 t = t?.children.FirstOrDefault(c => c.name == part);
             }
             return t;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in children.ToArray())
-            {
-                c.SetParent(null);
-            }
         }
     }
 
@@ -365,8 +275,6 @@ namespace UnityEngine
             get => new Vector2(localPosition.x, localPosition.y);
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
         }
-
-        public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
 
         Vector2 ParentSize => parentField is RectTransform p ? p.rect.size : new Vector2(Screen.width, Screen.height);
 
@@ -400,32 +308,6 @@ namespace UnityEngine
                 anchoredPosition += Vector2.Scale(d, pivot);
             }
         }
-
-        public enum Axis { Horizontal, Vertical }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Vector2 parentSize = ParentSize;
-            if (axis == Axis.Horizontal)
-            {
-                sizeDelta = new Vector2(size - (anchorMax.x - anchorMin.x) * parentSize.x, sizeDelta.y);
-            }
-            else
-            {
-                sizeDelta = new Vector2(sizeDelta.x, size - (anchorMax.y - anchorMin.y) * parentSize.y);
-            }
-        }
-
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            Rect r = rect;
-            corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin));
-            corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
-            corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
-            corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
-        }
-
-        public void ForceUpdateRectTransforms() { }
     }
 
     /// <summary>Instantiate: copies a GameObject tree, remapping references inside it to the copies.</summary>
@@ -459,8 +341,6 @@ namespace UnityEngine
         {
             var go = new GameObject(source.name);
             go.activeField = false;
-            go.tag = source.tag;
-            go.layer = source.layer;
             go.transform.SetParent(parent, false);
             map[source] = go;
             map[source.transform] = go.transform;

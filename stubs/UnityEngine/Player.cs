@@ -159,7 +159,7 @@ namespace UnityEngine
                 return;
             }
             Selectable selectable = target.GetComponent<Selectable>();
-            if (selectable != null && command != "png" && command != "drag" && !(selectable.IsActive() && selectable.IsInteractable()))
+            if (selectable != null && command != "png" && command != "drag" && !(selectable.IsActive() && selectable.interactable))
             {
                 Engine.Print($"! '{path}' is not interactable");
                 return;
@@ -292,18 +292,12 @@ namespace UnityEngine
             return new List<T>();
         }
 
-        static PointerEventData Pointer(GameObject at) =>
-            new PointerEventData(EventSystem.current) { position = at.transform.position, pressPosition = at.transform.position };
-
         static void Click(GameObject target)
         {
-            PointerEventData ev = Pointer(target);
-            Handlers<IPointerDownHandler>(target, out GameObject down).ForEach(h => h.OnPointerDown(ev));
-            List<IPointerClickHandler> clicks = Handlers<IPointerClickHandler>(target, out GameObject press);
-            ev.pointerPress = press ?? down;
-            Handlers<IPointerUpHandler>(target, out _).ForEach(h => h.OnPointerUp(ev));
+            var ev = new PointerEventData { position = target.transform.position };
+            List<IPointerClickHandler> clicks = Handlers<IPointerClickHandler>(target, out _);
             clicks.ForEach(h => h.OnPointerClick(ev));
-            if (clicks.Count == 0 && down == null)
+            if (clicks.Count == 0)
             {
                 Engine.Print($"! '{PathOf(target)}' takes no clicks");
             }
@@ -311,7 +305,7 @@ namespace UnityEngine
 
         static void Drag(GameObject from, GameObject to)
         {
-            PointerEventData ev = Pointer(from);
+            var ev = new PointerEventData { position = from.transform.position };
             Handlers<IDragHandler>(from, out GameObject dragged);
             if (dragged == null)
             {
@@ -323,15 +317,12 @@ namespace UnityEngine
                 return;
             }
             ev.pointerDrag = dragged;
-            ev.dragging = true;
             Handlers<IBeginDragHandler>(dragged, out _).ForEach(h => h.OnBeginDrag(ev));
             RunFrames(1);
-            ev.delta = (Vector2)(to.transform.position - from.transform.position);
             ev.position = to.transform.position;
             Handlers<IDragHandler>(dragged, out _).ForEach(h => h.OnDrag(ev));
             RunFrames(1);
             Handlers<IDropHandler>(to, out _).ForEach(h => h.OnDrop(ev));
-            ev.dragging = false;
             Handlers<IEndDragHandler>(dragged, out _).ForEach(h => h.OnEndDrag(ev));
         }
 
@@ -383,14 +374,14 @@ namespace UnityEngine
                         Dropdown d => $"Dropdown {d.value} {Quote(d.options.Count > d.value ? d.options[d.value].text : "")} [{string.Join("|", d.options.Select(o => o.text))}]",
                         Text text when !inSelectable && !string.IsNullOrWhiteSpace(text.text) => $"Text {Quote(text.text)}",
                         TMPro.TMP_Text tmp when !inSelectable && !string.IsNullOrWhiteSpace(tmp.text) => $"Text {Quote(tmp.text)}",
-                        Image image when image.sprite != null && go.GetComponent<Selectable>() == null => $"Image {Quote(image.sprite.name)}{Tint(image)}",
+                        Image image when image.sprite != null && go.GetComponent<Selectable>() == null => $"Image {image.sprite.rect.width}x{image.sprite.rect.height} {image.sprite.name}{Tint(image)}",
                         RawImage raw when raw.texture is Texture2D t => $"RawImage {t.width}x{t.height}",
                         Animator animator when animator.parameters.Count > 0 => $"Animator {animator.Describe()}",
                         _ => null,
                     };
                     if (line != null)
                     {
-                        bool off = c is Selectable s && !s.IsInteractable();
+                        bool off = c is Selectable s && !s.interactable;
                         sb.AppendLine($"{path}  {line}{(off ? "  (disabled)" : "")}");
                     }
                 }
@@ -398,7 +389,7 @@ namespace UnityEngine
             Engine.Print(sb.ToString().TrimEnd());
         }
 
-        static string Tint(Graphic g) => g == null || g.color == Color.white ? "" : $" color={g.color}";
+        static string Tint(Graphic g) => g == null || ((Color32)g.color).ToString() == "#FFFFFF" ? "" : $" color={g.color}";
     }
 
     /// <summary>Minimal PNG encoder (RGBA, 8 bit, zlib through ZLibStream).</summary>

@@ -8,22 +8,16 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
 
-    public struct Scene : IEquatable<Scene>
+    public struct Scene
     {
         readonly int id;
         internal Scene(int handle) { id = handle; }
 
         public int handle => id;
         public string name => SceneManager.names.TryGetValue(id, out string n) ? n : null;
-        public bool isLoaded => SceneManager.loaded.Contains(id);
-        public int buildIndex => -1;
-        public int rootCount => Engine.RootTransforms(id).Count;
-        public bool IsValid() => SceneManager.names.ContainsKey(id);
         public GameObject[] GetRootGameObjects() => Engine.RootTransforms(id).Select(t => t.gameObject).ToArray();
-        public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
         public static bool operator ==(Scene a, Scene b) => a.id == b.id;
         public static bool operator !=(Scene a, Scene b) => a.id != b.id;
-        public bool Equals(Scene other) => id == other.id;
         public override bool Equals(object o) => o is Scene s && s.id == id;
         public override int GetHashCode() => id;
     }
@@ -39,13 +33,6 @@ namespace UnityEngine.SceneManagement
         internal static int activeHandle;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
-
-        public static int sceneCount => loaded.Count;
-        public static Scene GetSceneAt(int index) => new Scene(loaded[index]);
-        public static Scene GetActiveScene() => new Scene(activeHandle);
-        public static bool SetActiveScene(Scene scene) { activeHandle = scene.handle; return true; }
-        public static Scene GetSceneByName(string name) => new Scene(loaded.LastOrDefault(h => names[h] == name));
 
         /// <summary>Builds a registered scene at once and raises sceneLoaded.</summary>
         internal static Scene Build(string name, LoadSceneMode mode)
@@ -84,8 +71,6 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var op = new AsyncOperation();
@@ -96,7 +81,6 @@ namespace UnityEngine.SceneManagement
                     Engine.DestroyNow(root);
                 }
                 loaded.Remove(scene.handle);
-                sceneUnloaded?.Invoke(scene);
                 op.Finish();
             });
             return op;
@@ -127,7 +111,6 @@ namespace UnityEngine.SceneManagement
             loaded.RemoveAll(h => h != 0);
             activeHandle = 0;
             sceneLoaded = null;
-            sceneUnloaded = null;
         }
     }
 }

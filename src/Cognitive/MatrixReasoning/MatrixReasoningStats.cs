@@ -46,6 +46,9 @@ namespace Cognitive.MatrixReasoning
 		/// </summary>
 		public void DisplayInstructions(MatrixReasoningEngine.Stage stage, bool remedial)
 		{
+			// Shown first: Play hid this panel, and GetComponentInChildren below skips inactive objects.
+			gameObject.SetActive (true);
+
 			// Destroy runs at the end of the frame, so old lines still exist alongside the new
 			// ones until then.
 			foreach (Transform children in statsTextArea.transform)

@@ -24,9 +24,6 @@ namespace BGC.Parameters
         /// <summary>The step last applied.</summary>
         protected int currentStep;
 
-        /// <summary>The value the source finalized (e.g. a threshold step), set by FinalizeParameters.</summary>
-        protected double finalStepValue;
-
         public virtual bool CouldStepTo(int stepNumber) => true;
 
         public virtual StepStatus StepTo(int stepNumber)
@@ -35,9 +32,11 @@ namespace BGC.Parameters
             return StepStatus.Complete;
         }
 
+        /// <summary>
+        /// Called with the source's result (e.g. a threshold step) before outputs are populated.
+        /// </summary>
         public virtual void FinalizeParameters(double stepValue)
         {
-            finalStepValue = stepValue;
         }
 
         public virtual void PopulateScriptContextOutputs(GlobalRuntimeContext scriptContext)

@@ -148,12 +148,9 @@ namespace BGC.Parameters.Exceptions
 {
     public class ParameterizedCompositionException : System.Exception
     {
-        public string GroupPath { get; }
-
         public ParameterizedCompositionException(string message, string groupPath)
             : base($"{message} ({groupPath})")
         {
-            GroupPath = groupPath;
         }
     }
 }

@@ -38,7 +38,12 @@ namespace BGC.Users
 
         public int GetInt(string key, int defaultValue = 0) => data.ContainsKey(key) ? data[key].AsInteger : defaultValue;
 
-        public void SetInt(string key, int value) => data[key] = value;
+        /// <summary>Stored to the file at once.</summary>
+        public void SetInt(string key, int value)
+        {
+            data[key] = value;
+            Save();
+        }
 
         public void Save()
         {

@@ -1,5 +1,4 @@
-// Replaces the maker's other binary-outcome algorithms (Hughson-Westlake, fixed, progressive, constant
-// stimulus, adaptive scan, scripted).
+// Replaces the maker's Hughson-Westlake, fixed, progressive, constant-stimulus, adaptive-scan and scripted algorithms.
 using System;
 using System.Collections.Generic;
 using System.Linq;

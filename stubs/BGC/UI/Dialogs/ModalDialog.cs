@@ -104,7 +104,7 @@ namespace BGC.UI.Dialogs
                 buttonObjects[i].gameObject.SetActive(shown);
                 if (shown)
                 {
-                    buttonObjects[i].GetComponentInChildren<Text>().text = buttons[i].label;
+                    buttonObjects[i].GetComponentInChildren<Text>(true).text = buttons[i].label;
                     buttonResponses[i] = buttons[i].response;
                 }
             }

@@ -19,8 +19,6 @@ namespace BGC.UI.Panels
         private float startTime;
         private float duration;
 
-        public bool Running => lerpAction != null;
-
         /// <summary>
         /// Starts lerpAction on this panel; startCallback runs at once, finishedCallback after the
         /// action has been called with 1. A running lerp is replaced.
