@@ -1,8 +1,8 @@
 using BGC.Scripting;
 using BGC.UI.Panels;
 using Stimuli.Pod;
+using UnityEngine;
 using UnityEngine.UI;
-using SerializeField = UnityEngine.SerializeField;
 
 namespace Pod
 {

@@ -56,6 +56,7 @@ public static class CorsiScene
         foreach (bool isDogHouse in new[] { true, false })
         {
             DragToDropSpot spot = (DragToDropSpot)Node(isDogHouse ? "DogHouse" : "MonkeyHouse", panel.transform, typeof(Image), typeof(DragToDropSpot)).GetComponent(typeof(DragToDropSpot));
+            spot.GetComponent<Image>().sprite = NamedSprite(spot.name);
             Set(spot, "stimulus", stimulus);
             Set(spot, "isDogHouse", isDogHouse);
             dogHouse = dogHouse ?? spot;

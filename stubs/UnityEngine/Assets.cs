@@ -108,21 +108,18 @@ namespace UnityEngine
 
     public static class Application
     {
-        static string dataPath;
         internal static bool quitRequested;
 
         public static string persistentDataPath
         {
             get
             {
-                if (dataPath == null)
-                {
-                    string env = Environment.GetEnvironmentVariable("DATA_PATH");
-                    dataPath = string.IsNullOrEmpty(env)
-                        ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".assessment-app")
-                        : Path.GetFullPath(env);
-                    Directory.CreateDirectory(dataPath);
-                }
+                // Read each time, so that a test can point a new run at a folder of its own
+                string env = Environment.GetEnvironmentVariable("DATA_PATH");
+                string dataPath = string.IsNullOrEmpty(env)
+                    ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".assessment-app")
+                    : Path.GetFullPath(env);
+                Directory.CreateDirectory(dataPath);
                 return dataPath;
             }
         }

@@ -134,8 +134,8 @@ namespace Cognitive.CorsiBlocks
             distractorPanel.SetActive(false);
             doneButton.gameObject.SetActive(false);
             instructionText.text = stageInfo.InstructionsText;
-            startButton.GetComponentInChildren<Text>().text = "Begin";
             startButton.gameObject.SetActive(true);
+            startButton.GetComponentInChildren<Text>().text = "Begin";
             state = State.Instructions;
         }
 
@@ -310,8 +310,8 @@ namespace Cognitive.CorsiBlocks
             });
 
             instructionText.text = $"Finished! Longest sequence: {longestCorrectSpan}";
-            startButton.GetComponentInChildren<Text>().text = "Continue";
             startButton.gameObject.SetActive(true);
+            startButton.GetComponentInChildren<Text>().text = "Continue";
         }
 
         private void SetBlocksInteractable(bool interactable)

@@ -25,10 +25,10 @@ namespace Stimuli.DichoticSentences
     public class DSITask : CommonPropertyGroup, ITaskConfiguration, ISentenceTaskParameters
     {
         [DisplayInputField(nameof(InterTrialInterval))]
-        public float InterTrialInterval { get; set; }
+        public double InterTrialInterval { get; set; }
 
         [DisplayInputField(nameof(FeedbackDuration))]
-        public float FeedbackDuration { get; set; }
+        public double FeedbackDuration { get; set; }
 
         [DisplayInputField(nameof(MaskSentences))]
         public bool MaskSentences { get; set; }
@@ -42,6 +42,10 @@ namespace Stimuli.DichoticSentences
         TaskType ITaskConfiguration.GetTaskType() => TaskType.DSI;
 
         IAlgorithm ITaskConfiguration.GetAlgorithm() => Algorithm;
+
+        float ISentenceTaskParameters.InterTrialInterval => (float)InterTrialInterval;
+
+        float ISentenceTaskParameters.FeedbackDuration => (float)FeedbackDuration;
 
         IBinaryOutcomeAlgorithm ISentenceTaskParameters.GetAlgorithm() => Algorithm;
     }

@@ -121,7 +121,10 @@ namespace BGC.Audio.Audiometry
             set { Load(); if (!value) { Save(); } }
         }
 
-        internal static bool HasPendingCalibration { get { Load(); return pendingCalibration != null; } }
+        /// <summary>
+        /// The calibration being measured and not yet finalized, or null.
+        /// </summary>
+        internal static CalibrationProfile PendingCalibration { get { Load(); return pendingCalibration; } }
 
         public static bool HasCalibrationProfile() => GetCustomCalibration() != null;
 

@@ -58,7 +58,7 @@ namespace BGC.Audio
         /// </summary>
         public static Source GetSourceForVerificationPanel()
         {
-            if (AudiometricCalibration.HasPendingCalibration)
+            if (AudiometricCalibration.PendingCalibration != null)
             {
                 return Source.Results;
             }
@@ -71,7 +71,8 @@ namespace BGC.Audio
         /// </summary>
         public static (double limit, double pureToneLimit) GetLimitRecommendations(Source source)
         {
-            CalibrationProfile profile = source == Source.UsingDefaultProfile ? null : AudiometricCalibration.GetCustomCalibration();
+            CalibrationProfile profile = source == Source.Results ? AudiometricCalibration.PendingCalibration
+                : source == Source.ActiveProfile ? AudiometricCalibration.GetCustomCalibration() : null;
             double pureToneLimit = GetLowestOutput(profile?.PureTone);
             double limit = Math.Min(pureToneLimit, Math.Min(GetLowestOutput(profile?.Narrowband), GetLowestOutput(profile?.Broadband)));
             return (limit, pureToneLimit);
