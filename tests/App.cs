@@ -25,12 +25,30 @@ public sealed class App : IDisposable
         Player.Reset();
         Scenes.RegisterAll();
         Player.LoadMainScene(Scenes.MainScene);
+        Player.Execute("screen");
         return this;
     }
 
     public string Do(string command) => Player.Execute(command);
 
     public string Screen() => Player.Execute("screen");
+
+    /// <summary>The screen once it shows text, or after some seconds.</summary>
+    public string ScreenWith(string text)
+    {
+        WaitFor(() => Screen().Contains(text));
+        return Screen();
+    }
+
+    /// <summary>Runs frames until the condition holds, five seconds at the most.</summary>
+    public bool WaitFor(Func<bool> condition)
+    {
+        for (int tries = 0; tries < 10 && !condition(); tries++)
+        {
+            Player.Execute("wait 0.5");
+        }
+        return condition();
+    }
 
     public void Dispose() => Player.Reset();
 
@@ -46,7 +64,18 @@ public sealed class App : IDisposable
         all[1] = port.ToString();
         args.CopyTo(all, 2);
         new Thread(() => server(all)) { IsBackground = true }.Start();
-        Thread.Sleep(200);
+        for (int tries = 0; tries < 50; tries++)
+        {
+            try
+            {
+                using TcpClient client = new TcpClient("localhost", port);
+                break;
+            }
+            catch (SocketException)
+            {
+                Thread.Sleep(100);
+            }
+        }
         return $"http://localhost:{port}";
     }
 }

@@ -249,6 +249,7 @@ namespace Cognitive.CorsiBlocks
                 "Drag the animal to its house" :
                 "Tap the food this animal eats";
 
+            // A drop hides the stimulus before its drag ends, so it is put back in its slot here.
             distractorStimulus.SetDragBool(true);
             distractorStimulus.CancelDrag();
             distractorStimulus.SetDragBool(dragEnabled);

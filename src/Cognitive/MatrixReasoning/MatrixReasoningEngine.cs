@@ -260,8 +260,8 @@ namespace Cognitive.MatrixReasoning
         }
 
         /// <summary>
-        /// Must run before FocusAcquired/Play: it supplies the trial lists, duration and flags, and
-        /// creates the trialLog that LogAction writes to.
+        /// Must run before Play (MenuManager calls it just after FocusAcquired): it supplies the trial
+        /// lists, duration and flags, and creates the trialLog that LogAction writes to.
         /// </summary>
         public void PrepareMRAssessment(Stimuli.MatrixReasoningStageInfo matrixReasoningStageInfo, GlobalRuntimeContext runtimeContext)
         {
@@ -279,6 +279,8 @@ namespace Cognitive.MatrixReasoning
             showPractice = matrixReasoningStageInfo.ShowPractice;
             showEndScreen = matrixReasoningStageInfo.ShowEndScreen;
             trialLog = LogManager.CreateGeneralLog("MatrixReasoningLog", matrixReasoningStageInfo.Serialize(), runtimeContext.Serialize(), null);
+            // FocusAcquired ran first and showed the opening screen with the default duration.
+            statsPanel.DisplayInstructions(currentStage, remedialTutorial);
         }
 
         /// <summary>

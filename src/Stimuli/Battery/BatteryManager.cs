@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using BGC.Scripting;
 using BGC.Settings;
+using BGC.Users;
 using Stimuli;
 using UnityEngine;
 
@@ -56,13 +57,14 @@ public static class BatteryManager
 
 /// <summary>
 /// Runs the batteries of the protocol named by the "Protocol" setting, one after another, sharing
-/// one script context.
+/// one script context. The user's data keeps how many of them have been started.
 /// </summary>
 public static class ProtocolManager
 {
     public static MenuManager MenuManager { get; set; }
 
-    private static int nextElement;
+    private const string NextElementKey = "ProtocolElement";
+
     private static GlobalRuntimeContext scriptContext;
 
     /// <summary>
@@ -72,6 +74,7 @@ public static class ProtocolManager
     public static async Task ExecuteNextElement(bool startBattery)
     {
         Protocol protocol = ParameterFiles.Load<Protocol>("Protocols", BaseSettingsMenu.GetSettingString("Protocol"));
+        int nextElement = PlayerData.UserData.GetInt(NextElementKey);
         if (protocol == null || nextElement >= protocol.Batteries.Count)
         {
             MenuManager.InitiateLockdown("All assessments of this session are done. Thank you.", true);
@@ -83,7 +86,8 @@ public static class ProtocolManager
             return;
         }
 
-        string batteryName = protocol.Batteries[nextElement++];
+        string batteryName = protocol.Batteries[nextElement];
+        PlayerData.UserData.SetInt(NextElementKey, nextElement + 1);
         Battery battery = ParameterFiles.Load<Battery>("Batteries", batteryName);
         if (battery == null)
         {

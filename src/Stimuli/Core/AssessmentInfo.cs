@@ -21,8 +21,10 @@ namespace Stimuli
         [AppendSelection(typeof(DSITask))]
         public ITaskConfiguration TaskConfiguration { get; set; }
 
+        [AppendSelection(typeof(StimulusCollection))]
         public StimulusCollection StimulusCollection { get; set; }
 
+        [AppendSelection(typeof(TestingFeatures))]
         public TestingFeatures TestingFeatures { get; set; }
 
         public TaskType TaskType => TaskConfiguration.GetTaskType();

@@ -25,6 +25,7 @@ namespace Stimuli.PL
         [DisplayInputField(nameof(TaskType))]
         public PLTaskType TaskType { get; set; }
 
+        [AppendSelection(typeof(TestingFeatures))]
         public TestingFeatures PLTestingFeatures { get; set; }
     }
 }

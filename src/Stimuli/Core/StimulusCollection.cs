@@ -12,7 +12,7 @@ namespace Stimuli
     public class StimulusCollection : CommonPropertyGroup
     {
         [AppendSelection(typeof(DichoticSentencesStimulus))]
-        public List<StimulusBase> Stimuli { get; set; } = new List<StimulusBase>();
+        public List<StimulusBase> Stimuli { get; set; }
 
         [AppendSelection(typeof(TransformCollection))]
         public TransformCollection TransformCollection { get; set; }

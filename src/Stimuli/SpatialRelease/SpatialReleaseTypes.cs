@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using BGC.Audio;
+using BGC.Parameters;
 using Stimuli.Transforms;
 
 namespace Stimuli.SpatialRelease
@@ -90,16 +93,64 @@ namespace Stimuli.SpatialRelease
         TransformCollection GetTargetTransforms();
     }
 
-    // Choices named only in the tracks' selection lists; no job runs them.
-    public class CustomRandomTalker { }
+    /// <summary>
+    /// The tracks' first talker choice: a random pick among the checked talkers.
+    /// </summary>
+    [PropertyChoiceTitle("Custom Random Talker", "CustomRandomTalker")]
+    public class CustomRandomTalker : CustomRandomSimpleTalker { }
+
+    [PropertyChoiceTitle("Fixed Callsign", "FixedCallsign")]
+    [EnumDropdownDisplay(nameof(Callsign), "Callsign", Callsign.Charlie, "")]
+    public class FixedCallsign : StimulusPropertyGroup, ICallsignSelection
+    {
+        [DisplayInputField(nameof(Callsign))]
+        public Callsign Callsign { get; set; }
+
+        List<Callsign> ICallsignSelection.GetCallsigns() => RandomEnumSelection<Callsign>.GetValues();
+
+        Callsign ICallsignSelection.GetCallsign() => Callsign;
+    }
+
+    /// <summary>
+    /// One of all the values, drawn at the start and again for each block.
+    /// </summary>
+    public abstract class RandomEnumSelection<T> : RandomizingStimulusPropertyGroup where T : struct, Enum
+    {
+        protected T value;
+
+        public static List<T> GetValues() => Enum.GetValues<T>().Where(x => x.ToString() != "MAX").ToList();
+
+        public override void InitiatePhase(GenerationPhase phase)
+        {
+            if (phase == GenerationPhase.Application || phase == GenerationPhase.Block)
+            {
+                value = GetValues().GetRandomElement(Randomizer);
+            }
+        }
+    }
+
+    [PropertyChoiceTitle("Random Number", "RandomNumberSelection")]
+    public class RandomNumberSelection : RandomEnumSelection<SelectionNumber>, INumberSelection
+    {
+        SelectionNumber INumberSelection.GetSelectionNumber() => value;
+
+        List<SelectionNumber> INumberSelection.GetSelectionNumbers() => GetValues();
+    }
+
+    [PropertyChoiceTitle("Random Color", "RandomColorSelection")]
+    public class RandomColorSelection : RandomEnumSelection<SelectionColor>, IColorSelection
+    {
+        SelectionColor IColorSelection.GetSelectionColor() => value;
+
+        List<SelectionColor> IColorSelection.GetSelectionColors() => GetValues();
+    }
+
+    // Further choices named only in the tracks' selection lists; no job picks them.
     public class RandomTalker { }
     public class FixedTalker { }
-    public class FixedCallsign { }
     public class CustomRandomCallsign { }
-    public class RandomNumberSelection { }
     public class FixedNumberSelection { }
     public class CustomRandomNumberSelection { }
-    public class RandomColorSelection { }
     public class FixedColorSelection { }
     public class CustomRandomColorSelection { }
 

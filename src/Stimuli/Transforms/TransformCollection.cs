@@ -12,7 +12,7 @@ namespace Stimuli.Transforms
     public class TransformCollection : StimulusPropertyGroup
     {
         [AppendSelection(typeof(LevelRegulatorTransform))]
-        public List<TransformBase> Transforms { get; set; } = new List<TransformBase>();
+        public List<TransformBase> Transforms { get; set; }
 
         public IBGCStream ApplyTransforms(IBGCStream stream, bool target)
         {
