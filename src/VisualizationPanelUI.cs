@@ -67,7 +67,7 @@ public class VisualizationPanelUI : ModePanel
         else if (renderer.cachedExceptions.Count == 0)
         {
             plotted = true;
-            saveButton.interactable = assessment.StimulusCollection.Stimuli.Count > 0;
+            saveButton.interactable = true;
             Plot();
         }
     }
