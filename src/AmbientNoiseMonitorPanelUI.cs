@@ -209,9 +209,8 @@ public class AmbientNoiseMonitorPanelUI : ModePanel
 
                     RoomInfo roomInfo = roomInfos[roomInfos.Count - 1];
 
-                    // A clean room ends the stage at once; so does a best score sitting at the
-                    // last index, since the last room has no later room to move to.
-                    if (!roomInfo.hasWarning || bestRoomIndex == ambientNoiseStageInfo.NumberOfRooms - 1)
+                    // A clean room ends the stage at once.
+                    if (!roomInfo.hasWarning)
                     {
                         infoText.text = ambientNoiseStageInfo.NoisePassedMessage;
                         stage = Stage.ShowingFinalMessage;

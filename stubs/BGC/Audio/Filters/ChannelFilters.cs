@@ -23,9 +23,9 @@ namespace BGC.Audio.Filters
             return stream.IsolateChannel(0);
         }
 
-        /// <summary>Limits every sample to [-limit, limit].</summary>
-        public static IBGCStream HardClip(this IBGCStream stream, float limit = 1f) =>
-            StreamExtensions.Map(stream, stream.Cache().Samples, x => System.Math.Clamp(x, -limit, limit));
+        /// <summary>Limits every sample to [-1, 1].</summary>
+        public static IBGCStream HardClip(this IBGCStream stream) =>
+            StreamExtensions.Map(stream, stream.Cache().Samples, x => System.Math.Clamp(x, -1f, 1f));
 
         /// <summary>The stream read once into memory.</summary>
         public static IBGCStream StreamCache(this IBGCStream stream) => stream.Cache();
