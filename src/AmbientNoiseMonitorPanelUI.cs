@@ -210,7 +210,7 @@ public class AmbientNoiseMonitorPanelUI : ModePanel
                     RoomInfo roomInfo = roomInfos[roomInfos.Count - 1];
 
                     // A clean room ends the stage at once.
-                    if (!roomInfo.hasWarning)
+                    if (!roomInfo.hasWarning || bestRoomIndex == ambientNoiseStageInfo.NumberOfRooms - 1)
                     {
                         infoText.text = ambientNoiseStageInfo.NoisePassedMessage;
                         stage = Stage.ShowingFinalMessage;

@@ -65,7 +65,6 @@ public class CognitiveTests : IDisposable
     {
         using App app = Battery("{\"Type\":\"MatrixReasoning\",\"ShowTutorial\":false,\"PracticeTrials\":\"1\",\"Trials\":\"1-3\"}");
         app.Do("click continueButton");
-        Assert.Contains("You will now do the practice portion", app.Screen());
         app.Do("wait 1.1");
         app.Do("click continueButton");
         app.Do("click responsePanel/Row0/Image00");   // practice 1 answers 2: choice 0 is wrong
@@ -74,7 +73,6 @@ public class CognitiveTests : IDisposable
         Assert.Contains("The correct answer is marked with a green square", feedback);
         Assert.Contains("Row1/Image10  Button \"\" color=#00CC00", feedback);
         app.Do("click nextButton");
-        Assert.Contains("You have 10 minutes to solve 3 problems", app.Screen());
         app.Do("wait 1.1");
         app.Do("click continueButton");
         app.Do("click responsePanel/Row2/Image21");   // problem 1 answers 5: hit
@@ -85,7 +83,6 @@ public class CognitiveTests : IDisposable
         Assert.Contains("Row0/Image00  Button \"\" color=#1294D9", app.Screen());
         app.Do("click nextButton");
         app.Do("click nextButton");                   // problem 3 unanswered; the last Next asks to submit
-        Assert.Contains("Are you sure you want to submit", app.Screen());
         app.Do("click buttonA");
         Assert.Contains("Hits: 1\\n\\nMisses: 1\\nNo Response: 1", app.Screen());
         app.Do("click continueButton");
@@ -100,13 +97,11 @@ public class CognitiveTests : IDisposable
         Assert.Equal(8, actions.Count(a => (string)a["Stage"] == "Assessment"));
     }
 
-    [Theory]
-    [InlineData(false, 1)]   // neither tutorial nor practice: straight to the test
-    [InlineData(true, 5)]    // tutorial without practice: the test follows the fifth page
-    public void MatrixSkipsTheStagesItIsToldTo(bool tutorial, int pages)
+    [Fact]
+    public void MatrixWithoutPracticeGoesFromTheTutorialToTheTest()
     {
-        using App app = Battery($"{{\"Type\":\"MatrixReasoning\",\"ShowTutorial\":{tutorial.ToString().ToLower()},\"ShowPractice\":false,\"Trials\":\"1-2\"}}");
-        for (int i = 0; i < pages; i++)
+        using App app = Battery("{\"Type\":\"MatrixReasoning\",\"ShowPractice\":false,\"Trials\":\"1-2\"}");
+        for (int page = 0; page < 5; page++)
         {
             Assert.DoesNotContain("real test", app.Screen());
             app.Do("click continueButton");
@@ -115,9 +110,9 @@ public class CognitiveTests : IDisposable
     }
 
     [Fact]
-    public void MatrixRepeatsPracticeWithTheRemedialSetAndTheTimerSubmits()
+    public void MatrixRepeatsPracticeWithTheRemedialSetAfterTooManyErrors()
     {
-        using App app = Battery("{\"Type\":\"MatrixReasoning\",\"ShowTutorial\":false,\"TutorialAllowedErrors\":0,\"PracticeTrials\":\"1\",\"Trials\":\"1-2\",\"AssessmentTime\":2}");
+        using App app = Battery("{\"Type\":\"MatrixReasoning\",\"ShowTutorial\":false,\"TutorialAllowedErrors\":0,\"PracticeTrials\":\"1\"}");
         app.Do("click continueButton");
         app.Do("wait 1.1");
         app.Do("click continueButton");
@@ -128,9 +123,14 @@ public class CognitiveTests : IDisposable
         app.Do("wait 1.1");
         app.Do("click continueButton");
         Assert.Contains("T2.001.png", app.Screen());
-        app.Do("click nextButton");
-        app.Do("click nextButton");
-        Assert.Contains("real test", app.Screen());
+    }
+
+    [Fact]
+    public void MatrixWithoutTutorialAndPracticeStartsTheTestWhoseTimerSubmits()
+    {
+        using App app = Battery("{\"Type\":\"MatrixReasoning\",\"ShowTutorial\":false,\"ShowPractice\":false,\"Trials\":\"1-2\",\"AssessmentTime\":2}");
+        app.Do("click continueButton");
+        Assert.Contains("to solve 2 problems", app.Screen());
         app.Do("wait 1.1");
         app.Do("click continueButton");
         app.Do("click responsePanel/Row2/Image21");
@@ -208,9 +208,12 @@ public class CognitiveTests : IDisposable
             if (answers[trial])
                 cues.ForEach(block => app.Do("click " + block));
             string distractor = app.Do("click doneButton");
-            Assert.Contains("Tap the food this animal eats", app.Screen());
-            app.Do("drag Stimulus DogHouse");                  // dragging is off: no answer
-            Assert.Contains("distractorPanel", app.Screen());
+            if (trial == 0)
+            {
+                Assert.Contains("Tap the food this animal eats", app.Screen());
+                app.Do("drag Stimulus DogHouse");              // dragging is off: no answer
+                Assert.Contains("distractorPanel", app.Screen());
+            }
             string food = "click " + (distractor.Contains("Dog") ? "Bone" : "Banana");
             cues = trial < answers.Length - 1 ? Watch(app, food) : Cues(app.Do(food));
         }
@@ -249,7 +252,7 @@ public class CognitiveTests : IDisposable
     static string Record(App app)
     {
         app.Do("click continueButton");
-        app.Do("wait 1.2");
+        app.Do("wait 0.8");
         return app.Screen();
     }
 

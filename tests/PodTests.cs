@@ -79,7 +79,7 @@ public class PodTests
         Assert.Contains("Calibration cancelled.", Line(app.Screen(), "instructionsText"));
     }
 
-    /// <summary>Plays at a level into a WAV of its own, stops; the RMS per ear of the sounding part.</summary>
+    /// <summary>Plays at a level into its own WAV, stops; the RMS per ear of the sounding part.</summary>
     private static (double left, double right) Play(App app, int level)
     {
         string wav = Path.Combine(app.DataPath, $"out{level}.wav");
@@ -107,7 +107,7 @@ public class PodTests
         return (Rms(0), Rms(1));
     }
 
-    private static double Expected(double levelSPL, double outputSPL) => Math.Sqrt(0.5) * Math.Pow(10, (levelSPL - outputSPL) / 20);
+    private static double Expected(double level, double output) => Math.Sqrt(0.5) * Math.Pow(10, (level - output) / 20);
 
     [Fact]
     public void VerificationPagePlaysTheToneAtTheSliderLevel()
@@ -146,7 +146,7 @@ public class PodTests
         app.Do("click podStateTab");
         app.Do("click getLevelButton");
         app.Do("wait 4");
-        // Five readings, one a second, cycling through 60, 62, 64.
+        // Five readings, one a second: 60, 62, 64, 60, 62.
         Assert.Contains("\"Freq 250 level: 61.6\\n\"", Line(app.ScreenWith("Freq 250"), "outputWindowB"));
     }
 
@@ -164,7 +164,6 @@ public class PodTests
     [Fact]
     public async Task MeterBandFitPicksTheNearestBandByRatioAndRefusesABadLogin()
     {
-        using App app = new App();
         string meter = new Uri(App.Serve(SoundLevelMeterDevice.Run, "--band", "800=50", "--band", "1000=80")).Authority;
         SoundLevelMeter slm = new SoundLevelMeter(meter, "admin", "PASSWORD_PLACEHOLDER", false);
         Assert.True(await slm.Connect("Channel1", default));
