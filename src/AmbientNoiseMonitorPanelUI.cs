@@ -210,7 +210,7 @@ public class AmbientNoiseMonitorPanelUI : ModePanel
                     RoomInfo roomInfo = roomInfos[roomInfos.Count - 1];
 
                     // A clean room ends the stage at once.
-                    if (!roomInfo.hasWarning || bestRoomIndex == ambientNoiseStageInfo.NumberOfRooms - 1)
+                    if (!roomInfo.hasWarning)
                     {
                         infoText.text = ambientNoiseStageInfo.NoisePassedMessage;
                         stage = Stage.ShowingFinalMessage;

@@ -51,6 +51,24 @@ public class StartupTests
     }
 
     [Fact]
+    public void OldCalibrationDataAlertsOnceThenTheVersionCheckFollows()
+    {
+        string server = App.Serve(AppServer.Run, "--folder", Path.GetTempPath(), "--accepted", "0.0.1");
+        using App app = new App($"{{\"AppServerURL\":\"{server}\"}}");
+        File.WriteAllText(Path.Combine(app.DataPath, "Calibration.json"), "{}");
+
+        string alert = app.Start().ScreenWith("Recalibration");
+        Assert.Contains("Recalibration", alert);
+        Assert.DoesNotContain("Please Update", alert);
+
+        app.Do("click buttonA");
+        Assert.Contains("Please Update", app.ScreenWith("Please Update"));
+
+        Player.Reset();
+        Assert.DoesNotContain("Recalibration", app.Start().ScreenWith("Please Update"));
+    }
+
+    [Fact]
     public void ViewButtonPushesTheCalibrationViewAndBackReturns()
     {
         using App app = new App("{\"AppServerURL\":\"http://localhost:1\"}").Start();

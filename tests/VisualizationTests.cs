@@ -9,9 +9,69 @@ using Stimuli.Transforms;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J14 stimulus visualization: the PSD, the renderer's plots and ranges, saving as WAV.</summary>
+/// <summary>J14 stimulus visualization: the stage's screen, the renderer's plots and ranges, the PSD.</summary>
 public class VisualizationTests
 {
+    private static string Stage(string name, string stimuli) => "{\"Type\":\"Visualization\",\"AssessmentInfo\":{\"Name\":\"" + name +
+        "\",\"StimulusCollection\":{\"Stimuli\":[" + stimuli + "]}}}";
+
+    private static string Sentences(string language) =>
+        "{\"Type\":\"DichoticSentences\",\"SelectedLanguage\":{\"Type\":\"DichoticLanguageSelector\",\"SentenceLanguage\":\"" + language + "\"}}";
+
+    private static (int, int) PngSize(string file)
+    {
+        byte[] b = File.ReadAllBytes(file);
+        return ((b[16] << 24) | (b[17] << 16) | (b[18] << 8) | b[19], (b[20] << 24) | (b[21] << 16) | (b[22] << 8) | b[23]);
+    }
+
+    [Fact]
+    public void VisualizationStagePlotsEachTypeAndChannelSavesTheStimulusAndContinues()
+    {
+        using App app = BatteryTests.Prepare("\"Main\"", ("Main", Stage("DSI English", Sentences("English")) + "," +
+            Stage("Empty", "") + "," + Stage("DSI Spanish", Sentences("Spanish")) + "," + BatteryTests.Instructions("After")));
+        // English sentences only: 0.2 s each, padded by 1024 samples on both sides.
+        DichoticTests.WriteSentences(app);
+        app.Start();
+        BatteryTests.Begin(app);
+        BatteryTests.Until(app, "statusText  Text \"DSI English: x 0 to 0.25, y 200 to 16000\"");
+
+        string[] types = Enum.GetNames(typeof(PlotType));
+        for (int type = 0; type < types.Length; type++)
+        {
+            app.Do($"select plotTypeDropdown {type}");
+            for (int channel = 0; channel < 3; channel++)
+            {
+                app.Do($"select channelDropdown {channel}");
+                string png = Path.Combine(app.DataPath, $"{types[type]}{channel}.png");
+                app.Do($"png plotImage {png}");
+                (int, int) expected = type > 1 ? (800, 800) : channel == 2 ? (1610, 400) : (800, 400);
+                Assert.Equal(expected, PngSize(png));
+                string status = app.Screen().Split('\n').Single(l => l.Contains("statusText"));
+                Assert.Contains(type == 4 ? "x 10 to 22050, y -" : type > 1 ? "x 0 to 0.25, y -" : "x 0 to 0.25, y 200 to 16000", status);
+            }
+        }
+
+        app.Do("click saveButton");
+        string wav = Directory.GetFiles(Path.Combine(app.DataPath, "Stimuli"), "DSI English_*.wav").Single();
+        byte[] bytes = File.ReadAllBytes(wav);
+        int data = bytes.AsSpan().IndexOf("data"u8);
+        Assert.Equal((2, 44100, 16), (BitConverter.ToInt16(bytes, 22), BitConverter.ToInt32(bytes, 24), BitConverter.ToInt16(bytes, 34)));
+        Assert.Equal(4 * (8820 + 2 * 1024), BitConverter.ToInt32(bytes, data + 4));
+
+        // An empty collection gives the blank plot.
+        app.Do("click continueButton");
+        BatteryTests.Until(app, "statusText  Text \"Empty: no stimuli\"");
+        app.Do($"png plotImage {Path.Combine(app.DataPath, "empty.png")}");
+        Assert.Equal((10, 10), PngSize(Path.Combine(app.DataPath, "empty.png")));
+
+        // Without the Spanish module the build fails: the error shows, nothing to save.
+        app.Do("click continueButton");
+        string failed = BatteryTests.Until(app, "statusText  Text \"Stimulus Error: ");
+        Assert.Contains("saveButton  Button \"Save\" (disabled)", failed);
+        app.Do("click continueButton");
+        BatteryTests.Until(app, "titleText  Text \"After\"");
+    }
+
     /// <summary>A stereo tone: 1 kHz, amplitude 0.5 on the left and 0.25 on the right, 0.5 s.</summary>
     private class ToneStimulus : StimulusBase
     {
@@ -37,35 +97,20 @@ public class VisualizationTests
         return samples;
     }
 
-    private static StimulusCollectionRenderer Build(bool withTone)
-    {
-        var collection = new StimulusCollection { TransformCollection = new TransformCollection() };
-        if (withTone)
-        {
-            collection.Stimuli.Add(new ToneStimulus { ApplyToTargetInterval = true, TransformCollection = new TransformCollection() });
-        }
-        StimulusCollectionRenderer renderer = collection.ConstructSound(1);
-        renderer.BuildSet(new[] { true });
-        for (int i = 0; i < 500 && !renderer.AllSoundsReady; i++)
-        {
-            Thread.Sleep(10);
-        }
-        Assert.Empty(renderer.cachedExceptions);
-        return renderer;
-    }
-
     [Fact]
-    public void DecomposeFindsTheToneAndItsPower()
+    public void DecomposeAndShiftGivesEachChannelsPowerAndAUnitCurve()
     {
-        float[] tone = Tone(44100, 1f, 1f).Where((x, i) => i % 2 == 0).ToArray();
-        double[] psd = PowerSpectralDensity.Decompose(tone, 12, 50);
+        var stream = new SimpleAudioClip(Tone(44100, 0.5f, 0f), 2);
+        (double[] left, double leftPower) = PowerSpectralDensity.DecomposeAndShift(stream, 12, 0);
+        (double[] silent, _) = PowerSpectralDensity.DecomposeAndShift(stream, 12, 1);
 
-        Assert.Equal(2048, psd.Length);
-        int peak = Array.IndexOf(psd, psd.Max());
+        Assert.Equal(2048, left.Length);
+        Assert.Equal(-9.03, leftPower, 1);
+        Assert.Equal(0, 10 * Math.Log10(left.Sum(p => Math.Pow(10, p / 10))), 3);
+        int peak = Array.IndexOf(left, left.Max());
         Assert.InRange(BGC.Mathematics.FrequencyDomain.GetComplexSampleFrequency(4096, peak, 44100), 995, 1005);
-        Assert.Equal(-3.01, 10 * Math.Log10(psd.Sum(p => Math.Pow(10, p / 10))), 1);
-        Assert.False(PowerSpectralDensity.IsClipped(tone, 0.95f, 0.25f));
-        Assert.True(PowerSpectralDensity.IsClipped(tone.Select(x => Math.Clamp(3 * x, -1f, 1f)).ToArray(), 0.95f, 0.25f));
+        // Silence stays finite, so the PSD plot still finds its bounds.
+        Assert.All(silent, p => Assert.True(double.IsFinite(p)));
     }
 
     [Fact]
@@ -85,12 +130,21 @@ public class VisualizationTests
     [Fact]
     public void PlotsSpanTheStimulusPerChannel()
     {
-        StimulusCollectionRenderer renderer = Build(true);
+        var collection = new StimulusCollection { TransformCollection = new TransformCollection() };
+        collection.Stimuli.Add(new ToneStimulus { ApplyToTargetInterval = true, TransformCollection = new TransformCollection() });
+        StimulusCollectionRenderer renderer = collection.ConstructSound(1);
+        renderer.BuildSet(new[] { true });
+        for (int i = 0; i < 500 && !renderer.AllSoundsReady; i++)
+        {
+            Thread.Sleep(10);
+        }
+        Assert.Empty(renderer.cachedExceptions);
+
         var left = (SimplePlotData)renderer.GenerateGraphic(0, PlotType.LinePlot, AudioChannel.Left);
         var right = (SimplePlotData)renderer.GenerateGraphic(0, PlotType.LinePlot, AudioChannel.Right);
         var both = (SimplePlotData)renderer.GenerateGraphic(0, PlotType.Envelope, AudioChannel.Both);
         var psd = (SimplePlotData)renderer.GenerateGraphic(0, PlotType.PowerPlot, AudioChannel.Both);
-        var spectrogram = (SimplePlotData)renderer.GenerateGraphic(0, PlotType.SimpleSpectrogram, AudioChannel.Both);
+        Texture2D spectrogram = renderer.GenerateGraphic(0, PlotType.SimpleSpectrogram, AudioChannel.Both).plot;
 
         Assert.Equal(new Vector2(0, 0.5f), left.xBounds);
         Assert.Equal(0.5f, left.yBounds.y, 2);
@@ -98,30 +152,12 @@ public class VisualizationTests
         Assert.Equal(0.5f, both.yBounds.y, 1);
         Assert.Equal(0f, psd.yBounds.y);
         Assert.Equal(0f, psd.yBounds.x % 20);
-        Assert.Equal((1610, 400), (spectrogram.plot.width, spectrogram.plot.height));
-        Assert.Equal(new Vector2(200, 16000), spectrogram.yBounds);
-    }
-
-    [Fact]
-    public void EmptyCollectionGivesTheBlankPlot()
-    {
-        PlotData data = Build(false).GenerateGraphic(0, PlotType.PowerPlot, AudioChannel.Both);
-
-        Assert.IsType<EmptyPlotData>(data);
-        Assert.Equal(10, data.plot.width);
-        Assert.Equal(Color.white, data.plot.GetPixel(3, 3));
-    }
-
-    [Fact]
-    public void SaveWritesTheStimulusAsWav()
-    {
-        using App app = new App();
-        string path = Path.Combine(app.DataPath, "tone.wav");
-        Build(true).Save(0, path);
-
-        Assert.True(WaveEncoding.LoadBGCStream(path, out IBGCStream saved));
-        Assert.Equal(2, saved.Channels);
-        Assert.Equal(22050, saved.ChannelSamples);
-        Assert.Equal(0.5f, saved.Cache().Samples.Max(), 2);
+        // 1 kHz lies at row 146 of 400 (200 Hz to 16 kHz, log). Levels run from 40 dB below the
+        // louder channel's peak (blue) to it (dark red): left at its peak, right 6 dB lower.
+        Color leftTone = spectrogram.GetPixel(400, 146), rightTone = spectrogram.GetPixel(810 + 400, 146);
+        Assert.True(leftTone.r < 0.7f && leftTone.g == 0 && leftTone.b == 0, leftTone.ToString());
+        Assert.True(rightTone.r == 1 && rightTone.g > 0.02f && rightTone.g < 0.3f, rightTone.ToString());
+        Assert.Equal(new Color(0, 0, 0.5f), spectrogram.GetPixel(400, 350));
+        Assert.Equal(Color.white, spectrogram.GetPixel(805, 146));
     }
 }

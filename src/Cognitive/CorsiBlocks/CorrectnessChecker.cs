@@ -56,6 +56,7 @@ namespace Cognitive.CorsiBlocks
             // this gives backwardCorrect 2.
             for (int i = j; i >= 0; i--) 
             {
+                counter = tempTargetSequence.Count - 1;
                 while (counter >= 0)
                 {
                     if(tempInputSequence[i] == tempTargetSequence[counter])
