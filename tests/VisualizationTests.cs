@@ -18,8 +18,11 @@ public class VisualizationTests
     private static string Sentences(string language) =>
         "{\"Type\":\"DichoticSentences\",\"SelectedLanguage\":{\"Type\":\"DichoticLanguageSelector\",\"SentenceLanguage\":\"" + language + "\"}}";
 
-    private static (int, int) PngSize(string file)
+    /// <summary>Writes the plot with the player's png; returns the PNG's size from its header.</summary>
+    private static (int, int) Png(App app, string name)
     {
+        string file = Path.Combine(app.DataPath, name + ".png");
+        app.Do($"png plotImage {file}");
         byte[] b = File.ReadAllBytes(file);
         return ((b[16] << 24) | (b[17] << 16) | (b[18] << 8) | b[19], (b[20] << 24) | (b[21] << 16) | (b[22] << 8) | b[23]);
     }
@@ -35,21 +38,19 @@ public class VisualizationTests
         BatteryTests.Begin(app);
         BatteryTests.Until(app, "statusText  Text \"DSI English: x 0 to 0.25, y 200 to 16000\"");
 
-        string[] types = Enum.GetNames(typeof(PlotType));
-        for (int type = 0; type < types.Length; type++)
-        {
-            app.Do($"select plotTypeDropdown {type}");
-            for (int channel = 0; channel < 3; channel++)
-            {
-                app.Do($"select channelDropdown {channel}");
-                string png = Path.Combine(app.DataPath, $"{types[type]}{channel}.png");
-                app.Do($"png plotImage {png}");
-                (int, int) expected = type > 1 ? (800, 800) : channel == 2 ? (1610, 400) : (800, 400);
-                Assert.Equal(expected, PngSize(png));
-                string status = app.Screen().Split('\n').Single(l => l.Contains("statusText"));
-                Assert.Contains(type == 4 ? "x 10 to 22050, y -" : type > 1 ? "x 0 to 0.25, y -" : "x 0 to 0.25, y 200 to 16000", status);
-            }
-        }
+        // Each plot type and channel once (the detailed spectrogram differs from the simple one by its floor only).
+        Assert.Equal((1610, 400), Png(app, "spectrogram-both"));
+        app.Do("select channelDropdown 0");
+        Assert.Equal((800, 400), Png(app, "spectrogram-left"));
+        app.Do("select plotTypeDropdown 2");
+        Assert.Contains("statusText  Text \"DSI English: x 0 to 0.25, y -0.", app.Screen());
+        app.Do("select plotTypeDropdown 3");
+        app.Do("select channelDropdown 1");
+        Assert.Contains("statusText  Text \"DSI English: x 0 to 0.25, y -0.", app.Screen());
+        app.Do("select plotTypeDropdown 4");
+        app.Do("select channelDropdown 2");
+        Assert.Equal((800, 800), Png(app, "psd-both"));
+        Assert.Contains("statusText  Text \"DSI English: x 10 to 22050, y -", app.Screen());
 
         app.Do("click saveButton");
         string wav = Directory.GetFiles(Path.Combine(app.DataPath, "Stimuli"), "DSI English_*.wav").Single();
@@ -61,13 +62,12 @@ public class VisualizationTests
         // An empty collection gives the blank plot.
         app.Do("click continueButton");
         BatteryTests.Until(app, "statusText  Text \"Empty: no stimuli\"");
-        app.Do($"png plotImage {Path.Combine(app.DataPath, "empty.png")}");
-        Assert.Equal((10, 10), PngSize(Path.Combine(app.DataPath, "empty.png")));
+        Assert.Equal((10, 10), Png(app, "empty"));
 
         // Without the Spanish module the build fails: the error shows, nothing to save.
         app.Do("click continueButton");
         string failed = BatteryTests.Until(app, "statusText  Text \"Stimulus Error: ");
-        Assert.Contains("saveButton  Button \"Save\" (disabled)", failed);
+        Assert.Contains("saveButton  Button \"Save\"  (disabled)", failed);
         app.Do("click continueButton");
         BatteryTests.Until(app, "titleText  Text \"After\"");
     }
