@@ -17,6 +17,9 @@ public static class LogManager
     /// <summary>The folder of a user's pending log files.</summary>
     public static string LogsDirectory(string userName) => Path.Combine(PlayerData.UserDirectory(userName), "Logs");
 
+    /// <summary>Begins the log of a battery that starts; GetBatteryLog creates it at its first entry.</summary>
+    public static void NewBatteryLog() => batteryLog = null;
+
     /// <summary>The log of the running battery: one entry per task summary.</summary>
     public static GeneralPartLog GetBatteryLog()
     {

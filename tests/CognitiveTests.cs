@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using Cognitive.CorsiBlocks;
 using LightJson;
@@ -25,9 +24,6 @@ public class CognitiveTests : IDisposable
         Write(app, "Batteries/Main.json", "{'Name':'Main','Stages':[" + stages + "]}");
         Environment.SetEnvironmentVariable("MICROPHONE_WAV", recordings.Length == 0 ? null :
             string.Join(",", recordings.Select((level, i) => Noise(Path.Combine(app.DataPath, $"mic{i}.wav"), level))));
-        // The process keeps the microphone's file index and the battery log of earlier runs.
-        typeof(Microphone).GetField("next", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, 0);
-        typeof(LogManager).GetField("batteryLog", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
         app.Start();
         Run(app, "click titleButton", "click beginButton");
         return app;

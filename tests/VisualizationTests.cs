@@ -114,6 +114,27 @@ public class VisualizationTests
     }
 
     [Fact]
+    public void ClippedStimulusFollowsTheClippingResponse()
+    {
+        var loud = new SimpleAudioClip(new[] { 0.5f, -2f, 1.5f, 0f });
+        try
+        {
+            Assert.Contains("6.0 dB above full scale", Assert.ThrowsAny<Exception>(() => loud.HandleClippingMonitor()).Message);
+            StimulusCollectionRenderer.cachedClippingResponse = ClippingResponse.Rescale;
+            Assert.Equal(new[] { 0.25f, -1f, 0.75f, 0f }, loud.HandleClippingMonitor().Cache().Samples);
+            StimulusCollectionRenderer.cachedClippingResponse = ClippingResponse.Ignore;
+            Assert.Equal(new[] { 0.5f, -1f, 1f, 0f }, loud.HandleClippingMonitor().Cache().Samples);
+            StimulusCollectionRenderer.cachedSafetyLimit = false;
+            Assert.Equal(loud.Samples, loud.HandleClippingMonitor().Cache().Samples);
+        }
+        finally
+        {
+            StimulusCollectionRenderer.cachedClippingResponse = ClippingResponse.ThrowError;
+            StimulusCollectionRenderer.cachedSafetyLimit = true;
+        }
+    }
+
+    [Fact]
     public void PsdBoundsAreMultiplesOfTwentyAroundTheCurves()
     {
         double[] psd = Enumerable.Range(0, 2048).Select(i => -87.0 + 90.0 * i / 2047).ToArray();

@@ -60,7 +60,7 @@ namespace UnityEngine
     public static class Microphone
     {
         const string Device = "Microphone";
-        static int next;
+        internal static int next;
 
         static string[] Files => (Environment.GetEnvironmentVariable("MICROPHONE_WAV") ?? "")
             .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);

@@ -291,6 +291,7 @@ namespace UnityEngine
             context.Clear();
             SceneManagement.SceneManager.Reset();
             Audio.Refresh(new List<MonoBehaviour>());
+            Microphone.next = 0;
             lock (log)
             {
                 log.Clear();

@@ -14,6 +14,7 @@ public static class BatteryManager
 
     public static void StartBattery(Battery battery, GlobalRuntimeContext scriptContext, MenuManager menuManager)
     {
+        LogManager.NewBatteryLog();
         runner = new StandardBatteryStageRunner(battery.Stages, scriptContext, menuManager);
         AdvanceBatteryStage();
     }
