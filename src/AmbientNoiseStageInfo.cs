@@ -24,15 +24,9 @@ namespace Stimuli
         [AppendSelection(typeof(OctaveMonitorBand), typeof(FrequencyRangeMonitorBand))]
         public List<BaseMonitorBand> MonitorBands { get; set; }
 
-        public void InitializeParameters(GlobalRuntimeContext scriptContext)
-        {
-            this.ApplyScriptInputs(scriptContext);
-        }
+        public void InitializeParameters(GlobalRuntimeContext scriptContext) => this.ApplyScriptInputs(scriptContext);
 
-        public void PopulateScriptContextOutputs(GlobalRuntimeContext scriptContext)
-        {
-            this.PopulateScriptOutputs(scriptContext);
-        }
+        public void PopulateScriptContextOutputs(GlobalRuntimeContext scriptContext) => this.PopulateScriptOutputs(scriptContext);
     }
 
     /// <summary>

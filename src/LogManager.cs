@@ -50,11 +50,11 @@ public static class LogManager
             }
         }
 
-        string fileName = $"{logName}_{DateTime.Now:yyyyMMdd_HHmmss_fff}";
-        string path = Path.Combine(LogsDirectory(PlayerData.UserName), fileName + ".json");
+        string fileName = Path.Combine(LogsDirectory(PlayerData.UserName), $"{logName}_{DateTime.Now:yyyyMMdd_HHmmss_fff}");
+        string path = fileName + ".json";
         for (int i = 1; File.Exists(path); i++)
         {
-            path = Path.Combine(LogsDirectory(PlayerData.UserName), $"{fileName}_{i}.json");
+            path = $"{fileName}_{i}.json";
         }
         return new GeneralPartLog(path, header);
     }

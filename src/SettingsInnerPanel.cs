@@ -50,7 +50,7 @@ public class SettingsInnerPanel : ModePanel
     {
         this.menuManager = menuManager;
         podCalibrationPanel.Initialize(menuManager);
-        modulesPanel.Initialize(downloadCache, statusPanel);
+        modulesPanel.Initialize(statusPanel);
     }
 
     public override void FocusAcquired()

@@ -11,13 +11,11 @@ public class StatusPanel : MonoBehaviour
 
     public string Title
     {
-        get => titleText.text;
         set => titleText.text = value;
     }
 
     public string Status
     {
-        get => statusText.text;
         set => statusText.text = value;
     }
 }

@@ -21,7 +21,7 @@ namespace Pod
 
     /// <summary>
     /// The errors of a calibration, a comparison or a validation, per stimulus family and
-    /// frequency. Broadband has frequency 0. NaN marks a point without data.
+    /// frequency. Broadband has no frequency list and is read at 0. NaN marks a point without data.
     /// </summary>
     public interface IViewPodCalibration
     {
@@ -119,9 +119,8 @@ namespace Pod
             }
         }
 
-        public IEnumerable<double> GetFrequencies(FrequencySource source) => source == FrequencySource.BroadBand
-            ? Enumerable.Empty<double>()
-            : GetCollection(source).Points.Select(p => p.Frequency).OrderBy(f => f);
+        public IEnumerable<double> GetFrequencies(FrequencySource source) =>
+            GetCollection(source).Points.Select(p => p.Frequency).OrderBy(f => f);
 
         public double GetLargestError(FrequencySource source, double frequency)
         {
@@ -149,15 +148,8 @@ namespace Pod
             }
         }
 
-        /// <summary>
-        /// Broadband has no frequency list; it is read at 0.
-        /// </summary>
         public static IEnumerable<double> GetFrequencies(CalibrationProfile calibration, FrequencySource source)
         {
-            if (source == FrequencySource.BroadBand)
-            {
-                return Enumerable.Empty<double>();
-            }
             CalibrationSetPoints set = GetSet(calibration, source);
             return set.Left.Concat(set.Right).Select(p => p.Frequency).Distinct().OrderBy(f => f);
         }

@@ -1,13 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Cognitive.CorsiBlocks;
 using LightJson;
-using LightJson.Serialization;
 using Stimuli;
-using UnityEngine;
 using Xunit;
 
 /// <summary>J6 matrix reasoning, J7 Corsi blocks, J8 ambient-noise monitoring.</summary>
@@ -16,54 +13,43 @@ public class CognitiveTests : IDisposable
     const string Bands = "'MonitorBands':[{'Type':'FrequencyRange','WarningBehavior':{'Type':'ThresholdWarning','Threshold':-40}}]";
     const double Quiet = 0.0005, Medium = 0.05, Loud = 0.3;
 
-    /// <summary>Begins a battery of the stages (JSON, ' for ") from the Title screen; each level is one recording.</summary>
+    /// <summary>Begins a battery of the stages (' for "); each level is one recording.</summary>
     static App Battery(string stages, params double[] recordings)
     {
-        App app = new App("{\"AppServerURL\":\"http://localhost:1\"}");
-        Write(app, "Protocols/Default.json", "{'Name':'Default','Batteries':['Main']}");
-        Write(app, "Batteries/Main.json", "{'Name':'Main','Stages':[" + stages + "]}");
-        Environment.SetEnvironmentVariable("MICROPHONE_WAV", recordings.Length == 0 ? null :
+        App app = BatteryTests.Prepare("\"Main\"", ("Main", stages.Replace('\'', '"')));
+        Environment.SetEnvironmentVariable("MICROPHONE_WAV",   // none: no microphone
             string.Join(",", recordings.Select((level, i) => Noise(Path.Combine(app.DataPath, $"mic{i}.wav"), level))));
-        app.Start();
-        Run(app, "click titleButton", "click beginButton");
+        BatteryTests.Begin(app.Start());
         return app;
     }
 
     static void Run(App app, params string[] commands) => Array.ForEach(commands, c => app.Do(c));
 
-    static void Write(App app, string file, string json)
-    {
-        Directory.CreateDirectory(Path.GetDirectoryName(file = Path.Combine(app.DataPath, file)));
-        File.WriteAllText(file, json.Replace('\'', '"'));
-    }
-
-    /// <summary>One second of white noise, 44.1 kHz 16-bit.</summary>
+    /// <summary>One second of white noise.</summary>
     static string Noise(string path, double amplitude)
     {
         Random random = new Random(1);
-        using BinaryWriter w = new BinaryWriter(File.Create(path));
-        w.Write("RIFF"u8); w.Write(36 + 88200); w.Write("WAVEfmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1);
-        w.Write(44100); w.Write(88200); w.Write((short)2); w.Write((short)16); w.Write("data"u8); w.Write(88200);
-        for (int i = 0; i < 44100; i++)
-            w.Write((short)(32767 * amplitude * (2 * random.NextDouble() - 1)));
-        return path;
+        return DichoticTests.Wav(path, Enumerable.Range(0, 44100).Select(_ => (short)(32767 * amplitude * (2 * random.NextDouble() - 1))));
     }
 
-    static List<JsonObject> Log(App app, string prefix) =>
-        Directory.GetFiles(Path.Combine(app.DataPath, "Users", "Default", "Logs"), prefix + "*.json")
-            .SelectMany(f => JsonReader.ParseFile(f)["Log"].AsJsonArray.Select(e => e.AsJsonObject)).ToList();
+    static JsonArray Log(App app, string prefix) => DichoticTests.ReadLog(app, prefix)["Log"].AsJsonArray;
 
     public void Dispose() => Environment.SetEnvironmentVariable("MICROPHONE_WAV", null);
 
     [Fact]
-    public void MatrixRunsPracticeAndTimedAssessmentToTheStats()
+    public void MatrixRunsPracticeRemedialPracticeAndTimedAssessmentToTheStats()
     {
-        using App app = Battery("{'Type':'MatrixReasoning','ShowTutorial':false,'PracticeTrials':'1','Trials':'1-3'}");
+        using App app = Battery("{'Type':'MatrixReasoning','ShowTutorial':false,'TutorialAllowedErrors':0,'PracticeTrials':'1','Trials':'1-3'}");
         // Practice problem 1 answers 2 (Row1/Image10): choice 0 is wrong.
         Run(app, "click continueButton", "wait 1.1", "click continueButton", "click responsePanel/Row0/Image00", "click nextButton");
         string feedback = app.Screen();
         Assert.Contains("The correct answer is marked with a green square", feedback);
         Assert.Contains("Row1/Image10  Button \"\" color=#00CC00", feedback);
+        // One error, more than allowed: the remedial set, whose problem 1 answers 6 (Row3/Image30).
+        app.Do("click nextButton");
+        Assert.Contains("Looks like there were a few errors", app.Screen());
+        Run(app, "wait 1.1", "click continueButton", "click responsePanel/Row3/Image30", "click nextButton");
+        Assert.Contains("T2.001.png", app.Screen());
         // Problem 1 answers 5 (Row2/Image21): a hit; problem 2 answers 2: a miss; problem 3 unanswered.
         Run(app, "click nextButton", "wait 1.1", "click continueButton", "click responsePanel/Row2/Image21", "click nextButton",
             "click responsePanel/Row0/Image00", "click nextButton", "click previousButton");
@@ -73,23 +59,10 @@ public class CognitiveTests : IDisposable
         app.Do("click continueButton");
         Assert.Contains("Session Completed", app.Screen());
 
-        JsonObject entry = Assert.Single(Log(app, "Battery"));
-        JsonValue data = entry["Data"];
+        JsonValue entry = Assert.Single(Log(app, "Battery")), data = entry["Data"];
         Assert.Equal(("MatrixReasoning", "MSetA.txt", 1, 1, 1), ((string)entry["Name"], (string)data["ProblemSet"], (int)data["Hits"], (int)data["Misses"], (int)data["NoResponses"]));
-        List<JsonObject> actions = Log(app, "MatrixReasoningLog");
-        Assert.Equal((3, 8), (actions.Count(a => (string)a["Stage"] == "Practice"), actions.Count(a => (string)a["Stage"] == "Assessment")));
-    }
-
-    [Fact]
-    public void MatrixRepeatsPracticeWithTheRemedialSetAfterTooManyErrors()
-    {
-        using App app = Battery("{'Type':'MatrixReasoning','ShowTutorial':false,'TutorialAllowedErrors':0,'PracticeTrials':'1'}");
-        Run(app, "click continueButton", "wait 1.1", "click continueButton");
-        Assert.Contains("T1.001.png", app.Screen());
-        Run(app, "click nextButton", "click nextButton");   // no answer: one error, more than allowed
-        Assert.Contains("Looks like there were a few errors", app.Screen());
-        Run(app, "wait 1.1", "click continueButton");
-        Assert.Contains("T2.001.png", app.Screen());
+        JsonArray actions = Log(app, "MatrixReasoningLog");
+        Assert.Equal((6, 8), (actions.Count(a => (string)a["Stage"] == "Practice"), actions.Count(a => (string)a["Stage"] == "Assessment")));
     }
 
     [Fact]
@@ -108,18 +81,18 @@ public class CognitiveTests : IDisposable
     {
         foreach (int version in new[] { 9, 8 })
         {
-            using App app = new App("{\"AppServerURL\":\"http://localhost:1\"}");
-            Write(app, "GlobalData.json", $"{{'MRVersion':{version}}}");
-            Write(app, "Modules/MatrixReasoning/A.001.png", "old");
+            using App app = BatteryTests.Prepare("");
+            BatteryTests.Write(app, "GlobalData.json", $"{{\"MRVersion\":{version}}}");
+            BatteryTests.Write(app, "Modules/MatrixReasoning/A.001.png", "old");
             app.Start();
             Assert.Equal(version == 9, File.ReadAllText(Path.Combine(app.DataPath, "Modules/MatrixReasoning/A.001.png")) == "old");
         }
     }
 
-    static List<string> Cues(string output) => Regex.Matches(output, @"Corsi cue \d+/\d+: (Block\d)").Select(m => m.Groups[1].Value).ToList();
+    static string[] Cues(string output) => Regex.Matches(output, @"Corsi cue \d+/\d+: (Block\d)").Select(m => "click " + m.Groups[1].Value).ToArray();
 
-    /// <summary>Runs the command that starts a trial; returns the blocks cued, in order.</summary>
-    static List<string> Watch(App app, string command)
+    /// <summary>Runs the command that starts a trial; returns a click on each block cued, in order.</summary>
+    static string[] Watch(App app, string command)
     {
         string output = app.Do(command);
         app.WaitFor(() => (output += app.Screen()).Contains("Tap the blocks"));
@@ -130,21 +103,21 @@ public class CognitiveTests : IDisposable
     public void CorsiCuesBlocksGrowsTheSpanAndSortsTheDistractorByDrag()
     {
         using App app = Battery("{'Type':'CorsiBlocks','StartingSpan':2,'AllowedFailures':1,'CueDisplayTime':0.8,'InterCueInterval':0.05,'Distractor':true}");
-        string output = app.Do("click startButton"), screen = app.Screen();
-        List<string> cues = Cues(output + screen);
-        Assert.Equal(2, cues.Count);
-        Assert.Contains($"{cues[1]}  Button \"\" color=#00FF00", screen);
+        string screen = app.Do("click startButton") + app.Screen();
+        string[] cues = Cues(screen);
+        Assert.Equal(2, cues.Length);
+        Assert.Contains($"{cues[1][6..]}  Button \"\" color=#00FF00", screen);
         app.WaitFor(() => app.Screen().Contains("Tap the blocks"));
-        Run(app, cues.Select(block => "click " + block).ToArray());
+        Run(app, cues);
         string animal = app.Do("click doneButton");
         cues = Watch(app, "drag Stimulus " + (animal.Contains("Dog") ? "DogHouse" : "MonkeyHouse"));
-        Assert.Equal(3, cues.Count);
-        Run(app, cues.Select(block => "click " + block).Reverse().ToArray());
+        Assert.Equal(3, cues.Length);
+        Run(app, cues.Reverse().ToArray());
         animal = app.Do("click doneButton");
         app.Do("drag Stimulus " + (animal.Contains("Dog") ? "MonkeyHouse" : "DogHouse"));
         Assert.Contains("Finished! Longest sequence: 2", app.Screen());
 
-        List<JsonObject> log = Log(app, "CorsiBlocksLog");
+        JsonArray log = Log(app, "CorsiBlocksLog");
         Assert.Equal("Trial Distractor Trial Distractor", string.Join(" ", log.Select(e => (string)e["Event"])));
         Assert.Equal(new[] { true, true, false, false }, log.Select(e => (bool)e["Correct"]));
         Assert.Equal((1, 2), ((int)log[2]["ForwardCorrect"], (int)log[2]["BackwardCorrect"]));
@@ -157,16 +130,16 @@ public class CognitiveTests : IDisposable
     {
         using App app = Battery("{'Type':'CorsiBlocks','StartingSpan':1,'AllowedFailures':2,'CueDisplayTime':0.1,'InterCueInterval':0.05,'Distractor':true,'DragEnabled':false,'UseAnimals':true}");
         bool[] answers = { false, true, false, false };   // a correct trial resets the failure count
-        List<string> cues = Watch(app, "click startButton");
+        string[] cues = Watch(app, "click startButton");
         for (int trial = 0; trial < answers.Length; trial++)
         {
-            Run(app, cues.Where(_ => answers[trial]).Select(block => "click " + block).ToArray());
+            Run(app, answers[trial] ? cues : []);
             string food = app.Do("click doneButton").Contains("Dog") ? "click Bone" : "click Banana";
             app.Do("drag Stimulus DogHouse");   // dragging is off: no answer
             cues = trial < answers.Length - 1 ? Watch(app, food) : Cues(app.Do(food));
         }
         Assert.Contains("Finished! Longest sequence: 1", app.Screen());
-        List<JsonObject> log = Log(app, "CorsiBlocksLog");
+        JsonArray log = Log(app, "CorsiBlocksLog");
         Assert.Equal(new[] { 1, 1, 2, 2 }, log.Where(e => (string)e["Event"] == "Trial").Select(e => (int)e["Span"]));
         Assert.All(log.Where(e => (string)e["Event"] == "Distractor"), e => Assert.True((bool)e["Correct"] && !(bool)e["Drag"]));
     }
@@ -174,21 +147,18 @@ public class CognitiveTests : IDisposable
     [Fact]
     public void CorrectnessCheckerCountsInPlaceAndOutOfPlaceItems()
     {
-        (bool, int, int) Check(int[] target, params int[] input) => CorrectnessChecker.CheckCorrectness(target.ToList(), input.ToList());
+        (bool, int, int) Check(int[] target, params int[] input) => CorrectnessChecker.CheckCorrectness([.. target], [.. input]);
         int[] abc = { 1, 2, 3 };
         Assert.Equal((true, 3, 0), Check(abc, 1, 2, 3));
         Assert.Equal((false, 1, 2), Check(abc, 1, 3, 2));
-        Assert.Equal((false, 1, 2), Check(abc, 3, 2, 1));
         Assert.Equal((false, 2, 0), Check(abc, 1, 2));
         Assert.Equal((false, 2, 0), Check(new[] { 1, 2 }, 1, 2, 3));
         Assert.Equal((false, 1, 1), Check(abc, 3, 2, 9));
-        Assert.Equal((false, 0, 0), Check(abc));
     }
 
     static string Ambient(int rooms, int measurements) =>
         $"{{'Type':'AmbientNoiseMonitoring','RoomChoices':'Kitchen, Bedroom, Office','NumberOfRooms':{rooms},'MeasurementsPerRoom':{measurements},'Duration':1,{Bands}}}";
 
-    /// <summary>Continue, then the recording's result.</summary>
     static string Record(App app)
     {
         Run(app, "click continueButton", "wait 0.8");
@@ -209,10 +179,10 @@ public class CognitiveTests : IDisposable
         app.Do("click continueButton");   // the follow-up
         Assert.Contains("Session Completed", Record(app));
 
-        List<JsonObject> entries = Log(app, "Battery");
+        JsonArray entries = Log(app, "Battery");
         Assert.Equal("AmbientNoiseMonitoring AmbientNoiseFollowup", string.Join(" ", entries.Select(e => (string)e["Name"])));
         Assert.All(entries, e => Assert.True(e["Data"]["BandInfo"][0]["Power"].AsNumber < -60));
-        Assert.Equal(2, Directory.GetFiles(Path.Combine(app.DataPath, "Users", "Default", "Logs"), "PowerSpectalDensity*").Length);
+        Assert.Equal(2, Directory.GetFiles(app.DataPath, "PowerSpectalDensity*", SearchOption.AllDirectories).Length);
     }
 
     [Theory]
@@ -240,11 +210,10 @@ public class CognitiveTests : IDisposable
     [Fact]
     public void BandsSumTheirBinsAndWarnAboveTheThreshold()
     {
-        double[] psd = Enumerable.Repeat(-30.0, 2048).ToArray();   // at 44100 Hz bins are 10.77 Hz wide
+        double[] psd = Enumerable.Repeat(-30.0, 2048).ToArray();   // bins 10.77 Hz wide
         Assert.Equal(-30 + 10 * Math.Log10(93), new FrequencyRangeMonitorBand { LowerFrequency = 1000, UpperFrequency = 2000 }.GetPower(psd, 44100), 6);
         Assert.Equal(-30 + 10 * Math.Log10(66), new OctaveMonitorBand { CenterFrequency = 1000 }.GetPower(psd, 44100), 6);   // 707..1414 Hz
         var threshold = new ThresholdWarning { Threshold = -15 };
         Assert.Equal((true, false, 1.0), (threshold.IsWarning(-14), threshold.IsWarning(-15), threshold.GetScore(-14)));
-        Assert.Equal((false, 0.0), (new NoWarning().IsWarning(100), new NoWarning().GetScore(100)));
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using LightJson;
 using LightJson.Serialization;
 using Stimuli;
@@ -28,15 +27,19 @@ public class DichoticTests
         Directory.CreateDirectory(folder);
         for (int i = 0; i < 6; i++)
         {
-            using BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(folder, $"DSI_{i + 1}.wav")));
-            w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + 17640); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-            w.Write(16); w.Write(0x10001); w.Write(44100); w.Write(88200); w.Write(0x100002);
-            w.Write(Encoding.ASCII.GetBytes("data")); w.Write(17640);
-            for (int s = 0; s < 8820; s++)
-            {
-                w.Write((short)(8000 * Math.Sin(2 * Math.PI * (300 + 100 * i) * s / 44100.0)));
-            }
+            Wav(Path.Combine(folder, $"DSI_{i + 1}.wav"), Enumerable.Range(0, 8820).Select(s => (short)(8000 * Math.Sin(2 * Math.PI * (300 + 100 * i) * s / 44100.0))));
         }
+    }
+
+    /// <summary>Writes a mono 44.1 kHz 16-bit WAV file.</summary>
+    internal static string Wav(string path, IEnumerable<short> samples)
+    {
+        short[] data = samples.ToArray();
+        using BinaryWriter w = new BinaryWriter(File.Create(path));
+        w.Write("RIFF"u8); w.Write(36 + 2 * data.Length); w.Write("WAVEfmt "u8); w.Write(16); w.Write(0x10001);
+        w.Write(44100); w.Write(88200); w.Write(0x100002); w.Write("data"u8); w.Write(2 * data.Length);
+        Array.ForEach(data, w.Write);
+        return path;
     }
 
     /// <summary>The library keeps the module folder of the first data path the process used.</summary>
@@ -52,7 +55,7 @@ public class DichoticTests
         return app;
     }
 
-    private static JsonObject ReadLog(App app, string prefix) => JsonReader.ParseFile(
+    internal static JsonObject ReadLog(App app, string prefix) => JsonReader.ParseFile(
         Directory.GetFiles(Path.Combine(app.DataPath, "Users", "Default", "Logs"), prefix + "_*.json").Single()).AsJsonObject;
 
     [Fact]

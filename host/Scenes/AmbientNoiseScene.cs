@@ -14,7 +14,7 @@ public static class AmbientNoiseScene
 
         GameObject entry = Node("RoomEntry", prefabs, typeof(AmbientNoiseMonitorRoomEntry));
         AmbientNoiseMonitorRoomEntry roomEntry = entry.GetComponent<AmbientNoiseMonitorRoomEntry>();
-        Button button = (Button)Node("button", entry.transform, typeof(Image), typeof(Button)).GetComponent(typeof(Button));
+        Button button = Node("button", entry.transform, typeof(Image), typeof(Button)).GetComponent<Button>();
         Set(roomEntry, "button", button);
         Set(roomEntry, "roomNameText", Add<TextMeshProUGUI>("roomNameText", button.transform));
         Set(roomEntry, "choiceText", Add<TextMeshProUGUI>("choiceText", entry.transform));

@@ -28,12 +28,12 @@ static class CognitiveSceneParts
 
     public static T Add<T>(string name, Transform parent) where T : Component
     {
-        return (T)Node(name, parent, typeof(T)).GetComponent(typeof(T));
+        return Node(name, parent, typeof(T)).GetComponent<T>();
     }
 
     public static Button MakeButton(string name, Transform parent, string label = "")
     {
-        Button button = (Button)Node(name, parent, typeof(Image), typeof(Button)).GetComponent(typeof(Button));
+        Button button = Node(name, parent, typeof(Image), typeof(Button)).GetComponent<Button>();
         Add<Text>("Text", button.transform).text = label;
         return button;
     }

@@ -41,7 +41,7 @@ public static class CorsiScene
         Button[] blockPositions = new Button[layout.Length];
         for (int i = 0; i < layout.Length; ++i)
         {
-            blockPositions[i] = (Button)Node("Position" + (i + 1), positions, typeof(Button)).GetComponent(typeof(Button));
+            blockPositions[i] = Add<Button>("Position" + (i + 1), positions);
             blockPositions[i].GetComponent<RectTransform>().anchoredPosition = layout[i];
         }
 
@@ -55,7 +55,7 @@ public static class CorsiScene
         DragToDropSpot dogHouse = null;
         foreach (bool isDogHouse in new[] { true, false })
         {
-            DragToDropSpot spot = (DragToDropSpot)Node(isDogHouse ? "DogHouse" : "MonkeyHouse", panel.transform, typeof(Image), typeof(DragToDropSpot)).GetComponent(typeof(DragToDropSpot));
+            DragToDropSpot spot = Node(isDogHouse ? "DogHouse" : "MonkeyHouse", panel.transform, typeof(Image), typeof(DragToDropSpot)).GetComponent<DragToDropSpot>();
             spot.GetComponent<Image>().sprite = NamedSprite(spot.name);
             Set(spot, "stimulus", stimulus);
             Set(spot, "isDogHouse", isDogHouse);

@@ -7,7 +7,7 @@ using UnityEngine;
 public static class MainSceneBuilder
 {
     /// <summary>The matrix reasoning picture archive, copied beside the host.</summary>
-    public static string MatrixReasoningArchive => Path.Combine(AppContext.BaseDirectory, "Assets", "MatrixReasoning.bytes");
+    private static string MatrixReasoningArchive => Path.Combine(AppContext.BaseDirectory, "Assets", "MatrixReasoning.bytes");
 
     public static void Build()
     {

@@ -30,10 +30,7 @@ public class ModulesPanel : SubFrame
             AudioAssessmentLibrary.DownloadAudioAssessmentStimuli));
     }
 
-    /// <summary>
-    /// Downloads go straight to the module folders; the cache is not used.
-    /// </summary>
-    public void Initialize(DownloadCache downloadCache, StatusPanel statusPanel)
+    public void Initialize(StatusPanel statusPanel)
     {
         this.statusPanel = statusPanel;
     }

@@ -11,8 +11,6 @@ public class TitleScreenUI : ModePanel
     [SerializeField] private Text protocolText;
     [SerializeField] private Button beginButton;
 
-    private MenuManager menuManager;
-
     private void Awake()
     {
         beginButton.onClick.AddListener(BeginPressed);
@@ -20,7 +18,6 @@ public class TitleScreenUI : ModePanel
 
     public void Initialize(MenuManager menuManager)
     {
-        this.menuManager = menuManager;
         ProtocolManager.MenuManager = menuManager;
         protocolText.text = $"Protocol: {BaseSettingsMenu.GetSettingString("Protocol")}";
     }
@@ -28,7 +25,7 @@ public class TitleScreenUI : ModePanel
     private void BeginPressed()
     {
         // Kept on the stack, so an aborted battery returns here
-        menuManager.PushCurrentWindowState();
+        ProtocolManager.MenuManager.PushCurrentWindowState();
         ProtocolManager.ExecuteNextElement(true);
     }
 }

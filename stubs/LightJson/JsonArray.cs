@@ -9,11 +9,6 @@ namespace LightJson
     {
         private readonly List<JsonValue> items;
 
-        public JsonArray()
-        {
-            items = new List<JsonValue>();
-        }
-
         public JsonArray(params JsonValue[] values)
         {
             items = new List<JsonValue>(values);
@@ -27,33 +22,13 @@ namespace LightJson
         public int Count => items.Count;
 
         /// <summary>An index out of range reads as JsonValue.Null.</summary>
-        public JsonValue this[int index]
-        {
-            get => index >= 0 && index < items.Count ? items[index] : JsonValue.Null;
-            set => items[index] = value;
-        }
+        public JsonValue this[int index] => index >= 0 && index < items.Count ? items[index] : JsonValue.Null;
 
         public JsonArray Add(JsonValue value)
         {
             items.Add(value);
             return this;
         }
-
-        public JsonArray Insert(int index, JsonValue value)
-        {
-            items.Insert(index, value);
-            return this;
-        }
-
-        public JsonArray Remove(int index)
-        {
-            items.RemoveAt(index);
-            return this;
-        }
-
-        public bool Contains(JsonValue value) => items.Contains(value);
-
-        public void Clear() => items.Clear();
 
         public IEnumerator<JsonValue> GetEnumerator() => items.GetEnumerator();
 

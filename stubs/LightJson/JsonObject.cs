@@ -11,10 +11,6 @@ namespace LightJson
 
         public int Count => properties.Count;
 
-        public IEnumerable<string> Keys => properties.Keys;
-
-        public IEnumerable<JsonValue> Values => properties.Values;
-
         /// <summary>A missing key reads as JsonValue.Null.</summary>
         public JsonValue this[string key]
         {
@@ -22,19 +18,15 @@ namespace LightJson
             set => properties[key] = value;
         }
 
-        public JsonObject Add(string key, JsonValue value = default)
+        public JsonObject Add(string key, JsonValue value)
         {
             properties.Add(key, value);
             return this;
         }
 
-        public bool Remove(string key) => properties.Remove(key);
-
         public bool ContainsKey(string key) => properties.ContainsKey(key);
 
         public bool TryGetValue(string key, out JsonValue value) => properties.TryGetValue(key, out value);
-
-        public void Clear() => properties.Clear();
 
         public IEnumerator<KeyValuePair<string, JsonValue>> GetEnumerator() => properties.GetEnumerator();
 

@@ -50,9 +50,7 @@ namespace LightJson
         }
 
         public bool IsNull => Type == JsonValueType.Null;
-        public bool IsBoolean => Type == JsonValueType.Boolean;
-        public bool IsNumber => Type == JsonValueType.Number;
-        public bool IsInteger => IsNumber && number == Math.Floor(number) && number >= int.MinValue && number <= int.MaxValue;
+        public bool IsInteger => Type == JsonValueType.Number && number == Math.Floor(number) && number >= int.MinValue && number <= int.MaxValue;
         public bool IsString => Type == JsonValueType.String;
         public bool IsJsonObject => Type == JsonValueType.Object;
         public bool IsJsonArray => Type == JsonValueType.Array;
@@ -85,17 +83,9 @@ namespace LightJson
         public JsonObject AsJsonObject => reference as JsonObject;
         public JsonArray AsJsonArray => reference as JsonArray;
 
-        public JsonValue this[string key]
-        {
-            get => AsJsonObject[key];
-            set => AsJsonObject[key] = value;
-        }
+        public JsonValue this[string key] => AsJsonObject[key];
 
-        public JsonValue this[int index]
-        {
-            get => AsJsonArray[index];
-            set => AsJsonArray[index] = value;
-        }
+        public JsonValue this[int index] => AsJsonArray[index];
 
         public static implicit operator JsonValue(bool? value) => new JsonValue(value);
         public static implicit operator JsonValue(double? value) => new JsonValue(value);
@@ -105,11 +95,8 @@ namespace LightJson
 
         public static explicit operator bool(JsonValue value) => value.AsBoolean;
         public static explicit operator int(JsonValue value) => value.AsInteger;
-        public static explicit operator double(JsonValue value) => value.AsNumber;
-        public static explicit operator float(JsonValue value) => (float)value.AsNumber;
         public static explicit operator string(JsonValue value) => value.AsString;
         public static explicit operator JsonObject(JsonValue value) => value.AsJsonObject;
-        public static explicit operator JsonArray(JsonValue value) => value.AsJsonArray;
 
         public static bool operator ==(JsonValue a, JsonValue b) => a.Equals(b);
         public static bool operator !=(JsonValue a, JsonValue b) => !a.Equals(b);
@@ -123,6 +110,5 @@ namespace LightJson
 
         public override string ToString() => JsonWriter.Serialize(this);
 
-        public string ToString(bool pretty) => JsonWriter.Serialize(this, pretty);
     }
 }

@@ -25,10 +25,7 @@ namespace ACT.TrailMaking
     [PropertyChoiceTitle("Trail Making Task", "TrailMakingTask")]
     public class TrailMakingBaseStageInfo : BatteryStageInfo { }
 
-    public class TrailMakingTaskEngine : StandInTaskPanel
-    {
-        public void BeginTask(TrailMakingBaseStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-    }
+    public class TrailMakingTaskEngine : StandInTaskPanel<TrailMakingBaseStageInfo> { }
 }
 
 namespace ACT.WordList

@@ -30,45 +30,24 @@ namespace Stimuli
     public class PasatPlusStageInfo : BatteryStageInfo { }
 }
 
-public class AvdatTaskEngine : StandInTaskPanel
-{
-    public void BeginTask(AvdatStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class AvdatTaskEngine : StandInTaskPanel<AvdatStageInfo> { }
 
-public class ReadingSpeedTaskEngine : StandInTaskPanel
-{
-    public void BeginTask(ReadingSpeedStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class ReadingSpeedTaskEngine : StandInTaskPanel<ReadingSpeedStageInfo> { }
 
 public class SpaceRaceEngineTutorial : StandInTaskPanel
 {
     public void StartSpaceRaceInstructions(SpaceRaceTutorialStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
 }
 
-public class D2Engine : StandInTaskPanel
-{
-    public void BeginTask(CancellationTaskStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class D2Engine : StandInTaskPanel<CancellationTaskStageInfo> { }
 
-public class LetterNumberSpanEngine : StandInTaskPanel
-{
-    public void BeginTask(LetterNumberStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class LetterNumberSpanEngine : StandInTaskPanel<LetterNumberStageInfo> { }
 
-public class FlankerEngine : StandInTaskPanel
-{
-    public void BeginTask(FlankerStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class FlankerEngine : StandInTaskPanel<FlankerStageInfo> { }
 
-public class RuleSwitchEngine : StandInTaskPanel
-{
-    public void BeginTask(RuleSwitchStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class RuleSwitchEngine : StandInTaskPanel<RuleSwitchStageInfo> { }
 
-public class PasatPlusEngine : StandInTaskPanel
-{
-    public void BeginTask(PasatPlusStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class PasatPlusEngine : StandInTaskPanel<PasatPlusStageInfo> { }
 
 public class SunAndMoonTaskEngine : StandInTaskPanel { }
 

@@ -1,6 +1,5 @@
 // Stand-in for the EF matrix tasks: their stage types and screens.
 using BGC.Parameters;
-using BGC.Scripting;
 using Stimuli;
 
 namespace Stimuli
@@ -42,62 +41,26 @@ namespace Stimuli
     public class EFMatStroopTaskStageInfo : BatteryStageInfo { }
 }
 
-public class EFMatHubTaskModePanel : StandInTaskPanel
-{
-    public void BeginTask(EFMatHubTaskStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class EFMatHubTaskModePanel : StandInTaskPanel<EFMatHubTaskStageInfo> { }
 
-public class EFMatFlankerTaskModePanel : StandInTaskPanel
-{
-    public void BeginTask(EFMatFlankerTaskStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class EFMatFlankerTaskModePanel : StandInTaskPanel<EFMatFlankerTaskStageInfo> { }
 
-public class EFMatRuleSwitchTaskModePanel : StandInTaskPanel
-{
-    public void BeginTask(EFMatRuleSwitchTaskStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class EFMatRuleSwitchTaskModePanel : StandInTaskPanel<EFMatRuleSwitchTaskStageInfo> { }
 
-public class EFMatCountermandingTaskModePanel : StandInTaskPanel
-{
-    public void BeginTask(EFMatCountermandingTaskStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class EFMatCountermandingTaskModePanel : StandInTaskPanel<EFMatCountermandingTaskStageInfo> { }
 
-public class EFMatCancellationTaskModePanel : StandInTaskPanel
-{
-    public void BeginTask(EFMatCancellationTaskStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class EFMatCancellationTaskModePanel : StandInTaskPanel<EFMatCancellationTaskStageInfo> { }
 
-public class EFMatCorsiTaskModePanel : StandInTaskPanel
-{
-    public void BeginTask(EFMatCorsiTaskStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class EFMatCorsiTaskModePanel : StandInTaskPanel<EFMatCorsiTaskStageInfo> { }
 
-public class EFMatCorsiDistractorTaskModePanel : StandInTaskPanel
-{
-    public void BeginTask(EFMatCorsiDistractorTaskStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class EFMatCorsiDistractorTaskModePanel : StandInTaskPanel<EFMatCorsiDistractorTaskStageInfo> { }
 
-public class EFMatNumberLineTaskModePanel : StandInTaskPanel
-{
-    public void BeginTask(EFMatNumberLineTaskStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class EFMatNumberLineTaskModePanel : StandInTaskPanel<EFMatNumberLineTaskStageInfo> { }
 
-public class EFMatPasatTaskModePanel : StandInTaskPanel
-{
-    public void BeginTask(EFMatPasatTaskStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class EFMatPasatTaskModePanel : StandInTaskPanel<EFMatPasatTaskStageInfo> { }
 
-public class EFMatFluencyTaskModePanel : StandInTaskPanel
-{
-    public void BeginTask(EFMatFluencyTaskStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class EFMatFluencyTaskModePanel : StandInTaskPanel<EFMatFluencyTaskStageInfo> { }
 
-public class EFMatMagnitudeTaskModePanel : StandInTaskPanel
-{
-    public void BeginTask(EFMatMagnitudeTaskStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class EFMatMagnitudeTaskModePanel : StandInTaskPanel<EFMatMagnitudeTaskStageInfo> { }
 
-public class EFMatStroopTaskModePanel : StandInTaskPanel
-{
-    public void BeginTask(EFMatStroopTaskStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-}
+public class EFMatStroopTaskModePanel : StandInTaskPanel<EFMatStroopTaskStageInfo> { }

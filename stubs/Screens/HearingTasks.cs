@@ -1,28 +1,22 @@
 // Stand-in for the hearing task engines other than dichotic sentences: each shows its assessment and continues the battery.
-using BGC.Scripting;
 using Stimuli;
 
-public abstract class StandInAssessmentEngine : StandInTaskPanel
-{
-    public void BeginTask(AssessmentInfo assessment, GlobalRuntimeContext scriptContext) => Show(assessment);
-}
+public class QAAQTaskEngine : StandInTaskPanel<AssessmentInfo> { }
 
-public class QAAQTaskEngine : StandInAssessmentEngine { }
+public class SpatialReleaseEngine : StandInTaskPanel<AssessmentInfo> { }
 
-public class SpatialReleaseEngine : StandInAssessmentEngine { }
+public class PipesTaskEngine : StandInTaskPanel<AssessmentInfo> { }
 
-public class PipesTaskEngine : StandInAssessmentEngine { }
+public class SpaceRaceEngine : StandInTaskPanel<AssessmentInfo> { }
 
-public class SpaceRaceEngine : StandInAssessmentEngine { }
+public class SwipeTaskEngine : StandInTaskPanel<AssessmentInfo> { }
 
-public class SwipeTaskEngine : StandInAssessmentEngine { }
+public class DigitSequenceEngine : StandInTaskPanel<AssessmentInfo> { }
 
-public class DigitSequenceEngine : StandInAssessmentEngine { }
+public class DialTaskEngine : StandInTaskPanel<AssessmentInfo> { }
 
-public class DialTaskEngine : StandInAssessmentEngine { }
+public class YesNoTaskEngine : StandInTaskPanel<AssessmentInfo> { }
 
-public class YesNoTaskEngine : StandInAssessmentEngine { }
+public class OpenIntervalTaskEngine : StandInTaskPanel<AssessmentInfo> { }
 
-public class OpenIntervalTaskEngine : StandInAssessmentEngine { }
-
-public class CustomSelectionTaskEngine : StandInAssessmentEngine { }
+public class CustomSelectionTaskEngine : StandInTaskPanel<AssessmentInfo> { }

@@ -1,18 +1,12 @@
 // Stand-in for the pupillometry tasks and editors: screens that show their assessment.
-using BGC.Scripting;
 using Stimuli;
 using Stimuli.PL;
 
 namespace PL
 {
-    public abstract class StandInPLEngine : StandInTaskPanel
-    {
-        public void BeginTask(PLAssessmentInfo assessment, GlobalRuntimeContext scriptContext) => Show(assessment);
-    }
+    public class ABTaskEngine : StandInTaskPanel<PLAssessmentInfo> { }
 
-    public class ABTaskEngine : StandInPLEngine { }
-
-    public class YesNoTaskEngine : StandInPLEngine { }
+    public class YesNoTaskEngine : StandInTaskPanel<PLAssessmentInfo> { }
 
     public class PLAssessmentSettingsUI : StandInEditorPanel
     {
@@ -24,15 +18,15 @@ namespace PL
 
 namespace PL.Periphery
 {
-    public class PeripheryTaskEngine : StandInPLEngine { }
+    public class PeripheryTaskEngine : StandInTaskPanel<PLAssessmentInfo> { }
 }
 
 namespace PL.TL
 {
-    public class TLTaskEngine : StandInPLEngine { }
+    public class TLTaskEngine : StandInTaskPanel<PLAssessmentInfo> { }
 }
 
 namespace PL.LandoltC
 {
-    public class LandoltCTaskEngine : StandInPLEngine { }
+    public class LandoltCTaskEngine : StandInTaskPanel<PLAssessmentInfo> { }
 }

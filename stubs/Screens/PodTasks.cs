@@ -1,6 +1,5 @@
 // Stand-in for the pod task screens and the pod yes/no and custom selection stage types.
 using BGC.Parameters;
-using BGC.Scripting;
 using Stimuli.Pod;
 
 namespace Stimuli.Pod
@@ -14,23 +13,11 @@ namespace Stimuli.Pod
 
 namespace Pod
 {
-    public class PodYesNoTaskEngine : StandInTaskPanel
-    {
-        public void BeginTask(PodYesNoStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-    }
+    public class PodYesNoTaskEngine : StandInTaskPanel<PodYesNoStageInfo> { }
 
-    public class PodDialTaskEngine : StandInTaskPanel
-    {
-        public void BeginTask(PodDialTaskStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-    }
+    public class PodDialTaskEngine : StandInTaskPanel<PodDialTaskStageInfo> { }
 
-    public class PodOpenIntervalTaskEngine : StandInTaskPanel
-    {
-        public void BeginTask(PodOpenIntervalStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-    }
+    public class PodOpenIntervalTaskEngine : StandInTaskPanel<PodOpenIntervalStageInfo> { }
 
-    public class PodCustomSelectionTaskEngine : StandInTaskPanel
-    {
-        public void BeginTask(PodCustomSelectionStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-    }
+    public class PodCustomSelectionTaskEngine : StandInTaskPanel<PodCustomSelectionStageInfo> { }
 }

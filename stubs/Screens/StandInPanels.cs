@@ -1,5 +1,6 @@
-// Stand-in for the screens of other tasks and their editors: the two plain panels every stand-in screen builds on.
+// Stand-in for the screens of other tasks and their editors: the plain panels every stand-in screen builds on.
 using BGC.Parameters;
+using BGC.Scripting;
 using BGC.UI.Panels;
 using Stimuli;
 using UnityEngine;
@@ -24,6 +25,12 @@ public abstract class StandInTaskPanel : ModePanel
             BatteryManager.AdvanceBatteryStage();
         });
     }
+}
+
+/// <summary>A stand-in task screen that BeginTask(stage, scriptContext) starts.</summary>
+public abstract class StandInTaskPanel<T> : StandInTaskPanel
+{
+    public void BeginTask(T stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
 }
 
 /// <summary>Shows what it was handed; Back pops the window.</summary>

@@ -1,6 +1,5 @@
 // Stand-in for the vision tasks (Gabor contour, ER40): stage types, screens, and the Gabor visual stimulus.
 using BGC.Parameters;
-using BGC.Scripting;
 using Stimuli;
 using UnityEngine;
 
@@ -18,20 +17,11 @@ namespace Stimuli
 
 namespace Vision
 {
-    public class GaborContourTaskEngine : StandInTaskPanel
-    {
-        public void BeginTask(GaborContourTaskStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-    }
+    public class GaborContourTaskEngine : StandInTaskPanel<GaborContourTaskStageInfo> { }
 
-    public class GaborContourTutorialEngine : StandInTaskPanel
-    {
-        public void BeginTask(GaborContourTutorialStageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-    }
+    public class GaborContourTutorialEngine : StandInTaskPanel<GaborContourTutorialStageInfo> { }
 
-    public class ER40Engine : StandInTaskPanel
-    {
-        public void BeginTask(ER40StageInfo stageInfo, GlobalRuntimeContext scriptContext) => Show(stageInfo);
-    }
+    public class ER40Engine : StandInTaskPanel<ER40StageInfo> { }
 }
 
 namespace GaborFunctions

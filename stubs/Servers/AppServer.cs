@@ -40,7 +40,6 @@ public static class AppServer
                         reply = $"{{\"Accepted\":{(ok ? "true" : "false")}}}";
                         break;
                     case "PUT /upload":
-                    case "POST /upload":
                         string[] parts = new[] { "app", "organization", "study", "user" }
                             .Select(key => request.QueryString[key])
                             .Where(part => !string.IsNullOrEmpty(part))

@@ -10,10 +10,9 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 
 /// <summary>
-/// slm [--port 8703] [--user admin] [--password PASSWORD_PLACEHOLDER] [--level DB]
-///     [--band HZ=DB[,DB...]]... [--broadband DB[,DB...]]
+/// slm [--port 8703] [--level DB] [--band HZ=DB[,DB...]]...
 /// Each data request gives the next reading of every band (cycling through its values); bands
-/// not named read --level. Levels are sent in hundredths of a dB.
+/// not named, and the broadband level, read --level. Levels are sent in hundredths of a dB.
 /// </summary>
 public static class SoundLevelMeterDevice
 {
@@ -29,11 +28,8 @@ public static class SoundLevelMeterDevice
     public static void Run(string[] args)
     {
         int port = 8703;
-        string user = "admin";
-        string password = "PASSWORD_PLACEHOLDER";
         double level = 60;
         var bandReadings = new Dictionary<double, double[]>();
-        double[] broadband = null;
 
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
@@ -41,23 +37,19 @@ public static class SoundLevelMeterDevice
             switch (args[i])
             {
                 case "--port": port = int.Parse(value); break;
-                case "--user": user = value; break;
-                case "--password": password = value; break;
                 case "--level": level = ParseDouble(value); break;
                 case "--band":
                     string[] parts = value.Split('=');
                     bandReadings[ParseDouble(parts[0])] = parts[1].Split(',').Select(ParseDouble).ToArray();
                     break;
-                case "--broadband": broadband = value.Split(',').Select(ParseDouble).ToArray(); break;
                 default: Console.Error.WriteLine($"slm: unknown option {args[i]}"); return;
             }
         }
 
         double[][] readings = bandLabels.Select(label =>
             bandReadings.TryGetValue(ParseLabel(label), out double[] r) ? r : new[] { level }).ToArray();
-        broadband ??= new[] { level };
 
-        string expectedAuth = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+        string expectedAuth = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:PASSWORD_PLACEHOLDER"));
         int readingIndex = 0;
         bool paused = false;
 
@@ -138,7 +130,7 @@ public static class SoundLevelMeterDevice
                         param["Unit"] = "0.01 dB";
                         break;
                     case "LACF(100ms)":
-                        param["Value"] = Hundredths(broadband[index % broadband.Length]);
+                        param["Value"] = Hundredths(level);
                         param["Unit"] = "0.01 dB";
                         break;
                     default:

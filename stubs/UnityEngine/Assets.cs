@@ -3,20 +3,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
+using System.Linq;
 
 namespace UnityEngine
 {
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-
-    public class Texture : Object
-    {
-        public TextureWrapMode wrapMode { get; set; }
-    }
+    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureFormat { RGBA32 = 4 }
 
     /// <summary>Keeps its pixels, row 0 at the bottom as in Unity.</summary>
-    public class Texture2D : Texture
+    public class Texture2D : Object
     {
         internal Color[] pixels;
 
@@ -35,6 +30,7 @@ namespace UnityEngine
 
         public int width { get; private set; }
         public int height { get; private set; }
+        public TextureWrapMode wrapMode { get; set; }
 
         public void SetPixel(int x, int y, Color color)
         {
@@ -44,13 +40,7 @@ namespace UnityEngine
             }
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            bool clamp = wrapMode == TextureWrapMode.Clamp;
-            x = clamp ? Math.Clamp(x, 0, width - 1) : ((x % width) + width) % width;
-            y = clamp ? Math.Clamp(y, 0, height - 1) : ((y % height) + height) % height;
-            return pixels[y * width + x];
-        }
+        public Color GetPixel(int x, int y) => pixels[y * width + x];
 
         public void Apply() { }
 
@@ -86,21 +76,19 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
             new Sprite { texture = texture, rect = rect, name = texture?.name };
     }
 
     public class TextAsset : Object
     {
-        readonly byte[] data;
         /// <summary>For the host: an asset holding a file's bytes.</summary>
-        public TextAsset(byte[] bytes) { data = bytes; }
-        public byte[] bytes => data;
+        public TextAsset(byte[] bytes) { this.bytes = bytes; }
+        public byte[] bytes { get; }
     }
 
     public class Font : Object
     {
-        public Font() { }
         public Font(string name) { this.name = name; }
     }
 
@@ -130,24 +118,13 @@ namespace UnityEngine
 
         public static AsyncOperation RequestUserAuthorization(UserAuthorization mode)
         {
-            var op = new AsyncOperation();
-            op.Finish();
-            return op;
+            return new AsyncOperation { isDone = true };
         }
 
         public static bool HasUserAuthorization(UserAuthorization mode) => true;
     }
 
-    public enum KeyCode
-    {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127, KeypadEnter = 271, UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0 = 323, Mouse1, Mouse2,
-    }
+    public enum KeyCode { Return = 13 }
 
     public static class Input
     {
@@ -180,31 +157,15 @@ namespace UnityEngine
         public static int StringToHash(string name)
         {
             int hash = name.GetHashCode(StringComparison.Ordinal);
-            lock (names)
-            {
-                names[hash] = name;
-            }
+            names[hash] = name;
             return hash;
         }
 
-        public void SetBool(string name, bool value) => parameters[StringToHash(name)] = value;
         public void SetBool(int id, bool value) => parameters[id] = value;
-        public void SetTrigger(string name) => parameters[StringToHash(name)] = true;
         public void SetTrigger(int id) => parameters[id] = true;
 
         /// <summary>The parameters set so far, for the player's screen listing.</summary>
-        internal string Describe()
-        {
-            var parts = new List<string>();
-            lock (names)
-            {
-                foreach (var p in parameters)
-                {
-                    parts.Add($"{(names.TryGetValue(p.Key, out string n) ? n : p.Key.ToString())}={p.Value}");
-                }
-            }
-            return string.Join(" ", parts);
-        }
+        internal string Describe() => string.Join(" ", parameters.Select(p => $"{names[p.Key]}={p.Value}"));
     }
 
     public sealed class CanvasGroup : Behaviour

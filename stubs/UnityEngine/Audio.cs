@@ -1,5 +1,5 @@
 // Engine stand-in: audio out (OnAudioFilterRead called from an audio thread, written to $AUDIO_OUTPUT_WAV),
-// AudioClip, AudioSettings and Microphone (devices from $MICROPHONE_WAV).
+// AudioClip and Microphone (devices from $MICROPHONE_WAV).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -51,11 +51,6 @@ namespace UnityEngine
         }
     }
 
-    public static class AudioSettings
-    {
-        public static int outputSampleRate => Audio.SampleRate;
-    }
-
     /// <summary>One device when $MICROPHONE_WAV names WAV files; each Start records the next file.</summary>
     public static class Microphone
     {
@@ -70,7 +65,7 @@ namespace UnityEngine
         public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq)
         {
             string[] files = Files;
-            minFreq = maxFreq = files.Length == 0 ? 0 : Wav.Read(files[next % files.Length], out _, out _).rate;
+            minFreq = maxFreq = files.Length == 0 ? 0 : Wav.Read(files[next % files.Length], out _, out _);
         }
 
         public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
@@ -80,7 +75,7 @@ namespace UnityEngine
             {
                 return null;
             }
-            var (rate, _) = Wav.Read(files[next++ % files.Length], out int channels, out float[] samples);
+            int rate = Wav.Read(files[next++ % files.Length], out int channels, out float[] samples);
             frequency = frequency <= 0 ? rate : frequency;
             int frames = lengthSec * frequency;
             AudioClip clip = AudioClip.Create(Device, frames, channels, frequency, false);
@@ -111,7 +106,7 @@ namespace UnityEngine
     static class Wav
     {
         /// <summary>Reads a PCM (8/16/24/32 bit) or float WAV file: sample rate, channels, interleaved samples.</summary>
-        internal static (int rate, int bits) Read(string path, out int channels, out float[] samples)
+        internal static int Read(string path, out int channels, out float[] samples)
         {
             using var r = new BinaryReader(File.OpenRead(path));
             r.ReadBytes(12);
@@ -154,7 +149,7 @@ namespace UnityEngine
                 }
                 r.BaseStream.Position = end;
             }
-            return (rate, bits);
+            return rate;
         }
     }
 

@@ -13,37 +13,23 @@ namespace UnityEngine
 {
     static class Engine
     {
-        [ThreadStatic] internal static GameObject constructing;
         internal static readonly List<GameObject> roots = new List<GameObject>();
         internal static readonly List<Object> destroyQueue = new List<Object>();
         internal static readonly Stopwatch clock = Stopwatch.StartNew();
         internal static readonly MainContext context = new MainContext();
         internal static readonly StringBuilder log = new StringBuilder();
-        internal static int mainThread;
         internal static int frameCount;
         internal static float frameTime;
         internal static bool busy;
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
-        internal static void EnsureMain()
-        {
-            mainThread = Environment.CurrentManagedThreadId;
-            SynchronizationContext.SetSynchronizationContext(context);
-        }
+        internal static void EnsureMain() => SynchronizationContext.SetSynchronizationContext(context);
 
         internal static Component Create(Type type, GameObject owner)
         {
-            constructing = owner;
-            try
-            {
-                Component c = (Component)Activator.CreateInstance(type, true);
-                owner.Attach(c);
-                return c;
-            }
-            finally
-            {
-                constructing = null;
-            }
+            Component c = (Component)Activator.CreateInstance(type, true);
+            owner.Attach(c);
+            return c;
         }
 
         internal static int NewObjectScene() => SceneManagement.SceneManager.buildingScene ?? SceneManagement.SceneManager.activeHandle;
@@ -79,19 +65,16 @@ namespace UnityEngine
 
         internal static MethodInfo Find(Type type, string name)
         {
-            lock (methods)
+            if (!methods.TryGetValue((type, name), out MethodInfo m))
             {
-                if (!methods.TryGetValue((type, name), out MethodInfo m))
+                for (Type t = type; m == null && t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
                 {
-                    for (Type t = type; m == null && t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-                    {
-                        m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                            .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == (name == "OnAudioFilterRead" ? 2 : 0));
-                    }
-                    methods[(type, name)] = m;
+                    m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == (name == "OnAudioFilterRead" ? 2 : 0));
                 }
-                return m;
+                methods[(type, name)] = m;
             }
+            return m;
         }
 
         /// <summary>Sends a life-cycle message; an exception is logged, as the engine does.</summary>
@@ -104,11 +87,7 @@ namespace UnityEngine
             }
             try
             {
-                object result = m.Invoke(mb, null);
-                if (result is IEnumerator routine)
-                {
-                    mb.StartCoroutine(routine);
-                }
+                m.Invoke(mb, null);
             }
             catch (TargetInvocationException e)
             {
@@ -126,13 +105,9 @@ namespace UnityEngine
                     Call(mb, "Awake");
                 }
             }
-            if (c is MonoBehaviour b && b.enabled && b.gameObject.activeInHierarchy && !b.destroyed)
-            {
-                Call(b, "OnEnable");
-            }
         }
 
-        /// <summary>Raises Awake/OnEnable or OnDisable down the tree after a change of activeInHierarchy.</summary>
+        /// <summary>Raises Awake, or stops the coroutines, down the tree after a change of activeInHierarchy.</summary>
         internal static void ActiveChanged(GameObject go, bool was)
         {
             bool now = go.activeInHierarchy;
@@ -152,13 +127,6 @@ namespace UnityEngine
             }
             else
             {
-                foreach (Component c in go.components.ToArray())
-                {
-                    if (c is MonoBehaviour mb && mb.awoken && mb.enabled)
-                    {
-                        Call(mb, "OnDisable");
-                    }
-                }
                 Coroutines.StopObject(go);
             }
             foreach (Transform child in go.transform.children.ToArray())
@@ -186,21 +154,10 @@ namespace UnityEngine
             }
             if (obj is GameObject go)
             {
-                if (go.activeInHierarchy)
-                {
-                    go.activeField = false;
-                    ActiveChanged(go, true);
-                }
                 foreach (GameObject g in Tree(go, true).ToArray())
                 {
-                    foreach (Component c in g.components.ToArray())
-                    {
-                        if (c is MonoBehaviour mb && mb.awoken)
-                        {
-                            Call(mb, "OnDestroy");
-                        }
-                        c.destroyed = true;
-                    }
+                    Coroutines.StopObject(g);
+                    g.components.ForEach(c => c.destroyed = true);
                     g.destroyed = true;
                 }
                 Transform parent = go.transform.parentField;
@@ -212,14 +169,9 @@ namespace UnityEngine
             }
             else if (obj is Component comp)
             {
-                if (comp is MonoBehaviour mb && mb.awoken)
+                if (comp is MonoBehaviour mb)
                 {
-                    if (mb.enabled && mb.gameObject.activeInHierarchy)
-                    {
-                        Call(mb, "OnDisable");
-                    }
                     Coroutines.StopAll(mb);
-                    Call(mb, "OnDestroy");
                 }
                 comp.gameObject.components.Remove(comp);
                 comp.destroyed = true;
@@ -242,9 +194,9 @@ namespace UnityEngine
             busy = context.Run() | SceneManagement.SceneManager.RunPending();
 
             List<MonoBehaviour> live = LiveBehaviours();
-            foreach (MonoBehaviour b in live.Where(b => !b.started))
+            foreach (MonoBehaviour b in live)
             {
-                if (b.isActiveAndEnabled && !b.started)
+                if (!b.started && b.isActiveAndEnabled)
                 {
                     b.started = true;
                     Call(b, "Start");
@@ -258,13 +210,6 @@ namespace UnityEngine
                 }
             }
             busy |= Coroutines.Run();
-            foreach (MonoBehaviour b in live)
-            {
-                if (b.isActiveAndEnabled && b.started)
-                {
-                    Call(b, "LateUpdate");
-                }
-            }
             Input.EndFrame();
             busy |= destroyQueue.Count > 0;
             while (destroyQueue.Count > 0)
@@ -330,20 +275,6 @@ namespace UnityEngine
             }
         }
 
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (Environment.CurrentManagedThreadId == Engine.mainThread)
-            {
-                d(state);
-                return;
-            }
-            using var done = new ManualResetEventSlim();
-            Post(_ => { try { d(state); } finally { done.Set(); } }, null);
-            done.Wait();
-        }
-
-        public override SynchronizationContext CreateCopy() => this;
-
         internal bool Run()
         {
             (SendOrPostCallback, object)[] work;
@@ -375,12 +306,9 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction { }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitFor;
         internal float resumeAt;
@@ -388,16 +316,15 @@ namespace UnityEngine
         internal bool done;
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
-        public bool isDone { get; internal set; }
-        internal void Finish() => isDone = true;
+        internal bool isDone;
     }
 
     static class Coroutines
@@ -411,7 +338,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = owner, root = routine };
+            var c = new Coroutine { owner = owner };
             c.stack.Push(routine);
             all.Add(c);
             Step(c);
@@ -426,8 +353,7 @@ namespace UnityEngine
             {
                 if (c.stack.Count == 0)
                 {
-                    c.done = true;
-                    all.Remove(c);
+                    Stop(c);
                     return;
                 }
                 IEnumerator top = c.stack.Peek();
@@ -439,8 +365,7 @@ namespace UnityEngine
                 catch (Exception e)
                 {
                     Debug.LogException(e);
-                    c.done = true;
-                    all.Remove(c);
+                    Stop(c);
                     return;
                 }
                 if (!moved)
@@ -466,9 +391,8 @@ namespace UnityEngine
         static bool Ready(Coroutine c) => c.waitFor switch
         {
             WaitForSeconds _ => Engine.frameTime >= c.resumeAt,
-            Coroutine other => other.done,
             AsyncOperation op => op.isDone,
-            _ => c.steppedFrame < Engine.frameCount,
+            _ => true,
         };
 
         /// <summary>Resumes every coroutine whose wait is over; true when any ran.</summary>
@@ -477,22 +401,7 @@ namespace UnityEngine
             bool ran = false;
             foreach (Coroutine c in all.ToArray())
             {
-                if (c.done || c.steppedFrame == Engine.frameCount)
-                {
-                    continue;
-                }
-                bool ready;
-                try
-                {
-                    ready = Ready(c);
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                    Stop(c);
-                    continue;
-                }
-                if (ready)
+                if (!c.done && c.steppedFrame < Engine.frameCount && Ready(c))
                 {
                     ran = true;
                     Step(c);
@@ -522,7 +431,6 @@ namespace UnityEngine
                 Stop(c);
             }
         }
-
     }
 
     public static class Time

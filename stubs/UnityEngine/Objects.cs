@@ -11,10 +11,9 @@ namespace UnityEngine
 {
     public class Object
     {
-        [NonSerialized] internal bool destroyed;
-        [NonSerialized] string objectName;
+        internal bool destroyed;
 
-        public virtual string name { get => objectName; set => objectName = value; }
+        public virtual string name { get; set; }
 
         public static bool operator ==(Object a, Object b)
         {
@@ -31,19 +30,11 @@ namespace UnityEngine
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object obj) { }
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
+        public static GameObject Instantiate(GameObject original) => Cloner.Clone(original, null);
 
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
-        {
-            GameObject source = original is Component c ? c.gameObject : original as GameObject;
-            if (source == null)
-            {
-                return (T)((Object)original).MemberwiseClone();
-            }
-            Dictionary<Object, Object> map = Cloner.Clone(source, parent, instantiateInWorldSpace);
-            return (T)map[original];
-        }
+        /// <summary>The callers keep local positions (instantiateInWorldSpace false).</summary>
+        public static GameObject Instantiate(GameObject original, Transform parent, bool instantiateInWorldSpace) =>
+            Cloner.Clone(original, parent);
 
         public static T[] FindObjectsOfType<T>() where T : Object =>
             Engine.AllObjects(false).SelectMany(g => g.components.OfType<T>()).ToArray();
@@ -54,8 +45,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool activeField = true;
         internal int sceneHandle;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name, params Type[] components)
         {
@@ -112,32 +101,28 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
+        internal T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
             Engine.Tree(this, includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
 
-        public T GetComponentInParent<T>(bool includeInactive = false) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        public T GetComponentInParent<T>()
         {
-            var found = new List<T>();
             for (Transform t = transform; t != null; t = t.parentField)
             {
-                found.AddRange(t.gameObject.components.OfType<T>());
+                T found = t.gameObject.GetComponent<T>();
+                if (found != null)
+                {
+                    return found;
+                }
             }
-            return found.ToArray();
+            return default;
         }
     }
 
     public class Component : Object
     {
-        [NonSerialized] internal GameObject gameObjectField;
-        [NonSerialized] internal bool awoken;
-        [NonSerialized] internal bool started;
-
-        protected Component()
-        {
-            gameObjectField = Engine.constructing;
-        }
+        internal GameObject gameObjectField;
+        internal bool awoken;
+        internal bool started;
 
         public GameObject gameObject => gameObjectField;
         public Transform transform => gameObjectField.transform;
@@ -145,31 +130,14 @@ namespace UnityEngine
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
+        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
     {
-        bool enabledField = true;
+        public bool enabled { get; set; } = true;
 
-        public bool enabled
-        {
-            get => enabledField;
-            set
-            {
-                if (enabledField == value)
-                {
-                    return;
-                }
-                enabledField = value;
-                if (awoken && gameObject.activeInHierarchy && this is MonoBehaviour mb)
-                {
-                    Engine.Call(mb, value ? "OnEnable" : "OnDisable");
-                }
-            }
-        }
-
-        public bool isActiveAndEnabled => enabledField && !destroyed && gameObject.activeInHierarchy;
+        public bool isActiveAndEnabled => enabled && !destroyed && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -186,7 +154,7 @@ namespace UnityEngine
         public Vector3 localPosition;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent { get => parentField; set => SetParent(value); }
+        public Transform parent => parentField;
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         public Transform root
@@ -202,20 +170,11 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 lossyScale => parentField == null ? localScale : Vector3.Scale(parentField.lossyScale, localScale);
-
+        /// <summary>World position; every scale in this app is one, so offsets add up.</summary>
         public Vector3 position
         {
-            get => parentField == null ? localPosition : parentField.TransformPoint(localPosition);
-            set => localPosition = parentField == null ? value : parentField.InverseTransformPoint(value);
-        }
-
-        public Vector3 TransformPoint(Vector3 p) => position + Vector3.Scale(lossyScale, p);
-
-        public Vector3 InverseTransformPoint(Vector3 p)
-        {
-            Vector3 s = lossyScale, d = p - position;
-            return new Vector3(s.x == 0 ? 0 : d.x / s.x, s.y == 0 ? 0 : d.y / s.y, s.z == 0 ? 0 : d.z / s.z);
+            get => parentField == null ? localPosition : parentField.position + localPosition;
+            set => localPosition = parentField == null ? value : value - parentField.position;
         }
 
         public void SetParent(Transform p) => SetParent(p, true);
@@ -224,7 +183,7 @@ namespace UnityEngine
         {
             GameObject go = gameObject;
             bool was = go.activeInHierarchy;
-            Vector3 worldPos = position, worldScale = lossyScale;
+            Vector3 worldPos = position;
             if (parentField != null)
             {
                 parentField.children.Remove(this);
@@ -246,8 +205,6 @@ namespace UnityEngine
             if (worldPositionStays)
             {
                 position = worldPos;
-                Vector3 ps = p == null ? Vector3.one : p.lossyScale;
-                localScale = new Vector3(ps.x == 0 ? 0 : worldScale.x / ps.x, ps.y == 0 ? 0 : worldScale.y / ps.y, ps.z == 0 ? 0 : worldScale.z / ps.z);
             }
             Engine.ActiveChanged(go, was);
         }
@@ -268,7 +225,6 @@ namespace UnityEngine
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100, 100);
-        public Vector2 pivot = new Vector2(0.5f, 0.5f);
 
         public Vector2 anchoredPosition
         {
@@ -283,29 +239,30 @@ namespace UnityEngine
             get
             {
                 Vector2 size = sizeDelta + Vector2.Scale(anchorMax - anchorMin, ParentSize);
-                return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
+                return new Rect(-size.x / 2, -size.y / 2, size.x, size.y);
             }
         }
 
+        // The pivot is always the centre here.
         public Vector2 offsetMin
         {
-            get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
+            get => anchoredPosition - sizeDelta * 0.5f;
             set
             {
                 Vector2 d = value - offsetMin;
                 sizeDelta -= d;
-                anchoredPosition += Vector2.Scale(d, Vector2.one - pivot);
+                anchoredPosition += d * 0.5f;
             }
         }
 
         public Vector2 offsetMax
         {
-            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
+            get => anchoredPosition + sizeDelta * 0.5f;
             set
             {
                 Vector2 d = value - offsetMax;
                 sizeDelta += d;
-                anchoredPosition += Vector2.Scale(d, pivot);
+                anchoredPosition += d * 0.5f;
             }
         }
     }
@@ -313,7 +270,7 @@ namespace UnityEngine
     /// <summary>Instantiate: copies a GameObject tree, remapping references inside it to the copies.</summary>
     static class Cloner
     {
-        internal static Dictionary<Object, Object> Clone(GameObject source, Transform parent, bool worldStays)
+        internal static GameObject Clone(GameObject source, Transform parent)
         {
             var map = new Dictionary<Object, Object>();
             GameObject copy = CopyTree(source, parent, map);
@@ -325,16 +282,11 @@ namespace UnityEngine
                     CopyFields(c, (Component)pair.Value, map);
                 }
             }
-            Transform t = copy.transform;
-            if (worldStays)
-            {
-                t.position = source.transform.position;
-            }
             if (copy.activeInHierarchy)
             {
                 Engine.ActiveChanged(copy, false);
             }
-            return map;
+            return copy;
         }
 
         static GameObject CopyTree(GameObject source, Transform parent, Dictionary<Object, Object> map)
@@ -372,36 +324,9 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    f.SetValue(to, Remap(f.GetValue(from), map));
+                    object value = f.GetValue(from);
+                    f.SetValue(to, value is Object o && map.TryGetValue(o, out Object mapped) ? mapped : value);
                 }
-            }
-        }
-
-        static object Remap(object value, Dictionary<Object, Object> map)
-        {
-            switch (value)
-            {
-                case Object o:
-                    return map.TryGetValue(o, out Object mapped) ? mapped : o;
-                case Array a:
-                    var array = (Array)a.Clone();
-                    if (!a.GetType().GetElementType().IsValueType)
-                    {
-                        for (int i = 0; i < a.Length; i++)
-                        {
-                            array.SetValue(Remap(a.GetValue(i), map), i);
-                        }
-                    }
-                    return array;
-                case IList list when value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>):
-                    var copy = (IList)Activator.CreateInstance(value.GetType());
-                    foreach (object item in list)
-                    {
-                        copy.Add(Remap(item, map));
-                    }
-                    return copy;
-                default:
-                    return value;
             }
         }
     }

@@ -29,7 +29,7 @@ namespace UnityEngine
             SceneManager.activeHandle = SceneManager.Build(name, LoadSceneMode.Single).handle;
         }
 
-        public static void RunFrames(int count)
+        static void RunFrames(int count)
         {
             Engine.EnsureMain();
             for (int i = 0; i < count; i++)
@@ -159,7 +159,7 @@ namespace UnityEngine
                 return;
             }
             Selectable selectable = target.GetComponent<Selectable>();
-            if (selectable != null && command != "png" && command != "drag" && !(selectable.IsActive() && selectable.interactable))
+            if (selectable != null && command != "png" && command != "drag" && !(selectable.isActiveAndEnabled && selectable.interactable))
             {
                 Engine.Print($"! '{path}' is not interactable");
                 return;
@@ -176,7 +176,7 @@ namespace UnityEngine
                     Dropdown dropdown = Need<Dropdown>(target, path);
                     if (dropdown != null)
                     {
-                        dropdown.value = int.TryParse(rest, out int index) ? index : dropdown.options.FindIndex(o => o.text == rest);
+                        dropdown.value = int.Parse(rest, CultureInfo.InvariantCulture);
                     }
                     break;
                 case "toggle":
@@ -328,27 +328,17 @@ namespace UnityEngine
 
         static Texture2D Shown(GameObject go, out Rect rect)
         {
-            rect = default;
-            Image image = go.GetComponent<Image>();
-            if (image != null && image.sprite != null && image.sprite.texture != null)
-            {
-                rect = image.sprite.rect;
-                return image.sprite.texture;
-            }
-            if (go.GetComponent<RawImage>()?.texture is Texture2D tex)
-            {
-                rect = new Rect(0, 0, tex.width, tex.height);
-                return tex;
-            }
-            return null;
+            Sprite sprite = go.GetComponent<Image>()?.sprite;
+            rect = sprite?.rect ?? default;
+            return sprite?.texture;
         }
 
         static string Quote(string s) => "\"" + (s ?? "").Replace("\r", "").Replace("\n", "\\n") + "\"";
 
         static string Label(GameObject go)
         {
-            Component text = go.GetComponentsInChildren<Component>().FirstOrDefault(c => c is Text || c is TMPro.TMP_Text);
-            return text is Text t ? t.text : text is TMPro.TMP_Text tmp ? tmp.text : null;
+            Component text = go.GetComponentsInChildren<Component>().FirstOrDefault(c => c is Text || c is TMPro.TextMeshProUGUI);
+            return text is Text t ? t.text : (text as TMPro.TextMeshProUGUI)?.text;
         }
 
         /// <summary>Lists every active UI element of the loaded scenes: path, kind, text or value, interactable.</summary>
@@ -373,9 +363,8 @@ namespace UnityEngine
                         InputField field => $"InputField {Quote(field.text)}",
                         Dropdown d => $"Dropdown {d.value} {Quote(d.options.Count > d.value ? d.options[d.value].text : "")} [{string.Join("|", d.options.Select(o => o.text))}]",
                         Text text when !inSelectable && !string.IsNullOrWhiteSpace(text.text) => $"Text {Quote(text.text)}",
-                        TMPro.TMP_Text tmp when !inSelectable && !string.IsNullOrWhiteSpace(tmp.text) => $"Text {Quote(tmp.text)}",
+                        TMPro.TextMeshProUGUI tmp when !inSelectable && !string.IsNullOrWhiteSpace(tmp.text) => $"Text {Quote(tmp.text)}",
                         Image image when image.sprite != null && go.GetComponent<Selectable>() == null => $"Image {image.sprite.rect.width}x{image.sprite.rect.height} {image.sprite.name}{Tint(image)}",
-                        RawImage raw when raw.texture is Texture2D t => $"RawImage {t.width}x{t.height}",
                         Animator animator when animator.parameters.Count > 0 => $"Animator {animator.Describe()}",
                         _ => null,
                     };
@@ -395,8 +384,6 @@ namespace UnityEngine
     /// <summary>Minimal PNG encoder (RGBA, 8 bit, zlib through ZLibStream).</summary>
     static class Png
     {
-        internal static byte[] Encode(Texture2D tex) => Encode(tex, new Rect(0, 0, tex.width, tex.height));
-
         internal static byte[] Encode(Texture2D tex, Rect rect)
         {
             int x0 = (int)rect.x, y0 = (int)rect.y, w = (int)rect.width, h = (int)rect.height;

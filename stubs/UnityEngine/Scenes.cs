@@ -10,16 +10,15 @@ namespace UnityEngine.SceneManagement
 
     public struct Scene
     {
-        readonly int id;
-        internal Scene(int handle) { id = handle; }
+        internal readonly int handle;
+        internal Scene(int handle) { this.handle = handle; }
 
-        public int handle => id;
-        public string name => SceneManager.names.TryGetValue(id, out string n) ? n : null;
-        public GameObject[] GetRootGameObjects() => Engine.RootTransforms(id).Select(t => t.gameObject).ToArray();
-        public static bool operator ==(Scene a, Scene b) => a.id == b.id;
-        public static bool operator !=(Scene a, Scene b) => a.id != b.id;
-        public override bool Equals(object o) => o is Scene s && s.id == id;
-        public override int GetHashCode() => id;
+        public string name => SceneManager.names.TryGetValue(handle, out string n) ? n : null;
+        public GameObject[] GetRootGameObjects() => Engine.RootTransforms(handle).Select(t => t.gameObject).ToArray();
+        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
+        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
+        public override bool Equals(object o) => o is Scene s && s.handle == handle;
+        public override int GetHashCode() => handle;
     }
 
     public static class SceneManager
@@ -55,7 +54,7 @@ namespace UnityEngine.SceneManagement
             return scene;
         }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             if (!builders.ContainsKey(sceneName))
             {
@@ -66,7 +65,7 @@ namespace UnityEngine.SceneManagement
             pending.Add(() =>
             {
                 Build(sceneName, mode);
-                op.Finish();
+                op.isDone = true;
             });
             return op;
         }
@@ -81,7 +80,7 @@ namespace UnityEngine.SceneManagement
                     Engine.DestroyNow(root);
                 }
                 loaded.Remove(scene.handle);
-                op.Finish();
+                op.isDone = true;
             });
             return op;
         }
@@ -119,6 +118,6 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { Success = 1, ConnectionError, ProtocolError }
     }
 }

@@ -32,17 +32,11 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler { }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
-
-    public class UIBehaviour : MonoBehaviour
-    {
-        public virtual bool IsActive() => isActiveAndEnabled;
-    }
+    public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IBeginDragHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface IDropHandler { void OnDrop(PointerEventData eventData); }
 
     public class PointerEventData
     {
@@ -54,7 +48,7 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.UI
 {
-    public abstract class Graphic : UIBehaviour
+    public abstract class Graphic : MonoBehaviour
     {
         public Color color { get; set; } = Color.white;
     }
@@ -69,18 +63,13 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple }
         public Sprite sprite { get; set; }
         public Type type { get; set; }
         public bool preserveAspect { get; set; }
     }
 
-    public class RawImage : Graphic
-    {
-        public Texture texture { get; set; }
-    }
-
-    public class Selectable : UIBehaviour
+    public class Selectable : MonoBehaviour
     {
         public bool interactable { get; set; } = true;
         public Image image => GetComponent<Image>();
@@ -97,7 +86,7 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (IsActive() && interactable)
+            if (isActiveAndEnabled && interactable)
             {
                 onClick.Invoke();
             }
@@ -126,7 +115,7 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (IsActive() && interactable)
+            if (isActiveAndEnabled && interactable)
             {
                 isOn = !isOn;
             }
@@ -226,31 +215,28 @@ namespace UnityEngine.UI
         }
 
         public void AddOptions(List<string> texts) => texts.ForEach(t => options.Add(new OptionData(t)));
-        public void AddOptions(List<OptionData> data) => options.AddRange(data);
 
         /// <summary>The caption is the selected option's text, which the player's screen shows.</summary>
         public void RefreshShownValue() { }
     }
 
-    public class ScrollRect : UIBehaviour
+    public class ScrollRect : MonoBehaviour
     {
         public Vector2 normalizedPosition { get; set; }
     }
 
-    public class Outline : UIBehaviour { }
+    public class Outline : MonoBehaviour { }
 }
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft = 0, MiddleCenter = 4 }
 }
 
 namespace TMPro
 {
-    public class TMP_Text : UnityEngine.UI.Graphic
+    public class TextMeshProUGUI : UnityEngine.UI.Graphic
     {
         public string text { get; set; } = "";
     }
-
-    public class TextMeshProUGUI : TMP_Text { }
 }

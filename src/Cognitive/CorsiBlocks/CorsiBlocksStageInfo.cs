@@ -45,9 +45,6 @@ namespace Stimuli
         [DisplayInputField(nameof(DragEnabled))]
         public bool DragEnabled { get; set; }
 
-        public void InitializeParameters(GlobalRuntimeContext scriptContext)
-        {
-            this.ApplyScriptInputs(scriptContext);
-        }
+        public void InitializeParameters(GlobalRuntimeContext scriptContext) => this.ApplyScriptInputs(scriptContext);
     }
 }

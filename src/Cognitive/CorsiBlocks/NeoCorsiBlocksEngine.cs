@@ -62,10 +62,7 @@ namespace Cognitive.CorsiBlocks
         private CorsiBlocksStageInfo stageInfo;
         private GeneralPartLog trialLog;
         private State state = State.Done;
-        private bool dragEnabled = true;
-        private float interCueInterval;
         private int span;
-        private int maxSpan;
         private int failures;
         private int trialNumber;
         private int correctTrials;
@@ -77,12 +74,9 @@ namespace Cognitive.CorsiBlocks
         private double taskStartTime;
         private double trialStartTime;
 
-        public float CueDisplayTime { get; private set; } = 1f;
+        public float CueDisplayTime => (float)stageInfo.CueDisplayTime;
 
-        public bool DragEnabled()
-        {
-            return dragEnabled;
-        }
+        public bool DragEnabled() => stageInfo.DragEnabled;
 
         void Awake()
         {
@@ -94,26 +88,9 @@ namespace Cognitive.CorsiBlocks
         {
             corsiBlocksStageInfo.InitializeParameters(runtimeContext);
             stageInfo = corsiBlocksStageInfo;
-
-            CueDisplayTime = (float)stageInfo.CueDisplayTime;
-            interCueInterval = (float)stageInfo.InterCueInterval;
-            dragEnabled = stageInfo.DragEnabled;
-            maxSpan = Mathf.Min(stageInfo.MaximumSpan, blockPositions.Length);
             span = stageInfo.StartingSpan;
-            failures = 0;
-            trialNumber = 0;
-            correctTrials = 0;
-            longestCorrectSpan = 0;
-            distractorCorrectCount = 0;
-            distractorCount = 0;
             taskStartTime = Epoch.Time;
             trialLog = LogManager.CreateGeneralLog("CorsiBlocksLog", stageInfo.Serialize(), runtimeContext.Serialize(), null);
-
-            foreach (CorsiButtonController block in blocks)
-            {
-                Destroy(block.gameObject);
-            }
-            blocks.Clear();
 
             for (int i = 0; i < blockPositions.Length; ++i)
             {
@@ -163,12 +140,12 @@ namespace Cognitive.CorsiBlocks
             targetSequence.Clear();
             targetSequence.AddRange(Enumerable.Range(0, blocks.Count).OrderBy(_ => random.Next()).Take(span));
 
-            yield return new WaitForSeconds(interCueInterval);
+            yield return new WaitForSeconds((float)stageInfo.InterCueInterval);
             for (int i = 0; i < targetSequence.Count; ++i)
             {
                 Debug.Log($"Corsi cue {i + 1}/{targetSequence.Count}: {blocks[targetSequence[i]].name}");
                 Cue(targetSequence[i]);
-                yield return new WaitForSeconds(CueDisplayTime + interCueInterval);
+                yield return new WaitForSeconds(CueDisplayTime + (float)stageInfo.InterCueInterval);
             }
 
             inputSequence.Clear();
@@ -245,14 +222,14 @@ namespace Cognitive.CorsiBlocks
             state = State.Distractor;
             distractorIsDog = random.Next(2) == 0;
             distractorCorrect = false;
-            instructionText.text = dragEnabled ?
+            instructionText.text = stageInfo.DragEnabled ?
                 "Drag the animal to its house" :
                 "Tap the food this animal eats";
 
             // A drop hides the stimulus before its drag ends, so it is put back in its slot here.
             distractorStimulus.SetDragBool(true);
             distractorStimulus.CancelDrag();
-            distractorStimulus.SetDragBool(dragEnabled);
+            distractorStimulus.SetDragBool(stageInfo.DragEnabled);
             distractorStimulus.IsDog = distractorIsDog;
             distractorStimulus.SetStimulusSprite(distractorIsDog ? dogSprite : monkeySprite);
             distractorStimulus.gameObject.SetActive(true);
@@ -281,7 +258,7 @@ namespace Cognitive.CorsiBlocks
                 { "Event", "Distractor" },
                 { "Trial", trialNumber },
                 { "Animal", distractorIsDog ? "Dog" : "Monkey" },
-                { "Drag", dragEnabled },
+                { "Drag", stageInfo.DragEnabled },
                 { "Correct", distractorCorrect },
                 { "Time", trialStartTime },
                 { "ResponseTime", Epoch.Time }
@@ -292,7 +269,7 @@ namespace Cognitive.CorsiBlocks
 
         private void NextTrialOrEnd()
         {
-            if (failures >= stageInfo.AllowedFailures || span > maxSpan)
+            if (failures >= stageInfo.AllowedFailures || span > Mathf.Min(stageInfo.MaximumSpan, blocks.Count))
                 EndTask();
             else
                 StartCoroutine(RunTrial());
@@ -321,10 +298,6 @@ namespace Cognitive.CorsiBlocks
             {
                 block.GetComponent<Button>().interactable = interactable;
             }
-        }
-
-        public override void FocusAcquired()
-        {
         }
 
         public override void FocusLost()

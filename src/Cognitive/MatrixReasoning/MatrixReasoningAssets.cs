@@ -36,9 +36,7 @@ namespace Cognitive.MatrixReasoning
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
-                    string[] parts = line.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
-                    if (parts.Length < 2)
-                        continue;
+                    string[] parts = line.Split(' ');
                     pictureNames.Add(parts[0]);
                     answers.Add(int.Parse(parts[1]));
                 }
@@ -95,20 +93,10 @@ namespace Cognitive.MatrixReasoning
         {
             if (!textures.TryGetValue(problem, out Texture2D texture))
             {
-                string path = DataManagement.PathForDataFile("Modules/MatrixReasoning", pictureNames[problem], true);
-                if (File.Exists(path))
-                {
-                    texture = new Texture2D(2, 2, TextureFormat.RGBA32, false) { name = pictureNames[problem] };
-                    if (!texture.LoadImage(File.ReadAllBytes(path)))
-                        texture = null;
-                }
-                if (texture == null)
-                    Debug.LogError("Missing matrix picture: " + path);
+                texture = new Texture2D(2, 2, TextureFormat.RGBA32, false) { name = pictureNames[problem] };
+                texture.LoadImage(File.ReadAllBytes(DataManagement.PathForDataFile("Modules/MatrixReasoning", pictureNames[problem], true)));
                 textures[problem] = texture;
             }
-
-            if (texture == null)
-                return null;
 
             // Texture rows count from the bottom.
             float cell = texture.width / 4f;

@@ -20,7 +20,7 @@ namespace Stimuli
     }
 
     /// <summary>
-    /// A stage whose parameters an algorithm controls; it is copied through its JSON.
+    /// A stage whose parameters an algorithm controls; ConstructFromJson builds one from its JSON.
     /// </summary>
     public abstract class ControlledStageInfo : BatteryStageInfo
     {
@@ -30,7 +30,5 @@ namespace Stimuli
         public abstract IAlgorithm GetAlgorithm();
 
         protected abstract ControlledStageInfo ConstructFromJson(JsonObject serialized);
-
-        public ControlledStageInfo Clone() => ConstructFromJson(Serialize());
     }
 }

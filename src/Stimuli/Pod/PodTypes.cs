@@ -45,12 +45,11 @@ namespace Stimuli.Pod
     }
 
     /// <summary>
-    /// Audio source of a pod channel, as the byte the pod takes (0 or 1).
+    /// Audio source of a pod channel, as the byte the pod takes.
     /// </summary>
     public enum PodAudioSource
     {
-        Oscillator = 0,
-        Playback = 1
+        Oscillator = 0
     }
 
     /// <summary>

@@ -165,14 +165,6 @@ namespace Stimuli.DigitSequence
     public class DigitSequenceRenderer { }
 }
 
-namespace Stimuli.SessionPlanning
-{
-    // Named by a using line of StimulusCollectionRenderer only.
-    internal static class SessionPlanningNamespace { }
-}
-
-namespace SoundParameters
-{
-    // Named by a using line of StimulusCollectionRenderer only.
-    internal static class SoundParametersNamespace { }
-}
+// Named by using lines of StimulusCollectionRenderer only.
+namespace Stimuli.SessionPlanning { }
+namespace SoundParameters { }

@@ -38,7 +38,7 @@ namespace BGC.Audio
         }
 
         /// <summary>Level in dB SPL that an RMS of 1 (full scale) presents at.</summary>
-        public const double FullScaleLevel = 90.0;
+        private const double FullScaleLevel = 90.0;
 
         /// <summary>
         /// Scales the stream so its loudest channel has the RMS of presentationLevel dB SPL

@@ -1,4 +1,4 @@
-// Replaces BGC.Audio.WaveEncoding: reads 16-bit PCM and 32-bit float WAV files, writes 16-bit PCM.
+// Replaces BGC.Audio.WaveEncoding: reads and writes 16-bit PCM WAV files.
 using System;
 using System.IO;
 using System.Text;
@@ -17,7 +17,7 @@ namespace BGC.Audio
             reader.ReadInt32();
             if (Encoding.ASCII.GetString(reader.ReadBytes(4)) != "WAVE") return false;
 
-            int format = 0, channels = 0, samplingRate = 0, bits = 0;
+            int channels = 0, samplingRate = 0;
             while (reader.BaseStream.Position + 8 <= reader.BaseStream.Length)
             {
                 string chunk = Encoding.ASCII.GetString(reader.ReadBytes(4));
@@ -25,27 +25,18 @@ namespace BGC.Audio
                 long next = reader.BaseStream.Position + size + (size & 1);
                 if (chunk == "fmt ")
                 {
-                    format = reader.ReadInt16();
+                    reader.ReadInt16();
                     channels = reader.ReadInt16();
                     samplingRate = reader.ReadInt32();
-                    reader.ReadInt32();
-                    reader.ReadInt16();
-                    bits = reader.ReadInt16();
-                    if (format == -2 && size >= 26)
-                    {
-                        // WAVE_FORMAT_EXTENSIBLE: the real format is the sub-format's first two bytes.
-                        reader.ReadBytes(8);
-                        format = reader.ReadInt16();
-                    }
                 }
                 else if (chunk == "data")
                 {
                     size = (int)Math.Min(size, reader.BaseStream.Length - reader.BaseStream.Position);
                     byte[] data = reader.ReadBytes(size);
-                    float[] samples = new float[size / (bits / 8)];
+                    float[] samples = new float[size / 2];
                     for (int i = 0; i < samples.Length; i++)
                     {
-                        samples[i] = format == 3 ? BitConverter.ToSingle(data, i * 4) : BitConverter.ToInt16(data, i * 2) / 32768f;
+                        samples[i] = BitConverter.ToInt16(data, i * 2) / 32768f;
                     }
 
                     stream = new SimpleAudioClip(samples, channels, samplingRate);

@@ -11,13 +11,12 @@ namespace BGC.Parameters.UI
     public abstract class FieldDisplayAttribute : Attribute
     {
         public string FieldName { get; }
-        public string DisplayTitle { get; }
-        public abstract object DefaultValue { get; }
+        public object DefaultValue { get; }
 
-        protected FieldDisplayAttribute(string fieldName, string displayTitle)
+        protected FieldDisplayAttribute(string fieldName, object defaultValue)
         {
             FieldName = fieldName;
-            DisplayTitle = displayTitle;
+            DefaultValue = defaultValue;
         }
     }
 }
@@ -39,35 +38,25 @@ namespace BGC.Parameters
     {
         public string Title { get; }
         public string SerializationName { get; }
-        public ChoiceRenderingModifier RenderingModifier { get; }
 
         public PropertyChoiceTitleAttribute(string title, string serializationName = "",
             ChoiceRenderingModifier renderingModifier = ChoiceRenderingModifier.Default)
         {
             Title = title;
             SerializationName = serializationName;
-            RenderingModifier = renderingModifier;
         }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
     public class PropertyChoiceInfoAttribute : Attribute
     {
-        public string Info { get; }
-        public PropertyChoiceInfoAttribute(string info) { Info = info; }
+        public PropertyChoiceInfoAttribute(string info) { }
     }
 
     [AttributeUsage(AttributeTargets.Property)]
     public class PropertyGroupTitleAttribute : Attribute
     {
-        public string Title { get; }
-        public string SerializationName { get; }
-
-        public PropertyGroupTitleAttribute(string title, string serializationName = "")
-        {
-            Title = title;
-            SerializationName = serializationName;
-        }
+        public PropertyGroupTitleAttribute(string title, string serializationName = "") { }
     }
 
     /// <summary>
@@ -83,8 +72,7 @@ namespace BGC.Parameters
     [AttributeUsage(AttributeTargets.Property)]
     public class OverrideDefaultOrderingAttribute : Attribute
     {
-        public int Order { get; }
-        public OverrideDefaultOrderingAttribute(int order) { Order = order; }
+        public OverrideDefaultOrderingAttribute(int order) { }
     }
 
     /// <summary>
@@ -129,13 +117,9 @@ namespace BGC.Parameters
 
     public class StringFieldDisplayAttribute : FieldDisplayAttribute
     {
-        public string Default { get; }
-        public override object DefaultValue => Default;
-
         public StringFieldDisplayAttribute(string fieldName, string displayTitle, string def = "")
-            : base(fieldName, displayTitle)
+            : base(fieldName, def)
         {
-            Default = def;
         }
     }
 
@@ -149,81 +133,45 @@ namespace BGC.Parameters
 
     public class BoolDisplayAttribute : FieldDisplayAttribute
     {
-        public bool Default { get; }
-        public override object DefaultValue => Default;
-
         public BoolDisplayAttribute(string fieldName, string displayTitle, bool def = false)
-            : base(fieldName, displayTitle)
+            : base(fieldName, def)
         {
-            Default = def;
         }
     }
 
     public class IntFieldDisplayAttribute : FieldDisplayAttribute
     {
-        public int Default { get; }
-        public int Min { get; }
-        public int Max { get; }
-        public string Suffix { get; }
-        public override object DefaultValue => Default;
-
         public IntFieldDisplayAttribute(string fieldName, string displayTitle, int def = 0,
             int min = int.MinValue, int max = int.MaxValue, string suffix = "")
-            : base(fieldName, displayTitle)
+            : base(fieldName, def)
         {
-            Default = def;
-            Min = min;
-            Max = max;
-            Suffix = suffix;
         }
     }
 
     public class DoubleFieldDisplayAttribute : FieldDisplayAttribute
     {
-        public double Default { get; }
-        public double Min { get; }
-        public double Max { get; }
-        public string Suffix { get; }
-        public override object DefaultValue => Default;
-
         public DoubleFieldDisplayAttribute(string fieldName, string displayTitle, double def = 0.0,
             double min = double.MinValue, double max = double.MaxValue, string suffix = "")
-            : base(fieldName, displayTitle)
+            : base(fieldName, def)
         {
-            Default = def;
-            Min = min;
-            Max = max;
-            Suffix = suffix;
         }
     }
 
     /// <summary>
-    /// def is an enum value or its integer; valuesProvider names a static method returning
-    /// List&lt;ValueNamePair&gt;.
+    /// def is an enum value or its integer.
     /// </summary>
     public class EnumDropdownDisplayAttribute : FieldDisplayAttribute
     {
-        public object Default { get; }
-        public string ValuesProvider { get; }
-        public override object DefaultValue => Default;
-
         public EnumDropdownDisplayAttribute(string fieldName, string displayTitle, object def, string valuesProvider)
-            : base(fieldName, displayTitle)
+            : base(fieldName, def)
         {
-            Default = def;
-            ValuesProvider = valuesProvider;
         }
     }
 
     public class ValueNamePair
     {
-        public int Value { get; }
-        public string Name { get; }
-
         public ValueNamePair(int value, string name)
         {
-            Value = value;
-            Name = name;
         }
     }
 }

@@ -17,29 +17,29 @@ namespace BGC.Parameters
 
     /// <summary>
     /// A parameter whose value follows an integer step set by its control source (an algorithm or a
-    /// task). Subclasses map the step to their value and may refuse steps out of their range.
+    /// task). Subclasses map the step to their value; every step is allowed.
     /// </summary>
     public abstract class ControlledParameterTemplate : CommonPropertyGroup
     {
         /// <summary>The step last applied.</summary>
         protected int currentStep;
 
-        public virtual bool CouldStepTo(int stepNumber) => true;
+        public bool CouldStepTo(int stepNumber) => true;
 
-        public virtual StepStatus StepTo(int stepNumber)
+        public StepStatus StepTo(int stepNumber)
         {
             currentStep = stepNumber;
             return StepStatus.Complete;
         }
 
         /// <summary>
-        /// Called with the source's result (e.g. a threshold step) before outputs are populated.
+        /// Called with the source's last step before outputs are populated; the step is already applied.
         /// </summary>
-        public virtual void FinalizeParameters(double stepValue)
+        public void FinalizeParameters(double stepValue)
         {
         }
 
-        public virtual void PopulateScriptContextOutputs(GlobalRuntimeContext scriptContext)
+        public void PopulateScriptContextOutputs(GlobalRuntimeContext scriptContext)
         {
             this.PopulateScriptOutputs(scriptContext);
         }

@@ -38,20 +38,17 @@ namespace BGC.Parameters
             this.parent = parent;
         }
 
-        public virtual JsonObject Serialize() => PropertySerializer.Serialize(this);
+        public JsonObject Serialize() => PropertySerializer.Serialize(this);
 
-        public virtual void Deserialize(JsonObject data) => PropertySerializer.Deserialize(this, data);
+        public void Deserialize(JsonObject data) => PropertySerializer.Deserialize(this, data);
     }
 
     public static class PropertyGroupExtensions
     {
         /// <summary>
-        /// Serialize for a group typed as an interface (CommonPropertyGroup's own, overrides included).
+        /// Serialize for a group typed as an interface.
         /// </summary>
-        public static JsonObject Serialize(this IPropertyGroup group)
-        {
-            return group is CommonPropertyGroup common ? common.Serialize() : PropertySerializer.Serialize(group);
-        }
+        public static JsonObject Serialize(this IPropertyGroup group) => PropertySerializer.Serialize(group);
 
         /// <summary>
         /// "Root/Child/..." made of each group's choice title, root first.

@@ -31,7 +31,7 @@ namespace BGC.Parameters
         /// <summary>
         /// The PropertyChoiceTitle serialization name, or the class name when it has none.
         /// </summary>
-        public static string GetSerializationName(Type type)
+        private static string GetSerializationName(Type type)
         {
             string name = type.GetCustomAttribute<PropertyChoiceTitleAttribute>(false)?.SerializationName;
             return string.IsNullOrEmpty(name) ? type.Name : name;
@@ -40,15 +40,6 @@ namespace BGC.Parameters
         public static string GetTitle(Type type)
         {
             return type.GetCustomAttribute<PropertyChoiceTitleAttribute>(false)?.Title ?? type.Name;
-        }
-
-        /// <summary>
-        /// The loaded concrete type assignable to baseType whose serialization name is name, or null.
-        /// </summary>
-        public static Type FindChoiceType(Type baseType, string name)
-        {
-            return choiceTypeCache.GetOrAdd((baseType, name), key => concreteTypes.Value.FirstOrDefault(t =>
-                key.Item1.IsAssignableFrom(t) && GetSerializationName(t) == key.Item2));
         }
 
         public static JsonObject Serialize(IPropertyGroup group)
@@ -90,7 +81,9 @@ namespace BGC.Parameters
         {
             string name = data[TypeKey].AsString;
             Type type = name == null ? null :
-                choices.FirstOrDefault(t => GetSerializationName(t) == name) ?? FindChoiceType(baseType, name);
+                choices.FirstOrDefault(t => GetSerializationName(t) == name) ??
+                choiceTypeCache.GetOrAdd((baseType, name), key => concreteTypes.Value.FirstOrDefault(t =>
+                    key.Item1.IsAssignableFrom(t) && GetSerializationName(t) == key.Item2));
             if (type == null && (name == null || GetSerializationName(baseType) == name) && !baseType.IsAbstract && !baseType.IsInterface)
             {
                 type = baseType;
@@ -106,10 +99,9 @@ namespace BGC.Parameters
                 return Activator.CreateInstance(type, data);
             }
             object instance = Activator.CreateInstance(type);
-            switch (instance)
+            if (instance is IPropertyGroup group)
             {
-                case CommonPropertyGroup common: common.Deserialize(data); break;
-                case IPropertyGroup group: Deserialize(group, data); break;
+                Deserialize(group, data);
             }
             return instance;
         }
@@ -157,7 +149,10 @@ namespace BGC.Parameters
             return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
-        private static JsonValue ToJson(object value)
+        /// <summary>
+        /// JSON for a property value or script variable; other objects as their text.
+        /// </summary>
+        internal static JsonValue ToJson(object value)
         {
             switch (value)
             {
@@ -165,11 +160,10 @@ namespace BGC.Parameters
                 case string text: return text;
                 case bool flag: return flag;
                 case Enum enumValue: return enumValue.ToString();
-                case CommonPropertyGroup common: return common.Serialize();
                 case IPropertyGroup group: return Serialize(group);
                 case IEnumerable items: return new JsonArray(items.Cast<object>().Select(ToJson));
                 case IConvertible number: return number.ToDouble(CultureInfo.InvariantCulture);
-                default: return JsonValue.Null;
+                default: return value.ToString();
             }
         }
 

@@ -2,7 +2,6 @@
 // scripts (statements and conditions evaluated with DynamicExpresso): called members only.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using BGC.Parameters;
 using LightJson;
 
@@ -53,15 +52,7 @@ namespace BGC.Scripting
             JsonObject data = new JsonObject();
             foreach (KeyValuePair<string, object> variable in variables)
             {
-                data[variable.Key] = variable.Value switch
-                {
-                    null => JsonValue.Null,
-                    string text => text,
-                    bool flag => flag,
-                    Enum enumValue => enumValue.ToString(),
-                    IConvertible number => number.ToDouble(CultureInfo.InvariantCulture),
-                    _ => variable.Value.ToString()
-                };
+                data[variable.Key] = PropertySerializer.ToJson(variable.Value);
             }
             return data;
         }

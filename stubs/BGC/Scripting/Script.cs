@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using BGC.Parameters;
-using BGC.Scripting.Members;
 
 namespace BGC.Scripting
 {
@@ -17,7 +16,9 @@ namespace BGC.Scripting
         private static readonly Regex assignment = new Regex(@"^(var\s+)?([A-Za-z_]\w*)\s*([-+*/]?)=(?!=)\s*(.+)$", RegexOptions.Singleline);
         private static readonly Regex increment = new Regex(@"^([A-Za-z_]\w*)\s*(\+\+|--)$");
 
-        private readonly List<ScriptStatement> statements = new List<ScriptStatement>();
+        /// <summary>Each statement: the value of expression, assigned to target when there is one.</summary>
+        private readonly List<(string target, bool declaresLocal, string expression)> statements =
+            new List<(string, bool, string)>();
 
         public static Script Parse(string text)
         {
@@ -32,18 +33,18 @@ namespace BGC.Scripting
                 }
                 else if ((match = increment.Match(statement)).Success)
                 {
-                    script.statements.Add(new ScriptStatement(match.Groups[1].Value, false, $"{match.Groups[1].Value} {match.Groups[2].Value[0]} 1"));
+                    script.statements.Add((match.Groups[1].Value, false, $"{match.Groups[1].Value} {match.Groups[2].Value[0]} 1"));
                 }
                 else if ((match = assignment.Match(statement)).Success)
                 {
                     string name = match.Groups[2].Value;
                     string op = match.Groups[3].Value;
                     string expression = op.Length == 0 ? match.Groups[4].Value : $"{name} {op} ({match.Groups[4].Value})";
-                    script.statements.Add(new ScriptStatement(name, match.Groups[1].Success, expression));
+                    script.statements.Add((name, match.Groups[1].Success, expression));
                 }
                 else
                 {
-                    script.statements.Add(new ScriptStatement(null, false, statement));
+                    script.statements.Add((null, false, statement));
                 }
             }
             return script;
@@ -78,9 +79,17 @@ namespace BGC.Scripting
         private object Run(ScriptRuntimeContext context)
         {
             object value = null;
-            foreach (ScriptStatement statement in statements)
+            foreach (var (target, declaresLocal, expression) in statements)
             {
-                value = statement.Execute(context);
+                value = context.Evaluate(expression);
+                if (declaresLocal)
+                {
+                    context.DeclareLocal(target, value);
+                }
+                else if (target != null)
+                {
+                    context.SetValue(target, value);
+                }
             }
             return value;
         }
@@ -124,36 +133,5 @@ namespace BGC.Scripting
     }
 }
 
-namespace BGC.Scripting.Members
-{
-    /// <summary>
-    /// One statement: the value of Expression, assigned to Target when there is one.
-    /// </summary>
-    public class ScriptStatement
-    {
-        public string Target { get; }
-        public bool DeclaresLocal { get; }
-        public string Expression { get; }
-
-        public ScriptStatement(string target, bool declaresLocal, string expression)
-        {
-            Target = target;
-            DeclaresLocal = declaresLocal;
-            Expression = expression;
-        }
-
-        public object Execute(ScriptRuntimeContext context)
-        {
-            object value = context.Evaluate(Expression);
-            if (DeclaresLocal)
-            {
-                context.DeclareLocal(Target, value);
-            }
-            else if (Target != null)
-            {
-                context.SetValue(Target, value);
-            }
-            return value;
-        }
-    }
-}
+// Files import BGC.Scripting.Members; nothing in it is used.
+namespace BGC.Scripting.Members { }

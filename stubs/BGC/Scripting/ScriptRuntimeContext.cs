@@ -1,6 +1,7 @@
 // Replaces the maker's BGC.Scripting runtime context: local variables over the global context.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DynamicExpresso;
 using DynamicExpresso.Exceptions;
 
@@ -13,11 +14,11 @@ namespace BGC.Scripting
     {
         private readonly Dictionary<string, object> locals = new Dictionary<string, object>();
 
-        public GlobalRuntimeContext GlobalContext { get; }
+        private readonly GlobalRuntimeContext globalContext;
 
         public ScriptRuntimeContext(GlobalRuntimeContext globalContext)
         {
-            GlobalContext = globalContext;
+            this.globalContext = globalContext;
         }
 
         /// <summary>
@@ -26,11 +27,7 @@ namespace BGC.Scripting
         public object Evaluate(string expression)
         {
             Interpreter interpreter = new Interpreter();
-            foreach (KeyValuePair<string, object> variable in GlobalContext.Variables)
-            {
-                interpreter.SetVariable(variable.Key, variable.Value, variable.Value?.GetType() ?? typeof(object));
-            }
-            foreach (KeyValuePair<string, object> variable in locals)
+            foreach (KeyValuePair<string, object> variable in globalContext.Variables.Concat(locals))
             {
                 interpreter.SetVariable(variable.Key, variable.Value, variable.Value?.GetType() ?? typeof(object));
             }
@@ -39,11 +36,7 @@ namespace BGC.Scripting
             {
                 return interpreter.Eval(expression);
             }
-            catch (DynamicExpressoException e)
-            {
-                throw new ScriptRuntimeException($"{e.Message} in \"{expression}\"", e);
-            }
-            catch (InvalidCastException e)
+            catch (Exception e) when (e is DynamicExpressoException || e is InvalidCastException)
             {
                 throw new ScriptRuntimeException($"{e.Message} in \"{expression}\"", e);
             }
@@ -65,7 +58,7 @@ namespace BGC.Scripting
             }
             else
             {
-                GlobalContext.DeclareVariable(name, value?.GetType() ?? typeof(object), value);
+                globalContext.DeclareVariable(name, value?.GetType() ?? typeof(object), value);
             }
         }
     }

@@ -25,7 +25,7 @@ namespace BGC.Settings
         private static string loadedPath;
         private static JsonObject settings;
 
-        public static string SettingsPath => Path.Combine(Application.persistentDataPath, "Settings.json");
+        private static string SettingsPath => Path.Combine(Application.persistentDataPath, "Settings.json");
 
         public static bool GetSettingBool(string key) => GetSetting(key).AsBoolean;
 

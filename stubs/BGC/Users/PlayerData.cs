@@ -28,11 +28,7 @@ namespace BGC.Users
         }
 
         /// <summary>Tasks refuse to run while the app is locked.</summary>
-        public bool IsLocked
-        {
-            get => data["IsLocked"].AsBoolean;
-            set => data["IsLocked"] = value;
-        }
+        public bool IsLocked => data["IsLocked"].AsBoolean;
 
         public JsonValue this[string key] => data[key];
 
@@ -57,7 +53,6 @@ namespace BGC.Users
         private static string loadedRoot;
         private static DataStore globalData;
         private static DataStore userData;
-        private static string userName = "Default";
 
         private static string UsersDirectory => Path.Combine(Application.persistentDataPath, "Users");
 
@@ -65,15 +60,7 @@ namespace BGC.Users
         public static string UserDirectory(string user) => Path.Combine(UsersDirectory, user);
 
         /// <summary>The current user; data and logs are kept per user.</summary>
-        public static string UserName
-        {
-            get => userName;
-            set
-            {
-                userName = value;
-                userData = null;
-            }
-        }
+        public static string UserName => "Default";
 
         public static DataStore GlobalData
         {
@@ -97,7 +84,7 @@ namespace BGC.Users
                 if (userData == null || loadedRoot != Application.persistentDataPath)
                 {
                     _ = GlobalData;
-                    userData = new DataStore(UserDataPath(userName));
+                    userData = new DataStore(UserDataPath(UserName));
                 }
                 return userData;
             }
@@ -122,7 +109,7 @@ namespace BGC.Users
             List<MigrationData> migrationData = new List<MigrationData>();
             foreach (string user in users)
             {
-                DataStore store = user == userName ? UserData : new DataStore(UserDataPath(user));
+                DataStore store = user == UserName ? UserData : new DataStore(UserDataPath(user));
                 JsonObject values = new JsonObject();
                 foreach (string key in keys)
                 {

@@ -27,7 +27,7 @@ namespace BGC.Web
             string body,
             string contentType,
             Action<WebRequestResponseWithHandler> callback,
-            int timeout = 0)
+            int timeout)
         {
             Interlocked.Increment(ref activePosts);
             WebRequestResponseWithHandler response;
@@ -39,14 +39,14 @@ namespace BGC.Web
             {
                 Interlocked.Decrement(ref activePosts);
             }
-            callback?.Invoke(response);
+            callback(response);
         }
 
         /// <summary>Sends a GET; callback gets the response on the calling thread's context.</summary>
-        public static async void GetRequest(string url, Action<WebRequestResponseWithHandler> callback, int timeout = 0)
+        public static async void GetRequest(string url, Action<WebRequestResponseWithHandler> callback, int timeout)
         {
             WebRequestResponseWithHandler response = await SendAsync(HttpMethod.Get, url, null, null, null, timeout, CancellationToken.None);
-            callback?.Invoke(response);
+            callback(response);
         }
 
         public static async Task<WebRequestResponse> PutRequestAsync(
@@ -77,7 +77,7 @@ namespace BGC.Web
             }
             if (body != null)
             {
-                request.Content = new StringContent(body, Encoding.UTF8, contentType ?? "application/json");
+                request.Content = new StringContent(body, Encoding.UTF8, contentType);
             }
 
             using CancellationTokenSource timeoutSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);

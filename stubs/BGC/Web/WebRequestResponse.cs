@@ -23,14 +23,14 @@ namespace BGC.Web
     /// <summary>A response with the body that came back.</summary>
     public class WebRequestResponseWithHandler : WebRequestResponse
     {
-        public string DownloadText { get; }
+        private readonly string downloadText;
 
-        public JsonValue DownloadAsJsonValue => JsonReader.Parse(DownloadText);
+        public JsonValue DownloadAsJsonValue => JsonReader.Parse(downloadText);
 
         public WebRequestResponseWithHandler(UnityWebRequest.Result result, long statusCode, string error, string downloadText)
             : base(result, statusCode, error)
         {
-            DownloadText = downloadText;
+            this.downloadText = downloadText;
         }
     }
 }

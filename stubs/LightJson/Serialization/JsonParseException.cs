@@ -5,12 +5,9 @@ namespace LightJson.Serialization
 {
     public sealed class JsonParseException : Exception
     {
-        public int Position { get; }
-
         public JsonParseException(string message, int position)
             : base($"{message} at position {position}")
         {
-            Position = position;
         }
     }
 }

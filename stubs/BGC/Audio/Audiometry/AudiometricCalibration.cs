@@ -272,7 +272,7 @@ namespace BGC.Audio.Audiometry
         /// <summary>
         /// SPL of a 0 dB FS RMS signal without attenuation for a set, channel and frequency.
         /// </summary>
-        internal static double GetOutputLevel(CalibrationProfile profile, CalibrationSetPoints set, AudioChannel channel, double frequency)
+        private static double GetOutputLevel(CalibrationProfile profile, CalibrationSetPoints set, AudioChannel channel, double frequency)
         {
             double level = profile == null ? double.NaN : set.GetOutputLevel(channel, frequency);
             return double.IsNaN(level) ? DefaultOutputLevel : level;

@@ -23,8 +23,7 @@ namespace BGC.Audio
         {
             UsingDefaultProfile = 0,
             ActiveProfile,
-            Results,
-            MAX
+            Results
         }
 
         /// <summary>

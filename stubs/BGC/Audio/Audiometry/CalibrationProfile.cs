@@ -34,32 +34,8 @@ namespace BGC.Audio.Audiometry
         /// Output level of a 0 dB FS RMS signal at frequency, interpolated linearly over log
         /// frequency and held at the end points; NaN without points.
         /// </summary>
-        public double GetOutputLevel(AudioChannel channel, double frequency)
-        {
-            List<CalibrationPoint> points = Get(channel).OrderBy(p => p.Frequency).ToList();
-            if (points.Count == 0)
-            {
-                return double.NaN;
-            }
-
-            if (double.IsNaN(frequency) || frequency <= points[0].Frequency)
-            {
-                return points[0].OutputLevel;
-            }
-
-            for (int i = 1; i < points.Count; i++)
-            {
-                if (frequency <= points[i].Frequency)
-                {
-                    CalibrationPoint a = points[i - 1];
-                    CalibrationPoint b = points[i];
-                    double t = Math.Log(frequency / a.Frequency) / Math.Log(b.Frequency / a.Frequency);
-                    return a.OutputLevel + t * (b.OutputLevel - a.OutputLevel);
-                }
-            }
-
-            return points[points.Count - 1].OutputLevel;
-        }
+        public double GetOutputLevel(AudioChannel channel, double frequency) =>
+            RETSPL.Interpolate(Get(channel).OrderBy(p => p.Frequency).Select(p => (p.Frequency, p.OutputLevel)).ToList(), frequency);
 
         internal JsonObject Serialize() => new JsonObject
         {

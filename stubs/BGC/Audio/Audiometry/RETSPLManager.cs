@@ -1,6 +1,7 @@
 // Replaces BGC.Audio.Audiometry.RETSPLManager: reference equivalent threshold SPL tables of the supported earphones.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace BGC.Audio.Audiometry
 {
@@ -18,24 +19,36 @@ namespace BGC.Audio.Audiometry
             this.values = values;
         }
 
-        public double GetValue(double frequency)
+        public double GetValue(double frequency) => Interpolate(values.Select(v => (v.Key, v.Value)).ToList(), frequency);
+
+        /// <summary>
+        /// Interpolates linearly over log frequency between points sorted by frequency, holding the
+        /// end points; a NaN frequency reads the first point, no points give NaN.
+        /// </summary>
+        internal static double Interpolate(List<(double frequency, double value)> points, double frequency)
         {
-            IList<double> freqs = values.Keys;
-            if (frequency <= freqs[0])
+            if (points.Count == 0)
             {
-                return values.Values[0];
+                return double.NaN;
             }
 
-            for (int i = 1; i < freqs.Count; i++)
+            if (double.IsNaN(frequency) || frequency <= points[0].frequency)
             {
-                if (frequency <= freqs[i])
+                return points[0].value;
+            }
+
+            for (int i = 1; i < points.Count; i++)
+            {
+                if (frequency <= points[i].frequency)
                 {
-                    double t = Math.Log(frequency / freqs[i - 1]) / Math.Log(freqs[i] / freqs[i - 1]);
-                    return values.Values[i - 1] + t * (values.Values[i] - values.Values[i - 1]);
+                    var (f0, v0) = points[i - 1];
+                    var (f1, v1) = points[i];
+                    double t = Math.Log(frequency / f0) / Math.Log(f1 / f0);
+                    return v0 + t * (v1 - v0);
                 }
             }
 
-            return values.Values[freqs.Count - 1];
+            return points[points.Count - 1].value;
         }
     }
 

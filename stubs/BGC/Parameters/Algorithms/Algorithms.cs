@@ -13,7 +13,7 @@ namespace BGC.Parameters.Algorithms
     /// </summary>
     public interface IBinaryOutcomeAlgorithm : IAlgorithm
     {
-        /// <summary>Resets the run; guessRate is the chance of a correct guess (e.g. 1/15).</summary>
+        /// <summary>Resets the run; guessRate (the chance of a correct guess) is not used by these algorithms.</summary>
         void Initialize(double guessRate);
         bool IsDone();
         void SubmitTrialResult(bool correct);
@@ -28,8 +28,7 @@ namespace BGC.Parameters.Algorithms
 
     /// <summary>
     /// A binary-outcome algorithm that is the control source of the controlled parameters registered
-    /// with it: every step it takes is applied to all of them, or to none when one cannot take it.
-    /// Higher steps are harder.
+    /// with it: every step it takes is applied to all of them. Higher steps are harder.
     /// </summary>
     public abstract class BinaryOutcomeAlgorithm : CommonPropertyGroup, IBinaryOutcomeAlgorithm, IControlSource
     {
@@ -37,15 +36,10 @@ namespace BGC.Parameters.Algorithms
 
         protected int currentStep;
         protected int trials;
-        protected double guessRate;
-        /// <summary>Set when the last step asked for was refused by a controlled parameter.</summary>
-        protected bool atBound;
 
         public void Initialize(double guessRate)
         {
-            this.guessRate = guessRate;
             trials = 0;
-            atBound = false;
             currentStep = Reset();
             foreach (ControlledParameterTemplate template in controlledParameters)
             {
@@ -58,13 +52,8 @@ namespace BGC.Parameters.Algorithms
         public void SubmitTrialResult(bool correct)
         {
             trials++;
-            int nextStep = NextStep(correct);
-            atBound = !controlledParameters.TrueForAll(x => x.CouldStepTo(nextStep));
-            if (!atBound)
-            {
-                currentStep = nextStep;
-                controlledParameters.ForEach(x => x.StepTo(nextStep));
-            }
+            currentStep = NextStep(correct);
+            controlledParameters.ForEach(x => x.StepTo(currentStep));
         }
 
         /// <summary>Clears the run state and returns the first step.</summary>
@@ -72,9 +61,6 @@ namespace BGC.Parameters.Algorithms
 
         /// <summary>Records a result and returns the step for the next trial.</summary>
         protected abstract int NextStep(bool correct);
-
-        /// <summary>The result handed to FinalizeParameters (e.g. a threshold step).</summary>
-        protected virtual double GetOutputStepValue() => currentStep;
 
         int IControlSource.GetSourceCount() => 1;
 
@@ -101,7 +87,7 @@ namespace BGC.Parameters.Algorithms
         {
             foreach (ControlledParameterTemplate template in controlledParameters)
             {
-                template.FinalizeParameters(GetOutputStepValue());
+                template.FinalizeParameters(currentStep);
                 template.PopulateScriptContextOutputs(scriptContext);
             }
         }

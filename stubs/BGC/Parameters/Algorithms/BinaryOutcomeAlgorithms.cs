@@ -8,14 +8,14 @@ namespace BGC.Parameters.Algorithms.ModifiedHughsonWestlake
 {
     /// <summary>
     /// Audiometric search: a heard tone steps up (quieter) by StepAfterHit, a miss steps down by
-    /// StepAfterMiss; the threshold is the first step heard twice on ascending runs (a hit right
-    /// after a miss). Done then, or after MaxTrials.
+    /// StepAfterMiss; done when a step is heard twice on ascending runs (a hit right after a miss),
+    /// or after MaxTrials.
     /// </summary>
     [PropertyChoiceTitle("Modified Hughson-Westlake", "ModifiedHughsonWestlake")]
-    [IntFieldDisplay("InitialStep", "Initial Step", def: 0, min: -1000, max: 1000)]
-    [IntFieldDisplay("StepAfterHit", "Step After Hit", def: 2, min: 1, max: 100, suffix: "steps")]
-    [IntFieldDisplay("StepAfterMiss", "Step After Miss", def: 1, min: 1, max: 100, suffix: "steps")]
-    [IntFieldDisplay("MaxTrials", "Maximum Trials", def: 40, min: 1, max: 10000)]
+    [IntFieldDisplay("InitialStep", "Initial Step", def: 0)]
+    [IntFieldDisplay("StepAfterHit", "Step After Hit", def: 2)]
+    [IntFieldDisplay("StepAfterMiss", "Step After Miss", def: 1)]
+    [IntFieldDisplay("MaxTrials", "Maximum Trials", def: 40)]
     public class ModifiedHughsonWestlakeAlgorithm : BinaryOutcomeAlgorithm
     {
         [DisplayInputField("InitialStep")]
@@ -32,15 +32,15 @@ namespace BGC.Parameters.Algorithms.ModifiedHughsonWestlake
 
         private readonly Dictionary<int, int> ascendingHits = new Dictionary<int, int>();
         private bool lastWasMiss;
-        private int? threshold;
+        private bool found;
 
-        public override bool IsDone() => threshold.HasValue || trials >= MaxTrials;
+        public override bool IsDone() => found || trials >= MaxTrials;
 
         protected override int Reset()
         {
             ascendingHits.Clear();
             lastWasMiss = false;
-            threshold = null;
+            found = false;
             return InitialStep;
         }
 
@@ -57,15 +57,13 @@ namespace BGC.Parameters.Algorithms.ModifiedHughsonWestlake
                 ascendingHits[currentStep] = ++hits;
                 if (hits >= 2)
                 {
-                    threshold = currentStep;
+                    found = true;
                     return currentStep;
                 }
             }
             lastWasMiss = false;
             return currentStep + StepAfterHit;
         }
-
-        protected override double GetOutputStepValue() => threshold ?? currentStep;
     }
 }
 
@@ -75,8 +73,8 @@ namespace BGC.Parameters.Algorithms.FixedPresentation
     /// TrialCount trials, all at Step.
     /// </summary>
     [PropertyChoiceTitle("Fixed Presentation", "FixedPresentation")]
-    [IntFieldDisplay("Step", "Step", def: 0, min: -1000, max: 1000)]
-    [IntFieldDisplay("TrialCount", "Trial Count", def: 10, min: 1, max: 10000)]
+    [IntFieldDisplay("Step", "Step", def: 0)]
+    [IntFieldDisplay("TrialCount", "Trial Count", def: 10)]
     public class FixedPresentationAlgorithm : BinaryOutcomeAlgorithm
     {
         [DisplayInputField("Step")]
@@ -96,14 +94,13 @@ namespace BGC.Parameters.Algorithms.FixedPresentation
 namespace BGC.Parameters.Algorithms.Progressive
 {
     /// <summary>
-    /// Steps up by StepSize after every trial until MissesToEnd misses, the parameters' bound, or
-    /// MaxTrials; its output is the highest step answered correctly.
+    /// Steps up by StepSize after every trial until MissesToEnd misses or MaxTrials.
     /// </summary>
     [PropertyChoiceTitle("Progressive", "Progressive")]
-    [IntFieldDisplay("InitialStep", "Initial Step", def: 0, min: -1000, max: 1000)]
-    [IntFieldDisplay("StepSize", "Step Size", def: 1, min: 1, max: 100, suffix: "steps")]
-    [IntFieldDisplay("MissesToEnd", "Misses To End", def: 2, min: 1, max: 100)]
-    [IntFieldDisplay("MaxTrials", "Maximum Trials", def: 40, min: 1, max: 10000)]
+    [IntFieldDisplay("InitialStep", "Initial Step", def: 0)]
+    [IntFieldDisplay("StepSize", "Step Size", def: 1)]
+    [IntFieldDisplay("MissesToEnd", "Misses To End", def: 2)]
+    [IntFieldDisplay("MaxTrials", "Maximum Trials", def: 40)]
     public class ProgressiveAlgorithm : BinaryOutcomeAlgorithm
     {
         [DisplayInputField("InitialStep")]
@@ -119,31 +116,23 @@ namespace BGC.Parameters.Algorithms.Progressive
         public int MaxTrials { get; set; }
 
         private int misses;
-        private int? highestCorrect;
 
-        public override bool IsDone() => misses >= MissesToEnd || atBound || trials >= MaxTrials;
+        public override bool IsDone() => misses >= MissesToEnd || trials >= MaxTrials;
 
         protected override int Reset()
         {
             misses = 0;
-            highestCorrect = null;
             return InitialStep;
         }
 
         protected override int NextStep(bool correct)
         {
-            if (correct)
-            {
-                highestCorrect = Math.Max(highestCorrect ?? currentStep, currentStep);
-            }
-            else
+            if (!correct)
             {
                 misses++;
             }
             return currentStep + StepSize;
         }
-
-        protected override double GetOutputStepValue() => highestCorrect ?? InitialStep - StepSize;
     }
 }
 
@@ -151,13 +140,12 @@ namespace BGC.Parameters.Algorithms.ConstantStimulus
 {
     /// <summary>
     /// Method of constant stimuli: each of StepCount steps from FirstStep is presented TrialsPerStep
-    /// times in random order. Its output is the highest step whose proportion correct reaches halfway
-    /// between the guess rate and 1.
+    /// times in random order.
     /// </summary>
     [PropertyChoiceTitle("Constant Stimulus", "ConstantStimulus")]
-    [IntFieldDisplay("FirstStep", "First Step", def: 0, min: -1000, max: 1000)]
-    [IntFieldDisplay("StepCount", "Step Count", def: 5, min: 1, max: 100)]
-    [IntFieldDisplay("TrialsPerStep", "Trials Per Step", def: 4, min: 1, max: 1000)]
+    [IntFieldDisplay("FirstStep", "First Step", def: 0)]
+    [IntFieldDisplay("StepCount", "Step Count", def: 5)]
+    [IntFieldDisplay("TrialsPerStep", "Trials Per Step", def: 4)]
     public class ConstantStimulusAlgorithm : BinaryOutcomeAlgorithm
     {
         [DisplayInputField("FirstStep")]
@@ -170,7 +158,6 @@ namespace BGC.Parameters.Algorithms.ConstantStimulus
         public int TrialsPerStep { get; set; }
 
         private readonly List<int> order = new List<int>();
-        private readonly Dictionary<int, (int correct, int total)> results = new Dictionary<int, (int, int)>();
 
         public override bool IsDone() => trials >= order.Count;
 
@@ -181,23 +168,10 @@ namespace BGC.Parameters.Algorithms.ConstantStimulus
             order.AddRange(Enumerable.Range(FirstStep, StepCount)
                 .SelectMany(step => Enumerable.Repeat(step, TrialsPerStep))
                 .OrderBy(_ => random.Next()));
-            results.Clear();
             return order[0];
         }
 
-        protected override int NextStep(bool correct)
-        {
-            results.TryGetValue(currentStep, out var result);
-            results[currentStep] = (result.correct + (correct ? 1 : 0), result.total + 1);
-            return trials < order.Count ? order[trials] : currentStep;
-        }
-
-        protected override double GetOutputStepValue()
-        {
-            double criterion = (1.0 + guessRate) / 2.0;
-            var passed = results.Where(x => x.Value.correct >= criterion * x.Value.total).Select(x => x.Key).ToList();
-            return passed.Count > 0 ? passed.Max() : FirstStep - 1;
-        }
+        protected override int NextStep(bool correct) => trials < order.Count ? order[trials] : currentStep;
     }
 }
 
@@ -205,13 +179,12 @@ namespace BGC.Parameters.Algorithms.AdaptiveScan
 {
     /// <summary>
     /// Bisection between MinStep and MaxStep: a correct answer raises the lower bound to the tested
-    /// step, a miss lowers the upper bound; done when they meet or after MaxTrials. Its output is the
-    /// lower bound.
+    /// step, a miss lowers the upper bound; done when they meet or after MaxTrials.
     /// </summary>
     [PropertyChoiceTitle("Adaptive Scan", "AdaptiveScan")]
-    [IntFieldDisplay("MinStep", "Minimum Step", def: 0, min: -1000, max: 1000)]
-    [IntFieldDisplay("MaxStep", "Maximum Step", def: 32, min: -1000, max: 1000)]
-    [IntFieldDisplay("MaxTrials", "Maximum Trials", def: 20, min: 1, max: 10000)]
+    [IntFieldDisplay("MinStep", "Minimum Step", def: 0)]
+    [IntFieldDisplay("MaxStep", "Maximum Step", def: 32)]
+    [IntFieldDisplay("MaxTrials", "Maximum Trials", def: 20)]
     public class AdaptiveScanAlgorithm : BinaryOutcomeAlgorithm
     {
         [DisplayInputField("MinStep")]
@@ -247,8 +220,6 @@ namespace BGC.Parameters.Algorithms.AdaptiveScan
             }
             return (low + high) / 2;
         }
-
-        protected override double GetOutputStepValue() => low;
     }
 }
 
@@ -259,7 +230,7 @@ namespace BGC.Parameters.Algorithms.Scripted
     /// when EndCondition is true.
     /// </summary>
     [PropertyChoiceTitle("Scripted", "Scripted")]
-    [IntFieldDisplay("InitialStep", "Initial Step", def: 0, min: -1000, max: 1000)]
+    [IntFieldDisplay("InitialStep", "Initial Step", def: 0)]
     [MultiLineStringFieldDisplay("StepScript", "Step Script", def: "step = correct ? step + 1 : step - 1;")]
     [StringFieldDisplay("EndCondition", "End Condition", def: "trials >= 20")]
     public class ScriptedAlgorithm : BinaryOutcomeAlgorithm

@@ -1,20 +1,19 @@
 // Replaces the maker's simple and staged staircase algorithms.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace BGC.Parameters.Algorithms.SimpleStaircase
 {
     /// <summary>
     /// N-down/1-up staircase: CorrectToStepUp correct answers in a row step up (harder), a miss steps
-    /// down; done after ReversalsToEnd reversals or MaxTrials trials. Its output is the mean reversal step.
+    /// down; done after ReversalsToEnd reversals or MaxTrials trials.
     /// </summary>
     [PropertyChoiceTitle("Simple Staircase", "SimpleStaircase")]
-    [IntFieldDisplay("InitialStep", "Initial Step", def: 0, min: -1000, max: 1000)]
-    [IntFieldDisplay("StepSize", "Step Size", def: 1, min: 1, max: 100, suffix: "steps")]
-    [IntFieldDisplay("CorrectToStepUp", "Correct Responses To Step Up", def: 2, min: 1, max: 10)]
-    [IntFieldDisplay("ReversalsToEnd", "Reversals To End", def: 8, min: 1, max: 100)]
-    [IntFieldDisplay("MaxTrials", "Maximum Trials", def: 60, min: 1, max: 10000)]
+    [IntFieldDisplay("InitialStep", "Initial Step", def: 0)]
+    [IntFieldDisplay("StepSize", "Step Size", def: 1)]
+    [IntFieldDisplay("CorrectToStepUp", "Correct Responses To Step Up", def: 2)]
+    [IntFieldDisplay("ReversalsToEnd", "Reversals To End", def: 8)]
+    [IntFieldDisplay("MaxTrials", "Maximum Trials", def: 60)]
     public class SimpleStaircaseAlgorithm : BinaryOutcomeAlgorithm
     {
         [DisplayInputField("InitialStep")]
@@ -68,8 +67,6 @@ namespace BGC.Parameters.Algorithms.SimpleStaircase
             lastDirection = direction;
             return currentStep + direction * GetStepSize();
         }
-
-        protected override double GetOutputStepValue() => reversalSteps.Count > 0 ? reversalSteps.Average() : currentStep;
     }
 }
 
@@ -82,9 +79,9 @@ namespace BGC.Parameters.Algorithms.StagedStaircase
     /// reversals down to 1; done after ReversalsToEnd further reversals at size 1 (or MaxTrials).
     /// </summary>
     [PropertyChoiceTitle("Staged Staircase", "StagedStaircase")]
-    [IntFieldDisplay("InitialStepSize", "Initial Step Size", def: 4, min: 1, max: 100, suffix: "steps")]
-    [IntFieldDisplay("ReversalsPerStage", "Reversals Per Stage", def: 2, min: 1, max: 100)]
-    [IntFieldDisplay("ReversalsToEnd", "Final Reversals To End", def: 6, min: 1, max: 100)]
+    [IntFieldDisplay("InitialStepSize", "Initial Step Size", def: 4)]
+    [IntFieldDisplay("ReversalsPerStage", "Reversals Per Stage", def: 2)]
+    [IntFieldDisplay("ReversalsToEnd", "Final Reversals To End", def: 6)]
     public class StagedStaircaseAlgorithm : SimpleStaircaseAlgorithm
     {
         [DisplayInputField("InitialStepSize")]
@@ -101,12 +98,5 @@ namespace BGC.Parameters.Algorithms.StagedStaircase
 
         public override bool IsDone() =>
             reversalSteps.Count - FinalStage * ReversalsPerStage >= ReversalsToEnd || trials >= MaxTrials;
-
-        /// <summary>The mean step of the final-stage reversals.</summary>
-        protected override double GetOutputStepValue()
-        {
-            List<int> finalReversals = reversalSteps.Skip(FinalStage * ReversalsPerStage).ToList();
-            return finalReversals.Count > 0 ? finalReversals.Average() : currentStep;
-        }
     }
 }

@@ -32,8 +32,6 @@ namespace BGC.UI.Dialogs
         [SerializeField]
         private Text bodyText = null;
         [SerializeField]
-        private Image iconImage = null;
-        [SerializeField]
         private Button buttonA = null;
         [SerializeField]
         private Button buttonB = null;
@@ -55,24 +53,25 @@ namespace BGC.UI.Dialogs
             gameObject.SetActive(false);
         }
 
+        /// <summary>The icon is not shown: no caller passes one.</summary>
         public static void ShowSimpleModal(Mode mode, string headerText, string bodyText,
             Action<Response> callback = null, Sprite icon = null, bool leftAlignBody = false)
         {
             switch (mode)
             {
                 case Mode.OKCancel:
-                    instance.Show(headerText, bodyText, callback, icon, leftAlignBody,
+                    instance.Show(headerText, bodyText, callback, leftAlignBody,
                         ("OK", Response.OK), ("Cancel", Response.Cancel));
                     break;
                 case Mode.YesBackground:
-                    instance.Show(headerText, bodyText, callback, icon, leftAlignBody, ("Yes", Response.YES));
+                    instance.Show(headerText, bodyText, callback, leftAlignBody, ("Yes", Response.YES));
                     break;
                 case Mode.YesNoBackground:
-                    instance.Show(headerText, bodyText, callback, icon, leftAlignBody,
+                    instance.Show(headerText, bodyText, callback, leftAlignBody,
                         ("Yes", Response.YES), ("No", Response.NO));
                     break;
                 default:
-                    instance.Show(headerText, bodyText, callback, icon, leftAlignBody, ("OK", Response.OK));
+                    instance.Show(headerText, bodyText, callback, leftAlignBody, ("OK", Response.OK));
                     break;
             }
         }
@@ -83,18 +82,16 @@ namespace BGC.UI.Dialogs
         public static void ShowCustomSimpleModal(string headerText, string bodyText,
             string buttonAText, string buttonBText, string buttonCText, Action<Response> callback = null)
         {
-            instance.Show(headerText, bodyText, callback, null, false,
+            instance.Show(headerText, bodyText, callback, false,
                 (buttonAText, Response.OK), (buttonBText, Response.Cancel), (buttonCText, Response.NO));
         }
 
-        private void Show(string header, string body, Action<Response> callback, Sprite icon, bool leftAlignBody,
+        private void Show(string header, string body, Action<Response> callback, bool leftAlignBody,
             params (string label, Response response)[] buttons)
         {
             titleText.text = header;
             bodyText.text = body;
             bodyText.alignment = leftAlignBody ? TextAnchor.UpperLeft : TextAnchor.MiddleCenter;
-            iconImage.sprite = icon;
-            iconImage.gameObject.SetActive(icon != null);
             this.callback = callback;
 
             Button[] buttonObjects = { buttonA, buttonB, buttonC };

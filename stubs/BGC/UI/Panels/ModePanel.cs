@@ -5,26 +5,10 @@ namespace BGC.UI.Panels
 {
     public abstract class ModePanel : MonoBehaviour
     {
-        private LerpHandler lerpHandler;
-
         public RectTransform RectTransform => GetComponent<RectTransform>();
 
         /// <summary>The handler that slides this panel, added on first use.</summary>
-        public LerpHandler LerpHandler
-        {
-            get
-            {
-                if (lerpHandler == null)
-                {
-                    lerpHandler = GetComponent<LerpHandler>();
-                    if (lerpHandler == null)
-                    {
-                        lerpHandler = gameObject.AddComponent<LerpHandler>();
-                    }
-                }
-                return lerpHandler;
-            }
-        }
+        public LerpHandler LerpHandler => GetComponent<LerpHandler>() ?? gameObject.AddComponent<LerpHandler>();
 
         public virtual void FocusAcquired() { }
 
