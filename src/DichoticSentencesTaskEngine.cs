@@ -561,7 +561,7 @@ public class DichoticSentencesTaskEngine : ModePanel
 
 		// A trial is scored, logged and submitted only once, when the response count reaches the
 		// target count.
-		if (taskResponses.Count < numTargets) return;
+		if (taskResponses.Count != numTargets) return;
 
 		// Scoring is all-or-nothing: the whole response set counts as either a hit or a miss.
 		bool correctTarget = dichoticSentencesStim.VerifyTargets(taskResponses);

@@ -1,5 +1,7 @@
 using System.IO;
+using System.Reflection;
 using System.Text;
+using BGC.Settings;
 using Stimuli;
 using Xunit;
 
@@ -50,7 +52,7 @@ public class BatteryTests
     }
 
     [Fact]
-    public void BeginRunsEachBatteryOfTheProtocolThenShowsTheLockdown()
+    public void BeginRunsEachBatteryOfTheProtocolThenShowsTheLockdownAndAnotherProtocolStartsAtItsFirst()
     {
         using App app = Prepare("\"Main\",\"Gone\",\"Second\"", ("Main", Instructions("Welcome")), ("Second", Instructions("Second")));
         app.Start();
@@ -65,6 +67,14 @@ public class BatteryTests
         string end = Until(app, "Session Completed", log);
         Assert.Contains("quitButton  Button \"Quit\"", end);
         Assert.DoesNotContain("continueButton", end);
+
+        // Each protocol keeps its own progress: another one named in the settings starts at its first battery
+        Write(app, "Protocols/Other.json", "{\"Name\":\"Other\",\"Batteries\":[\"Second\"]}");
+        Write(app, "Settings.json", "{\"AppServerURL\":\"http://localhost:1\",\"Protocol\":\"Other\"}");
+        typeof(BaseSettingsMenu).GetField("settings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        app.Start();
+        Begin(app);
+        Until(app, "titleText  Text \"Second\"");
     }
 
     [Fact]
@@ -86,7 +96,7 @@ public class BatteryTests
         using App app = Prepare("\"Main\"", ("Main", main),
             ("Loop", "{\"Type\":\"Script\",\"Script\":\"count = count + 1\"}," + Instructions("Pass")),
             ("Check", Instructions("Checked")),
-            ("Hub", Instructions("HubA") + "," + Instructions("HubB")));
+            ("Hub", string.Join(",", Instructions("Hub0"), Instructions("Hub1"), Instructions("Hub2"), Instructions("Hub3"))));
         app.Start();
         StringBuilder log = new StringBuilder();
         app.Do("click titleButton");
@@ -102,15 +112,15 @@ public class BatteryTests
         Until(app, "titleText  Text \"Checked\"", log);
         app.Do("click continueButton");
 
-        // The hub runs the stage picked on it, then offers the rest, and ends when all have run
-        Assert.Contains("stageButtons1  Button \"Instructions\"", Until(app, "HubScene", log));
-        app.Do("click stageButtons1");
-        Until(app, "titleText  Text \"HubB\"", log);
-        app.Do("click continueButton");
-        Assert.Contains("stageButtons1  Button \"Instructions\"  (disabled)", Until(app, "HubScene", log));
-        app.Do("click stageButtons0");
-        Until(app, "titleText  Text \"HubA\"", log);
-        log.Append(app.Do("click continueButton"));
+        // The hub has a button for each of its stages, runs the one picked, then offers the rest, and ends when all have run
+        foreach (int stage in new[] { 3, 0, 1, 2 })
+        {
+            string hub = Until(app, "stageButtons3  Button \"Instructions\"", log);
+            Assert.Equal(stage != 3, hub.Contains("stageButtons3  Button \"Instructions\"  (disabled)"));
+            app.Do($"click stageButtons{stage}");
+            Until(app, $"titleText  Text \"Hub{stage}\"", log);
+            log.Append(app.Do("click continueButton"));
+        }
 
         // Unknown stage logged and skipped; a missing battery and a script error each show an error break
         Until(app, "Missing SubBattery: Nope", log);

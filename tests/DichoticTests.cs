@@ -59,7 +59,7 @@ public class DichoticTests
         Directory.GetFiles(Path.Combine(app.DataPath, "Users", "Default", "Logs"), prefix + "_*.json").Single()).AsJsonObject;
 
     [Fact]
-    public void TaskPlaysSentencesScoresTwoResponsesLogsAndEndsWithTheAlgorithm()
+    public void TaskPlaysSentencesScoresTwoResponsesOnceLogsAndEndsWithTheAlgorithm()
     {
         using App app = Prepare(2);
         WriteSentences(app);
@@ -75,6 +75,8 @@ public class DichoticTests
                 Assert.True(app.WaitFor(() => app.Screen().Split('\n').Any(l => l.Contains("taskButtons0  Button") && !l.Contains("(disabled)"))));
                 app.Do($"click taskButtons{2 * trial}");
                 app.Do($"click taskButtons{2 * trial + 1}");
+                // A click past the targets doesn't score the trial again
+                app.Do("click taskButtons5");
                 feedback.Add(app.Screen().Split('\n').Single(l => l.Contains("feedbackText")).Split('"')[1]);
             }
             BatteryTests.Until(app, "titleText  Text \"After\"");

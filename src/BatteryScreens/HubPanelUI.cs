@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using BGC.UI.Panels;
 using Stimuli;
@@ -33,6 +34,17 @@ public class HubPanelUI : ModePanel
     public Task<int> ChooseStage(string title, List<BatteryStageInfo> stages, ICollection<int> completed)
     {
         titleText.text = title;
+        // Buttons past those the scene holds are copies of the last, beside it.
+        while (stageButtons.Length < stages.Count)
+        {
+            int index = stageButtons.Length;
+            GameObject copy = Instantiate(stageButtons[^1].gameObject, stageButtons[^1].transform.parent, false);
+            copy.name = $"{nameof(stageButtons)}{index}";
+            Button button = copy.GetComponent<Button>();
+            button.onClick.AddListener(() => Choose(index));
+            stageButtons = stageButtons.Append(button).ToArray();
+        }
+
         for (int i = 0; i < stageButtons.Length; i++)
         {
             stageButtons[i].gameObject.SetActive(i < stages.Count);

@@ -338,7 +338,8 @@ namespace UnityEngine
         static string Label(GameObject go)
         {
             Component text = go.GetComponentsInChildren<Component>().FirstOrDefault(c => c is Text || c is TMPro.TextMeshProUGUI);
-            return text is Text t ? t.text : (text as TMPro.TextMeshProUGUI)?.text;
+            // A disabled text isn't drawn, so the element shows no label.
+            return text is Behaviour { enabled: false } ? null : text is Text t ? t.text : (text as TMPro.TextMeshProUGUI)?.text;
         }
 
         /// <summary>Lists every active UI element of the loaded scenes: path, kind, text or value, interactable.</summary>

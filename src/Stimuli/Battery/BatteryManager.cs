@@ -58,7 +58,7 @@ public static class BatteryManager
 
 /// <summary>
 /// Runs the batteries of the protocol named by the "Protocol" setting, one after another, sharing
-/// one script context. The user's data keeps how many of them have been started.
+/// one script context. The user's data keeps how many of them have been started, for each protocol.
 /// </summary>
 public static class ProtocolManager
 {
@@ -74,8 +74,10 @@ public static class ProtocolManager
     /// </summary>
     public static async Task ExecuteNextElement(bool startBattery)
     {
-        Protocol protocol = ParameterFiles.Load<Protocol>("Protocols", BaseSettingsMenu.GetSettingString("Protocol"));
-        int nextElement = PlayerData.UserData.GetInt(NextElementKey);
+        string protocolName = BaseSettingsMenu.GetSettingString("Protocol");
+        Protocol protocol = ParameterFiles.Load<Protocol>("Protocols", protocolName);
+        string nextElementKey = $"{NextElementKey}.{protocolName}";
+        int nextElement = PlayerData.UserData.GetInt(nextElementKey);
         if (protocol == null || nextElement >= protocol.Batteries.Count)
         {
             MenuManager.InitiateLockdown("All assessments of this session are done. Thank you.", true);
@@ -88,7 +90,7 @@ public static class ProtocolManager
         }
 
         string batteryName = protocol.Batteries[nextElement];
-        PlayerData.UserData.SetInt(NextElementKey, nextElement + 1);
+        PlayerData.UserData.SetInt(nextElementKey, nextElement + 1);
         Battery battery = ParameterFiles.Load<Battery>("Batteries", batteryName);
         if (battery == null)
         {

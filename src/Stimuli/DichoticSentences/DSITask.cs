@@ -51,7 +51,7 @@ namespace Stimuli.DichoticSentences
     }
 
     /// <summary>
-    /// Whether the task offers a Skip button. Nothing reads whether it was pressed.
+    /// Whether the task offers a Skip button, and whether it was pressed.
     /// </summary>
     [PropertyChoiceTitle("Skip Check", "SkipCheck")]
     [BoolDisplay(nameof(ShowSkipButton), "Show Skip Button", false)]
@@ -60,8 +60,11 @@ namespace Stimuli.DichoticSentences
         [DisplayInputField(nameof(ShowSkipButton))]
         public bool ShowSkipButton { get; set; }
 
+        public bool SkipPressed { get; private set; }
+
         public void SetSkipPressed(bool pressed)
         {
+            SkipPressed = pressed;
         }
     }
 }
