@@ -85,6 +85,8 @@ public class CognitiveTests : IDisposable
             BatteryTests.Write(app, "GlobalData.json", $"{{\"MRVersion\":{version}}}");
             BatteryTests.Write(app, "Modules/MatrixReasoning/A.001.png", "old");
             app.Start();
+            // A worker unpacks the archive after the first frame; the version is stored once it is done.
+            if (version == 8) app.WaitFor(() => BGC.Users.PlayerData.GlobalData.GetInt("MRVersion", 0) == 9);
             Assert.Equal(version == 9, File.ReadAllText(Path.Combine(app.DataPath, "Modules/MatrixReasoning/A.001.png")) == "old");
         }
     }
