@@ -308,7 +308,7 @@ public class DichoticSentencesTaskEngine : ModePanel
 					if (task != null) task.SkipCheckType.SetSkipPressed(false);
 
 					BatteryManager.AdvanceBatteryStage();
-					break;
+					return;
 				}
 
 			// Start Inter-Trial Interval

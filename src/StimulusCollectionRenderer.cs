@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -32,7 +33,7 @@ public partial class StimulusCollectionRenderer {
     readonly List<IBGCStream> stimuli;
     readonly List<bool> stimReady;
     readonly List<bool> stimIsTarget;
-    public Queue<Exception> cachedExceptions = new ();
+    public ConcurrentQueue<Exception> cachedExceptions = new ();
 
     readonly object _stimReadyLock = new ();
 
@@ -285,6 +286,7 @@ public partial class StimulusCollectionRenderer {
             }
         }
 
+        data.plot.Apply ();
         return data;
     }
 

@@ -132,7 +132,7 @@ public class DichoticTests
     }
 
     [Fact]
-    public void ModulesPageDownloadsDsiEnglishAndShowsItAvailable()
+    public void ModulesPageDownloadsDsiEnglishAndTheNoiseAndShowsThemAvailable()
     {
         string repo = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(repo, "App.slnx")))
@@ -150,6 +150,15 @@ public class DichoticTests
         string screen = BatteryTests.Until(app, "DSI English: Available");
         Assert.Contains("DSI Spanish: Not Downloaded", screen);
         Assert.Equal(6, Directory.GetFiles(Path.Combine(app.DataPath, "Modules", "DSI", "DSI English Audio"), "DSI_*.wav").Length);
+
+        // The noise: 0.25 s of 48 kHz 32-bit samples, the header skipped
+        app.Do("click audioAssessmentButton");
+        BatteryTests.Until(app, "Audio Assessment Noise: Available");
+        UnityEngine.AudioClip noise = AudioAssessmentLibrary.GetAudioAssessmentStimuli();
+        float[] samples = new float[noise.samples];
+        noise.GetData(samples, 0);
+        Assert.Equal(12000, samples.Length);
+        Assert.InRange(Math.Sqrt(samples.Average(s => s * s)), 0.02, 0.5);
     }
 
     [Fact]
@@ -233,7 +242,7 @@ public class DichoticTests
         Assert.NotEqual(start.Item1, next.Item1);
         Assert.NotEqual(start.Item2, next.Item2);
 
-        // Iteration talker: picked for each build; a trial callsign keeps its first pick
+        // Iteration talker: picked for each build; a trial callsign only for each trial
         StimulusCollection iteration = Collection(GenerationPhase.Iteration, GenerationPhase.Trial);
         iteration.InitiatePhase(GenerationPhase.PerformFilters);
         var built = Pick(iteration);
@@ -242,6 +251,8 @@ public class DichoticTests
         iteration.InitiatePhase(GenerationPhase.PerformFilters);
         Assert.NotEqual(built.Item1, Pick(iteration).Item1);
         Assert.Equal(built.Item2, Pick(iteration).Item2);
+        iteration.InitiatePhase(GenerationPhase.Trial);
+        Assert.NotEqual(built.Item2, Pick(iteration).Item2);
 
         // Trial talker: drawn again at every request
         StimulusCollection trial = Collection(GenerationPhase.Trial, GenerationPhase.Block);

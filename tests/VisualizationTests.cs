@@ -31,7 +31,7 @@ public class VisualizationTests
     public void VisualizationStagePlotsEachTypeAndChannelSavesTheStimulusAndContinues()
     {
         using App app = BatteryTests.Prepare("\"Main\"", ("Main", Stage("DSI English", Sentences("English")) + "," +
-            Stage("Empty", "") + "," + Stage("DSI Spanish", Sentences("Spanish")) + "," + BatteryTests.Instructions("After")));
+            Stage("Empty", "") + "," + Stage("DSI Spanish", Sentences("Spanish")) + ",{\"Type\":\"Visualization\"}," + BatteryTests.Instructions("After")));
         // English sentences only: 0.2 s each, padded by 1024 samples on both sides.
         DichoticTests.WriteSentences(app);
         app.Start();
@@ -68,7 +68,10 @@ public class VisualizationTests
         app.Do("click continueButton");
         string failed = BatteryTests.Until(app, "statusText  Text \"Stimulus Error: ");
         Assert.Contains("saveButton  Button \"Save\"  (disabled)", failed);
+        // A stage without an assessment shows the error break.
         app.Do("click continueButton");
+        BatteryTests.Until(app, "breakText  Text \"Missing Assessment: \"");
+        app.Do("click skipButton");
         BatteryTests.Until(app, "titleText  Text \"After\"");
     }
 

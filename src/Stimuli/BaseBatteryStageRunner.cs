@@ -163,11 +163,11 @@ namespace Stimuli
         }
 
         /// <summary>
-        /// When a child exists its answer wins outright, and this runner's own map is not checked.
+        /// True when a child or this runner holds one, matching what GetConfiguration returns.
         /// </summary>
         public bool HasConfiguration<T>() where T : class, IBatteryStageConfiguration
         {
-            return subBatteryRunner?.HasConfiguration<T>() ?? batteryStageConfigurationMap.ContainsKey(typeof(T));
+            return (subBatteryRunner?.HasConfiguration<T>() ?? false) || batteryStageConfigurationMap.ContainsKey(typeof(T));
         }
 
         /// <summary>
@@ -547,9 +547,13 @@ namespace Stimuli
 
                         menuManager.InitiateVisualization(assessment, scriptContext);
                     }
+                    else
+                    {
+                        menuManager.InitiateErrorBreak($"Missing Assessment: {visualizeConfig.DisplayText}",
+                            6, false, true,
+                            scriptContext);
+                    }
 
-                    // Returns true even when AssessmentInfo is null, and in that case no screen is
-                    // opened.
                     return true;
                 }
                 case MatrixReasoningStageInfo matrixReasoningConfig:

@@ -492,7 +492,8 @@ namespace Cognitive.MatrixReasoning
                                 {
                                     switch (response)
                                     {
-                                        case ModalDialog.Response.Ok: Submit(); break;
+                                        // The timer may have submitted while this dialog was open.
+                                        case ModalDialog.Response.Ok: if (currentStage == Stage.Assessment) Submit(); break;
                                         case ModalDialog.Response.Cancel: break;
                                         default: throw new System.Exception(string.Format("Unexpected Reponse: {0}", response));
                                     }

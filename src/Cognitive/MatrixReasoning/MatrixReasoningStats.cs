@@ -126,8 +126,10 @@ namespace Cognitive.MatrixReasoning
                     statsTitleField.text = engine.Configuration.InstructionsTitle;
                     GameObject[] instructions2 = new GameObject[3];
                     instructions2[2] = new GameObject("ImageArea");
+                    instructions2[2].transform.SetParent(statsTextArea.transform);
                     // Tutorial stages 3 to 6 show only the example picture in the shared image.
-                    // They add no text, so the text area stays empty.
+                    // They add no text; the empty image area sits in the text area, so the
+                    // cleanup above removes it.
                     CreateExampleImage(stage, instructions2[2].transform);
                     continueButton.GetComponentInChildren<Text>().text = engine.Configuration.NextButton;
                     break;
@@ -137,6 +139,7 @@ namespace Cognitive.MatrixReasoning
                     statsTitleField.text = engine.Configuration.InstructionsTitle;
                     GameObject[] instructions3 = new GameObject[3];
                     instructions3[2] = new GameObject("ImageArea");
+                    instructions3[2].transform.SetParent(statsTextArea.transform);
                     CreateExampleImage(stage, instructions3[2].transform);
                     break;
                 }
@@ -145,6 +148,7 @@ namespace Cognitive.MatrixReasoning
                     statsTitleField.text = engine.Configuration.InstructionsTitle;
                     GameObject[] instructions4 = new GameObject[3];
                     instructions4[2] = new GameObject("ImageArea");
+                    instructions4[2].transform.SetParent(statsTextArea.transform);
                     CreateExampleImage(stage, instructions4[2].transform);
 
                     continueButton.GetComponentInChildren<Text>().text = engine.Configuration.NextButton;
@@ -156,6 +160,7 @@ namespace Cognitive.MatrixReasoning
                     statsTitleField.text = engine.Configuration.InstructionsTitle;
                     GameObject[] instructions5 = new GameObject[3];
                     instructions5[2] = new GameObject("ImageArea");
+                    instructions5[2].transform.SetParent(statsTextArea.transform);
                     CreateExampleImage(stage, instructions5[2].transform);
 
                     continueButton.GetComponentInChildren<Text>().text = engine.Configuration.NextButton;
@@ -311,7 +316,7 @@ namespace Cognitive.MatrixReasoning
         {
             // Shows the engine's example picture for the stage in the shared image and returns
             // that image's object.
-            new GameObject("ExampleImage", typeof(RectTransform));
+            new GameObject("ExampleImage", typeof(RectTransform)).transform.SetParent(parent);
 
             image.gameObject.SetActive(true);
             image.sprite = engine.GetExampleImage(stage);

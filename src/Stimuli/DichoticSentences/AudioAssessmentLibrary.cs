@@ -103,9 +103,10 @@ namespace Stimuli.DichoticSentences
             if (File.Exists(FilePath))
             {
                 myarr = File.ReadAllBytes(FilePath);
-                // The sample count is the byte count here, while the converted array is a quarter
-                // of that. Only the first part of the clip gets data.
-                audioClip = AudioClip.Create(FilePath, myarr.Length, 1, 48000, false);
+                // The samples follow the id and size of the "data" chunk; the header is skipped,
+                // and each sample takes four bytes.
+                myarr = myarr[(myarr.AsSpan().IndexOf("data"u8) + 8)..];
+                audioClip = AudioClip.Create(FilePath, myarr.Length / 4, 1, 48000, false);
                 float[] floatArr = ConvertByteToFloat(myarr);
                 audioClip.SetData(floatArr, 0);
             }
@@ -115,17 +116,16 @@ namespace Stimuli.DichoticSentences
         //Convert byte array to float array
         private static float[] ConvertByteToFloat(byte[] array)
         {
-            // Four bytes make one sample, so 4000 bytes give 1000 floats. Any leftover bytes are
-            // ignored.
+            // Four bytes make one 32-bit sample, so 4000 bytes give 1000 floats. Any leftover
+            // bytes are ignored.
             float[] floatArr = new float[array.Length / 4];
             for (int i = 0; i < floatArr.Length; i++)
             {
-                // If the system architecture is little-endian (that is, little end first),
-                // reverse the byte array.
-                if (BitConverter.IsLittleEndian)
+                // Wave data is little-endian, so only a big-endian system reverses the bytes.
+                if (!BitConverter.IsLittleEndian)
                     Array.Reverse(array, i * 4, 4);
-                // The result is scaled by 2^31.
-                floatArr[i] = BitConverter.ToSingle(array, i * 4) / 0x80000000;
+                // The integer sample is scaled by 2^31 into [-1, 1).
+                floatArr[i] = BitConverter.ToInt32(array, i * 4) / (float)0x80000000;
             }
             return floatArr;
         }

@@ -48,8 +48,8 @@ namespace Stimuli.SpatialRelease
         private Callsign _callsign = Callsign.MAX;
 
         /// <summary>
-        /// A new callsign is drawn at Application, and at Block when Block is the chosen frequency.
-        /// Trial and Iteration keep the current one.
+        /// A new callsign is drawn at Application, and at Block or Trial when that is the chosen
+        /// frequency. Iteration keeps the current one.
         /// </summary>
         public override void InitiatePhase(GenerationPhase phase)
         {
@@ -63,6 +63,8 @@ namespace Stimuli.SpatialRelease
                         _callsign = GetRandomValue();
                     break;
                 case GenerationPhase.Trial:
+                    if (phase == GenerationFrequency)
+                        _callsign = GetRandomValue();
                     break;
                 case GenerationPhase.Iteration:
                     break;

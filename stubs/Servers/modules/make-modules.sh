@@ -1,7 +1,8 @@
 #!/bin/sh
 # Makes the module files the module server serves: the six DSI sentences per language, spoken with
 # espeak-ng (fast), 44.1 kHz mono 16-bit WAV holding 8-bit samples peaking at -9 dB so the zips stay
-# small (the app standardizes their level), and a short noise for the audio assessment. Needs espeak-ng, sox and zip (Debian packages).
+# small (the app standardizes their level), and a short noise for the audio assessment (48 kHz mono
+# 32-bit WAV, as the app reads it). Needs espeak-ng, sox and zip (Debian packages).
 set -e
 cd "$(dirname "$0")"
 tmp=$(mktemp -d)
@@ -21,5 +22,5 @@ speak es DSI_SP "Que ignora el fin principal es lograr" "La puerta ancha para se
     "Cuarto golpe de estado y el campo" "Siempre y corre mucho mas bonito que" "Confianza en mi alma queda dentro de"
 rm -f DSI.zip DSI_SP.zip
 (cd "$tmp" && zip -q -9 -X "$OLDPWD/DSI.zip" DSI_[0-9].wav && zip -q -9 -X "$OLDPWD/DSI_SP.zip" DSI_SP*.wav)
-sox -D -n -r 44100 -b 16 -c 1 SSN_babble_s.wav synth 0.25 pinknoise vol 0.2
+sox -D -n -r 48000 -b 32 -c 1 SSN_babble_s.wav synth 0.25 pinknoise vol 0.2
 rm -rf "$tmp"
