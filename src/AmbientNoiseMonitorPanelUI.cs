@@ -294,8 +294,8 @@ public class AmbientNoiseMonitorPanelUI : ModePanel
         switch (stage)
         {
             case Stage.ChoosingRooms:
-                // Rooms are kept in roomEntries order, not in the numbered order the user clicked.
-                chosenRoomNames = roomEntries.Where(re => re.Selected).Select(re => re.RoomNameText).ToList();
+                // Rooms are visited in the numbered order the user clicked.
+                chosenRoomNames = roomEntries.Where(re => re.Selected).OrderBy(re => int.Parse(re.ChoiceText)).Select(re => re.RoomNameText).ToList();
                 roomInfos = new List<RoomInfo>();
 
                 currentRoomIndex = 0;
@@ -526,8 +526,8 @@ public class AmbientNoiseMonitorPanelUI : ModePanel
 
         int minFreq, maxFreq;
         Microphone.GetDeviceCaps(microphone, out minFreq, out maxFreq);
-        // Records at the highest rate the device reports.
-        microphoneFreq = maxFreq;
+        // Records at the highest rate the device reports; zero for both limits means any rate.
+        microphoneFreq = minFreq == 0 && maxFreq == 0 ? 44100 : maxFreq;
         Debug.Log($"Microphone frequency range: {minFreq}Hz - {maxFreq}Hz. Using {microphoneFreq}Hz");
 
         stage = Stage.MicrophoneReady;
@@ -549,7 +549,7 @@ public class AmbientNoiseMonitorPanelUI : ModePanel
             return;
         }
 
-        float[] recordedSamples = new float[samples];
+        float[] recordedSamples = new float[samples * recordingClip.channels];
 
         recordingClip.GetData(recordedSamples, 0);
 
@@ -597,6 +597,10 @@ public class AmbientNoiseMonitorPanelUI : ModePanel
         // The out arguments fill the band list, the warning list and the score on the new RoomInfo
         // directly.
         roomInfo.hasWarning = HasWarning(psd, sampleFreq, monitorBands, out roomInfo.bandInfoList, out roomInfo.warningInfoList, out roomInfo.score);
+        if (roomInfo.hasWarning)
+        {
+            warningCount++;
+        }
 
         if (ambientNoiseStageInfo != null)
         {

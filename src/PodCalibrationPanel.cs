@@ -558,8 +558,10 @@ public class PodCalibrationPanel : SubFrame
             case Phase.ConnectSLM:
             case Phase.ConnectingSLM:
             case Phase.CalibrationSetupLeft:
+            case Phase.CalibrationDelayLeft:
             case Phase.CalibrateLeft:
             case Phase.CalibrationSetupRight:
+            case Phase.CalibrationDelayRight:
             case Phase.CalibrateRight:
                 // The cancel takes effect only on a YES answer. It routes through DisplayError
                 // with errorIsCancellation set, so it is shown as a plain message rather than
@@ -584,8 +586,10 @@ public class PodCalibrationPanel : SubFrame
                                         });
                 break;
             case Phase.ValidationSetupLeft:
+            case Phase.ValidationDelayLeft:
             case Phase.ValidateLeft:
             case Phase.ValidationSetupRight:
+            case Phase.ValidationDelayRight:
             case Phase.ValidateRight:
                 ModalDialog.ShowSimpleModal(ModalDialog.Mode.YesNoBackground, "Cancel Validation?",
                     "Are you sure you want to cancel the current validation procedure?", response =>
@@ -606,6 +610,7 @@ public class PodCalibrationPanel : SubFrame
                     });
                 break;
             case Phase.MicCalibrationSetup:
+            case Phase.MicCalibrationDelay:
                 ModalDialog.ShowSimpleModal(ModalDialog.Mode.YesNoBackground, "Cancel Mic Calibration?", "Are you sure you want to cancel the current mic calibration procedure?", response =>
                 {
                     switch (response)
@@ -671,9 +676,9 @@ public class PodCalibrationPanel : SubFrame
     {
         completed = false;
         PodManager.InitializeResult result = await PodManager.Initialize();
-        // This runs after the await. If the panel lost focus in the meantime, the source has been
-        // disposed and set to null.
-        if (calibrationCancellationSource.IsCancellationRequested)
+        // This runs after the await. If the run ended in the meantime (cancel, timeout or lost
+        // focus), the source has been disposed and set to null, which counts as cancelled.
+        if (calibrationCancellationSource?.IsCancellationRequested ?? true)
         {
             errorText = "Calibration cancelled.";
             errorIsCancellation = true;
@@ -702,7 +707,7 @@ public class PodCalibrationPanel : SubFrame
         completed = await soundLevelMeter.Connect(channel, calibrationCancellationSource.Token);
         // A connect that succeeded after cancellation is still treated as a failure. The supported
         // frequencies are captured only on success and drive every per-frequency loop.
-        if (!completed || calibrationCancellationSource.IsCancellationRequested)
+        if (!completed || (calibrationCancellationSource?.IsCancellationRequested ?? true))
         {
             errorText = "Failed to connect to SLM";
             newPhase = Phase.DisplayError;
@@ -1350,9 +1355,15 @@ public class PodCalibrationPanel : SubFrame
                 instructionsText.text = $"Recording";
                 micCalibrationInputField.transform.parent.gameObject.SetActive(false);
                 micCalibrationTypeDropdown.transform.parent.gameObject.SetActive(false);
-                // double.Parse throws on text that is not numeric. The field is initialized to the
-                // default level in MicCalibrationSetup.
-                micCalibrationLevel = double.Parse(micCalibrationInputField.text);
+                // The field is initialized to the default level in MicCalibrationSetup. Text that is
+                // not numeric ends the run with an error; the phase is not committed, so the next
+                // frame shows it.
+                if (!double.TryParse(micCalibrationInputField.text, out micCalibrationLevel))
+                {
+                    errorText = "Mic level is not a number";
+                    newPhase = Phase.DisplayError;
+                    return;
+                }
                 micCalibrationType = (MicCalibrationType)micCalibrationTypeDropdown.value;
                 // The coroutine asks for microphone permission. It then requests
                 // MicCalibrationRecording or DisplayError through newPhase.
@@ -1369,7 +1380,7 @@ public class PodCalibrationPanel : SubFrame
                 continueButton.interactable = false;
                 cancelButton.interactable = false;
                 // The loop flag is false, so the clip holds exactly MIC_RECORD_TIME seconds at the
-                // device's highest rate.
+                // device's highest rate, or 44100 Hz when it takes any rate.
                 recordingClip = Microphone.Start(microphoneName, false, MIC_RECORD_TIME, micFrequency);
                 break;
             case Phase.MicCalibrationComplete:
@@ -1478,16 +1489,17 @@ public class PodCalibrationPanel : SubFrame
         // before HandleNewPhase runs on a later frame.
         newPhase = Phase.MicCalibrationRecording;
         Microphone.GetDeviceCaps(microphoneName, out int minFrequency, out int maxFreqeuency);
-        micFrequency = maxFreqeuency;
+        // Zero for both limits means the device takes any rate.
+        micFrequency = minFrequency == 0 && maxFreqeuency == 0 ? 44100 : maxFreqeuency;
         Debug.Log($"Microphone frequency range: {minFrequency}Hz - {maxFreqeuency}Hz. Using {micFrequency}Hz");
         
     }
 
     private float[] GetRecordingSamples()
     {
-        // AudioClip.samples counts frames per channel, so the buffer read here covers that many
-        // values.
-        float[] samples = new float[recordingClip.samples];
+        // AudioClip.samples counts frames per channel, so the buffer holds that many values for
+        // each channel.
+        float[] samples = new float[recordingClip.samples * recordingClip.channels];
         recordingClip.GetData(samples, 0);
 
         // Keep only the first channel of a stereo recording.
@@ -1776,12 +1788,12 @@ public class PodCalibrationPanel : SubFrame
         {
             calibrationCompareFileDropdown.value = compareIndex;
         }
-        else if (newCalibrationIndex >= 0 && newCalibrationIndex + 1 < calibrationFileDropdown.options.Count)
+        else if (newCalibrationIndex >= 0 && newCalibrationIndex < calibrationFileDropdown.options.Count)
         {
             // With no earlier choice, the compare defaults to the historic profile after the
             // selected one, and falls back to 0.
             int historicIndex = calibrationIndexToHistoricIndexMap[newCalibrationIndex];
-            if (historicIndex + 1 < calibrationFileDropdown.options.Count)
+            if (historicIndex + 1 < calibrationCompareFileDropdown.options.Count)
             {
                 calibrationCompareFileDropdown.value = historicIndex + 1;
             }

@@ -232,6 +232,7 @@ You can start with a granular search to find around where the peak is, and then 
     public override void FocusLost()
     {
         this.clipPlayer.Clear();
+        this.clipPlayer.playbackEndedNotifier -= this.PlaybackEnded;
         this.clipPlayer.IgnorePodLatency = false;
         this.status = PlaybackStatus.None;
     }
@@ -817,7 +818,7 @@ You can start with a granular search to find around where the peak is, and then 
         }
 
         // While this flag is set, further calls return at once and ApplyAdjustmentsAndPlay waits.
-        // Every path from here to the end must reach the line that clears it.
+        // The finally blocks below clear it, and unmute, even when a send or mute call throws.
         this.oscillatorAdjustementIsActive = true;
 
         // Write the clamped value back, so an entry such as 300 is shown as 127, the value
@@ -840,94 +841,104 @@ You can start with a granular search to find around where the peak is, and then 
         int leftMuted = PodManager.GetValue(PodKey.LeftMute);
         int rightMuted = PodManager.GetValue(PodKey.RightMute);
         
-        // Mute both sides while the Pod is reconfigured. The mute state read above decides which
-        // channels are unmuted again at the end.
-        if (leftMuted == 0 || rightMuted == 0)
-            await PodManager.SetMuteStateAsync(AudioChannel.Both, true);
-
-        // First, we need to fix a bug in the pod's firmware. The pod clears the cache when we write the SineFreqCal key
-        // But the pod doesn't set the SineFreq key which determines the frequency that the cache is used with. So first,
-        // we update the frequency and then undo it
-        if (applyFrequency)
+        try
         {
-            PodStateBatchUpdater adjustFrequency = PodManager.CreateBatchUpdater();
-            adjustFrequency.Add(PodKey.SineFreqCal, frequencyAdjustment);
-            await adjustFrequency.Send();
-        }
+            // Mute both sides while the Pod is reconfigured. The mute state read above decides which
+            // channels are unmuted again at the end.
+            if (leftMuted == 0 || rightMuted == 0)
+                await PodManager.SetMuteStateAsync(AudioChannel.Both, true);
 
-        if (applyLeftFilter)
-        {
-            PodStateBatchUpdater adjustLeftFilter = PodManager.CreateBatchUpdater();
-            adjustLeftFilter.Add(PodKey.LeftFreqCal, leftFilterAdjustment);
-            await adjustLeftFilter.Send();
-        }
-
-        if (applyRightFilter)
-        {
-            PodStateBatchUpdater adjustRightFilter = PodManager.CreateBatchUpdater();
-            adjustRightFilter.Add(PodKey.RightFreqCal, rightFilterAdjustment);
-            await adjustRightFilter.Send();
-        }
-
-        if (applyLeftFilterType || applyRightFilterType)
-
-        {
-            PodStateBatchUpdater filterTypeUpdater = PodManager.CreateBatchUpdater();
-
-            if (applyLeftFilterType)
+            // First, we need to fix a bug in the pod's firmware. The pod clears the cache when we write the SineFreqCal key
+            // But the pod doesn't set the SineFreq key which determines the frequency that the cache is used with. So first,
+            // we update the frequency and then undo it
+            if (applyFrequency)
             {
-                // Puretone and anything above it is not sent as is. It is replaced by the type
-                // PodManager.GetDefaultFilterTypeForFrequency returns for frequencyAdjustment.
-                int leftFilterInt = (leftFilterType >= OscillatorFilterType.Puretone)
-                    ? (int)PodManager.GetDefaultFilterTypeForFrequency(frequencyAdjustment)
-                    : (int)leftFilterType;
-
-                filterTypeUpdater.Add(PodKey.LeftFilterType, leftFilterInt);
+                PodStateBatchUpdater adjustFrequency = PodManager.CreateBatchUpdater();
+                adjustFrequency.Add(PodKey.SineFreqCal, frequencyAdjustment);
+                await adjustFrequency.Send();
             }
 
-            if (applyRightFilterType)
+            if (applyLeftFilter)
             {
-                int rightFilterInt = (rightFilterType >= OscillatorFilterType.Puretone)
-                    ? (int)PodManager.GetDefaultFilterTypeForFrequency(frequencyAdjustment)
-                    : (int)rightFilterType;
-
-                filterTypeUpdater.Add(PodKey.RightFilterType, rightFilterInt);
+                PodStateBatchUpdater adjustLeftFilter = PodManager.CreateBatchUpdater();
+                adjustLeftFilter.Add(PodKey.LeftFreqCal, leftFilterAdjustment);
+                await adjustLeftFilter.Send();
             }
 
-            await filterTypeUpdater.Send();
+            if (applyRightFilter)
+            {
+                PodStateBatchUpdater adjustRightFilter = PodManager.CreateBatchUpdater();
+                adjustRightFilter.Add(PodKey.RightFreqCal, rightFilterAdjustment);
+                await adjustRightFilter.Send();
+            }
+
+            if (applyLeftFilterType || applyRightFilterType)
+
+            {
+                PodStateBatchUpdater filterTypeUpdater = PodManager.CreateBatchUpdater();
+
+                if (applyLeftFilterType)
+                {
+                    // Puretone and anything above it is not sent as is. It is replaced by the type
+                    // PodManager.GetDefaultFilterTypeForFrequency returns for the sine frequency.
+                    int leftFilterInt = (leftFilterType >= OscillatorFilterType.Puretone)
+                        ? (int)PodManager.GetDefaultFilterTypeForFrequency(currentFrequency)
+                        : (int)leftFilterType;
+
+                    filterTypeUpdater.Add(PodKey.LeftFilterType, leftFilterInt);
+                }
+
+                if (applyRightFilterType)
+                {
+                    int rightFilterInt = (rightFilterType >= OscillatorFilterType.Puretone)
+                        ? (int)PodManager.GetDefaultFilterTypeForFrequency(currentFrequency)
+                        : (int)rightFilterType;
+
+                    filterTypeUpdater.Add(PodKey.RightFilterType, rightFilterInt);
+                }
+
+                await filterTypeUpdater.Send();
+            }
+
+
+            // Move all three frequencies 100 away from their current values and then back. The
+            // Pod only rebuilds its cached settings when the frequency really changes, so a write
+            // of the same value would not be enough. For example, a sine frequency of 2000 goes to
+            // 2100 and then back to 2000.
+            PodStateBatchUpdater hackFixForCachingBugUpdater = PodManager.CreateBatchUpdater();
+            hackFixForCachingBugUpdater.Add(PodKey.LeftFilterFreq, currentLeftFilterFreq + 100);
+            hackFixForCachingBugUpdater.Add(PodKey.RightFilterFreq, currentRightFilterFreq + 100);
+            hackFixForCachingBugUpdater.Add(PodKey.SineFreq, currentFrequency + 100);
+            await hackFixForCachingBugUpdater.Send();
+
+            PodStateBatchUpdater returnUpdater = PodManager.CreateBatchUpdater();
+            returnUpdater.Add(PodKey.LeftFilterFreq, currentLeftFilterFreq);
+            returnUpdater.Add(PodKey.RightFilterFreq, currentRightFilterFreq);
+            returnUpdater.Add(PodKey.SineFreq, currentFrequency);
+            await returnUpdater.Send();
         }
-
-
-        // Move all three frequencies 100 away from their current values and then back. The Pod
-        // only rebuilds its cached settings when the frequency really changes, so a write of the
-        // same value would not be enough. For example, a sine frequency of 2000 goes to 2100 and
-        // then back to 2000.
-        PodStateBatchUpdater hackFixForCachingBugUpdater = PodManager.CreateBatchUpdater();
-        hackFixForCachingBugUpdater.Add(PodKey.LeftFilterFreq, currentLeftFilterFreq + 100);
-        hackFixForCachingBugUpdater.Add(PodKey.RightFilterFreq, currentRightFilterFreq + 100);
-        hackFixForCachingBugUpdater.Add(PodKey.SineFreq, currentFrequency + 100);
-        await hackFixForCachingBugUpdater.Send();
-
-        PodStateBatchUpdater returnUpdater = PodManager.CreateBatchUpdater();
-        returnUpdater.Add(PodKey.LeftFilterFreq, currentLeftFilterFreq);
-        returnUpdater.Add(PodKey.RightFilterFreq, currentRightFilterFreq);
-        returnUpdater.Add(PodKey.SineFreq, currentFrequency);
-        await returnUpdater.Send();
-
-        // Unmute only what was unmuted before. If only the left side was playing, only the left is
-        // unmuted; if both were muted, nothing is unmuted.
-        if(leftMuted == 0 || rightMuted == 0)
+        finally
         {
-            AudioChannel channel = AudioChannel.Both;
+            try
+            {
+                // Unmute only what was unmuted before. If only the left side was playing, only the
+                // left is unmuted; if both were muted, nothing is unmuted.
+                if(leftMuted == 0 || rightMuted == 0)
+                {
+                    AudioChannel channel = AudioChannel.Both;
 
-            if(rightMuted != 0)
-                channel = AudioChannel.Left;
-            else if(leftMuted != 0)
-                channel = AudioChannel.Right;
+                    if(rightMuted != 0)
+                        channel = AudioChannel.Left;
+                    else if(leftMuted != 0)
+                        channel = AudioChannel.Right;
 
-            await PodManager.SetMuteStateAsync(channel, false);
+                    await PodManager.SetMuteStateAsync(channel, false);
+                }
+            }
+            finally
+            {
+                this.oscillatorAdjustementIsActive = false;
+            }
         }
-        
-        this.oscillatorAdjustementIsActive = false;
     }
 }

@@ -174,9 +174,9 @@ public class CognitiveTests : IDisposable
         app.Do("click RoomEntry(Clone)[3]/button");
         string one = app.Screen();   // Office first: numbered 1, no Continue yet
         Assert.True(one.Contains("[3]/choiceText  Text \"1\"") && !one.Contains("continueButton"), one);
-        Run(app, "click RoomEntry(Clone)[1]/button", "click continueButton");   // Kitchen comes first
-        Assert.Contains("Room 1 (Kitchen) is too noisy.\\nPlease reduce the noise", Record(app));
-        Assert.Contains("Please go to room 2: Office", Record(app));
+        Run(app, "click RoomEntry(Clone)[1]/button", "click continueButton");   // Office comes first, as numbered
+        Assert.Contains("Room 1 (Office) is too noisy.\\nPlease reduce the noise", Record(app));
+        Assert.Contains("Please go to room 2: Kitchen", Record(app));
         Assert.Contains("This room is quiet enough", Record(app));
         app.Do("click continueButton");   // the follow-up
         Assert.Contains("Session Completed", Record(app));

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
@@ -9,6 +10,7 @@ using Integrations.SLM;
 using LightJson.Serialization;
 using Stimuli;
 using Stimuli.Pod;
+using Stimuli.Dial;
 using Xunit;
 
 /// <summary>J9 pod calibration, J10 sound verification, J11 sound level meter, J12 pod state console, J13 pod stages.</summary>
@@ -137,6 +139,8 @@ public class PodTests
         (double left, double right) = Play(app, 70);
         Assert.Equal(Expected(70, 103.5), left, 3);
         Assert.Equal(Expected(70, 100), right, 3);
+        // The profile compensates (not narrowband only): tone from 9000 Hz up.
+        Assert.Equal((1, 2), (PodManager.GetDefaultFilterTypeForFrequency(8000), PodManager.GetDefaultFilterTypeForFrequency(12000)));
     }
 
     [Fact]
@@ -166,7 +170,16 @@ public class PodTests
     {
         string meter = new Uri(App.Serve(SoundLevelMeterDevice.Run, "--band", "800=50", "--band", "1000=80")).Authority;
         SoundLevelMeter slm = new SoundLevelMeter(meter, "admin", "PASSWORD_PLACEHOLDER", false);
-        Assert.True(await slm.Connect("Channel1", default));
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");   // a decimal comma: the meter's "1.25 kHz" is still 1250 Hz
+        try
+        {
+            Assert.True(await slm.Connect("Channel1", default));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
         Assert.Contains(1250.0, slm.SupportedFrequencies);
         // By ratio 900 Hz is nearer 1000 (1.11 < 1.125), 850 Hz nearer 800.
         Assert.Equal(80, await slm.GetToneLevelSPL(900, 1, default));
@@ -234,5 +247,16 @@ public class PodTests
         Assert.Equal((1500.0, 50.0), (dial.DurationMS, dial.PresentationLevel));
         Assert.Equal(1400, PropertySerializer.Construct<PodOscillatorPulsed>(JsonReader.Parse(J(Pulsed.Replace("DESIRED", "1000"))).AsJsonObject).DurationMS);
         Assert.Equal(1125, ((PodOscillatorPulsed)open.OscillatorPresentation).DurationMS);
+
+        // A roving initial step is drawn once: the dial and both parameters start at the same step.
+        dial.InitialStepValue = new RovingStepValue { Min = 0, Max = 10000 };
+        Step[] steps = { new Step(), new Step() };
+        ((IControlSource)dial).RegisterControlledParameters(steps);
+        Assert.Equal((((IDialTaskParameters)dial).InitialStepValue, steps[0].Value), (steps[0].Value, steps[1].Value));
+    }
+
+    private class Step : ControlledParameterTemplate
+    {
+        public int Value => currentStep;
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -351,7 +352,7 @@ namespace Integrations.SLM
 
         /// <summary>
         /// Band label parsed into Hz, e.g. "31.5 Hz" gives 31.5 and "1.25 kHz" gives 1250.
-        /// double.Parse uses the current culture.
+        /// The meter writes a decimal point whatever this machine's culture is.
         /// </summary>
         struct FrequencyValue
         {
@@ -363,11 +364,11 @@ namespace Integrations.SLM
                 this.label = label;
                 if (label.EndsWith(" Hz"))
                 {
-                    frequency = double.Parse(label.Substring(0, label.Length - 3));
+                    frequency = double.Parse(label.Substring(0, label.Length - 3), CultureInfo.InvariantCulture);
                 }
                 else if (label.EndsWith(" kHz"))
                 {
-                    frequency = 1000.0 * double.Parse(label.Substring(0, label.Length - 4));
+                    frequency = 1000.0 * double.Parse(label.Substring(0, label.Length - 4), CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -535,8 +536,8 @@ namespace Integrations.SLM
         /// <summary>
         /// Index of the supported band nearest to frequency by ratio, with ties going to the lower
         /// band. Example: with 800 and 1000, a request of 900 gives ratios 1.125 and 1.111, so it
-        /// picks 1000. The list must not be empty. A request below the first band reads index -1,
-        /// and one above the last band reads past the end; both throw.
+        /// picks 1000. The list must not be empty. A request below the first band or above the last
+        /// one gets that edge band.
         /// </summary>
         int GetIndexOfBestFit(double frequency)
         {
@@ -546,6 +547,8 @@ namespace Integrations.SLM
                 if (frequencyValues[index].frequency == frequency) return index;
                 if (frequencyValues[index].frequency > frequency) break;
             }
+            if (index == 0) return 0;
+            if (index == frequencyValues.Count) return index - 1;
             double lowerDiff = frequency / frequencyValues[index - 1].frequency;
             double higherDiff = frequencyValues[index].frequency / frequency;
             return lowerDiff <= higherDiff ? index - 1 : index;
@@ -562,21 +565,21 @@ namespace Integrations.SLM
                 List<double> lastMeasurements = new List<double>();
 
                 double totalWaitTime = 0;
-                // Only replies that arrive within 2 s count toward duration. Timed-out polls add
-                // nothing, so the loop can run well past duration while the meter is unresponsive.
+                // Every poll counts toward duration, also one whose reply misses the 2 s timeout,
+                // so the loop ends while the meter is unresponsive.
                 while (totalWaitTime < duration)
                 {
-                    // Polls once per second; each loop that counts adds one to totalWaitTime, so
-                    // duration is effectively a number of readings.
+                    // Polls once per second; each loop adds one to totalWaitTime, so duration is
+                    // effectively a number of polls.
                     await Task.Delay(1000, cancellationToken);
 
                     Task<int[]> slmDataTask = GetIntArrayData("CPBLACZF(100ms)", cancellationToken);
+                    totalWaitTime += 1;
                 
                     // The 2 s timeout does not cancel the request, so a late request keeps running
                     // in the background.
                     if (await Task.WhenAny(slmDataTask, Task.Delay(2000)) == slmDataTask)
                     {                        
-                        totalWaitTime += 1;
 
                         int[] responseValues = slmDataTask.Result;
                         if (responseValues.Length > 0)
@@ -659,7 +662,7 @@ namespace Integrations.SLM
         {
             try
             {
-                if (!await ResetRecording(cancellationToken)) return false;
+                if (!await ResetRecording(cancellationToken) && !cancellationToken.IsCancellationRequested) return false;
             }
             catch (TaskCanceledException) {} // Allow cleanup to continue
             catch (OperationCanceledException) {} // Allow cleanup to continue
@@ -691,9 +694,9 @@ namespace Integrations.SLM
 
                     Task<int[]> slmDataTask = GetIntArrayData("CPBLACZF(100ms)", cancellationToken);
                 
+                    totalWaitTime += 1;
                     if (await Task.WhenAny(slmDataTask, Task.Delay(2000)) == slmDataTask)
                     {                        
-                        totalWaitTime += 1;
 
                         int[] responseValues = slmDataTask.Result;
                         if (responseValues.Length > 0)
@@ -735,9 +738,9 @@ namespace Integrations.SLM
                     // skipped.
                     Task<int> slmDataTask = GetIntData("LACF(100ms)", cancellationToken);
                 
+                    totalWaitTime += 1;
                     if (await Task.WhenAny(slmDataTask, Task.Delay(2000)) == slmDataTask)
                     {                        
-                        totalWaitTime += 1;
 
                         int responseValue = slmDataTask.Result;
                         if (responseValue != int.MaxValue)

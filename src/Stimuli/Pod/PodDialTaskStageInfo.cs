@@ -132,7 +132,13 @@ namespace Stimuli.Pod
 
         int IDialTaskParameters.StepRange { get { return StepRange; } }
 
-        int IDialTaskParameters.InitialStepValue { get { return InitialStepValue.GetStepValue(); } }
+        /// <summary>
+        /// Drawn once per run and shared with every controlled parameter, so a roving initial value
+        /// starts the dial and the parameters at the same step; CleanupLinks clears it.
+        /// </summary>
+        private int? initialStepValue;
+
+        int IDialTaskParameters.InitialStepValue { get { return initialStepValue ??= InitialStepValue.GetStepValue(); } }
 
        public override string DisplayStageTypeText => "Pod Dial Task";
 
@@ -220,17 +226,17 @@ namespace Stimuli.Pod
         /// </summary>
         void IControlSource.RegisterControlledParameters(IEnumerable<ControlledParameterTemplate> controlledTemplates)
         {
+            initialStepValue ??= InitialStepValue.GetStepValue();
             foreach (var template in controlledTemplates)
             {
                 controlledParameters.Add(template);
-                // InitialStepValue is read once per template, so a roving initial value may differ
-                // between templates.
-                template.StepTo(InitialStepValue.GetStepValue());
+                template.StepTo(initialStepValue.Value);
             }
         }
         void IControlSource.CleanupLinks()
         {
             controlledParameters.Clear();
+            initialStepValue = null;
         }
         void IControlSource.PopulateScriptContext(BGC.Scripting.GlobalRuntimeContext scriptContext)
         {

@@ -501,14 +501,14 @@ namespace Stimuli.Pod
 
             if (filterBehavior == FilterBehavior.NarrowbandOnly)
             {
-                // Narrowband is used below 9000 Hz and tone from 9000 Hz up; for example 8000
-                // gives 1 and 12000 gives 2.
-                return frequency < 9000 ? 1 : 2;
+                // Narrowband only always uses narrowband.
+                return 1;
             }
             else
             {
-                // Every other filter behavior always uses narrowband.
-                return 1;
+                // Every other filter behavior uses narrowband below 9000 Hz and tone from 9000 Hz
+                // up; for example 8000 gives 1 and 12000 gives 2.
+                return frequency < 9000 ? 1 : 2;
             }
         }
 

@@ -93,10 +93,13 @@ namespace Stimuli.Pod
 
             // The level is given in HL and converted to SPL for the tone's frequency using the
             // BSKA calibration table.
+            // The frequency is read once, so a roving one is the same for the level, the tone and
+            // the log.
+            double frequency = Frequency.GetFrequency();
             double stimulusLevelHL = StimulusLevel.GetStimulusLevel();
             var calibration = AudiometricCalibration.Source.BSKA;
-            double stimulusLevelSPL = AudiometricCalibration.GetLevelSPL(calibration, Frequency.GetFrequency(), stimulusLevelHL);
-            var presentation = new OscillatorPresentation.Builder(Frequency.GetFrequency())
+            double stimulusLevelSPL = AudiometricCalibration.GetLevelSPL(calibration, frequency, stimulusLevelHL);
+            var presentation = new OscillatorPresentation.Builder(frequency)
                                         .Pulse(PulsePresentTimeMS, PulseMuteTimeMS, cycleCount)
                                         .LevelSPL(PresentationChannel, stimulusLevelSPL)
                                         .Build();
@@ -110,7 +113,7 @@ namespace Stimuli.Pod
             {
                 { "Type", "Stimuli" },
                 { "Timestamp", Epoch.Time },
-                { "Frequency", Frequency.GetFrequency() },
+                { "Frequency", frequency },
                 { "CycleCount", cycleCount},
                 { "PulsePresentTimeMS", PulsePresentTimeMS },
                 { "PulseMuteTimeMS", PulseMuteTimeMS },

@@ -75,6 +75,13 @@ namespace Stimuli.Pod
             }
         }
 
+        void OnDestroy()
+        {
+            // Releases the ports, so they are not left locked once the page is gone.
+            portA?.Close();
+            portB?.Close();
+        }
+
         void Update()
         {
             // A single Return press sends any non-empty field, so both windows can send on the
@@ -156,16 +163,20 @@ namespace Stimuli.Pod
             // waiting.
             CancellationTokenSource cts = new CancellationTokenSource();
 
-            // Connects only once; after that the meter is reused. If Connect throws, the exception
+            // Connects until a connect succeeds; after that the meter is reused. A failed connect
+            // gives NaN, and the next click connects again. If Connect throws, the exception
             // escapes this async void handler.
             if (slm == null)
             {
-                slm = new SoundLevelMeter(new System.Uri(BGC.Settings.BaseSettingsMenu.GetSettingString("SoundLevelMeterURL")).Authority, "admin", "PASSWORD_PLACEHOLDER", true);
-                await slm.Connect("Channel1", cts.Token);
+                SoundLevelMeter meter = new SoundLevelMeter(new System.Uri(BGC.Settings.BaseSettingsMenu.GetSettingString("SoundLevelMeterURL")).Authority, "admin", "PASSWORD_PLACEHOLDER", true);
+                if (await meter.Connect("Channel1", cts.Token))
+                {
+                    slm = meter;
+                }
             }
 
             // Always measures at 250 Hz; the second argument is passed through unchanged.
-            double result = await slm.GetToneLevelSPL(250, 5, cts.Token);
+            double result = slm == null ? double.NaN : await slm.GetToneLevelSPL(250, 5, cts.Token);
             outputWindowB.text += $"Freq {250} level: {result}\n";
             outputWindowB.GetComponentInParent<ScrollRect>().normalizedPosition = new Vector2(0, 0);
         }
