@@ -157,6 +157,7 @@ namespace UnityEngine
                 foreach (GameObject g in Tree(go, true).ToArray())
                 {
                     Coroutines.StopObject(g);
+                    g.components.OfType<MonoBehaviour>().Where(mb => mb.awoken).ToList().ForEach(mb => Call(mb, "OnDestroy"));
                     g.components.ForEach(c => c.destroyed = true);
                     g.destroyed = true;
                 }
@@ -172,6 +173,10 @@ namespace UnityEngine
                 if (comp is MonoBehaviour mb)
                 {
                     Coroutines.StopAll(mb);
+                    if (mb.awoken)
+                    {
+                        Call(mb, "OnDestroy");
+                    }
                 }
                 comp.gameObject.components.Remove(comp);
                 comp.destroyed = true;
