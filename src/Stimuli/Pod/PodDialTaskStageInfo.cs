@@ -226,11 +226,10 @@ namespace Stimuli.Pod
         /// </summary>
         void IControlSource.RegisterControlledParameters(IEnumerable<ControlledParameterTemplate> controlledTemplates)
         {
-            initialStepValue ??= InitialStepValue.GetStepValue();
             foreach (var template in controlledTemplates)
             {
                 controlledParameters.Add(template);
-                template.StepTo(initialStepValue.Value);
+                template.StepTo(((IDialTaskParameters)this).InitialStepValue);
             }
         }
         void IControlSource.CleanupLinks()
