@@ -8,7 +8,7 @@ using UnityEngine;
 
 /// <summary>
 /// Creates the app's JSON log files. Each goes to the current user's Logs folder, where it stays
-/// pending until LogFilesTos3 uploads it.
+/// pending until LogFilesToS3 uploads it.
 /// </summary>
 public static class LogManager
 {

@@ -1566,7 +1566,7 @@ public class MenuManager : MonoBehaviour
             statusPanel.Status = $"Waiting for {Rest.GetNumActivePosts()} pending uploads...";
             await Task.Delay(100);
         }
-        await LogFilesTos3.MigrateFiles(PlayerData.GetMigrationData("PushLogs", "Organization", "Study"), reportUserName, reportRemainingFiles, ApplicationData.Name);
+        await LogFilesToS3.MigrateFiles(PlayerData.GetMigrationData("PushLogs", "Organization", "Study"), reportUserName, reportRemainingFiles, ApplicationData.Name);
 
         statusPanel.gameObject.SetActive(false);
     }

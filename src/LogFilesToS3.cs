@@ -12,7 +12,7 @@ using UnityEngine.Networking;
 /// <summary>
 /// Uploads the pending log files of every user to the app server (setting "AppServerURL").
 /// </summary>
-public static class LogFilesTos3
+public static class LogFilesToS3
 {
     /// <summary>
     /// Users whose "PushLogs" value is false are skipped. Each file the server accepts is moved
