@@ -462,10 +462,10 @@ public class MenuManager : MonoBehaviour
                 new ModePanelTranslator(
                     Direction.ON, panelAxis, goingInto ? Orientation.Primary : Orientation.Secondary, 10f),
                 null,
-                _ => 
+                copy => 
                 {
                     FramerateManager.instance.ReleaseRunSpeed(framerateChangeRequestToken);
-                    _.FocusLost();
+                    copy.FocusLost();
                 });
         }
 
@@ -1267,10 +1267,10 @@ public class MenuManager : MonoBehaviour
                 new ModePanelTranslator(
                     Direction.ON, panelAxis, newPanelInferior ? Orientation.Primary : Orientation.Secondary, 10f),
                 null,
-                _ =>
+                copy =>
                 {
                     FramerateManager.instance.ReleaseRunSpeed(framerateChangeRequestToken);
-                    _.FocusLost();
+                    copy.FocusLost();
                 });
 
         ModePanelTranslator newIntoTranslator = new ModePanelTranslator(
