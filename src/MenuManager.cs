@@ -364,7 +364,7 @@ public class MenuManager : MonoBehaviour
         }
 
         Scene? oldScene = null;
-        bool pushedNewWindow = false;
+        bool unloadOldScene = false;
 
         if (currentScene != null)
         {
@@ -373,7 +373,7 @@ public class MenuManager : MonoBehaviour
             // switch, so it is unloaded further down.
             if (windowStack.Count == 0 || windowStack.Peek().windowState != currentWindowState)
             {
-                pushedNewWindow = true;
+                unloadOldScene = true;
             }
 
             oldScene = currentScene;
@@ -402,15 +402,15 @@ public class MenuManager : MonoBehaviour
             Scene? loadedScene = null;
             // Matches the loaded scene by name and unsubscribes itself after the first match, so
             // later loads of other scenes are ignored.
-            void LoadScene(Scene scene, LoadSceneMode loadMode)
+            void OnSceneLoaded(Scene scene, LoadSceneMode loadMode)
             {
                 if (scene.name == sceneName)
                 {
                     loadedScene = scene;
-                    SceneManager.sceneLoaded -= LoadScene;
+                    SceneManager.sceneLoaded -= OnSceneLoaded;
                 }
             }
-            SceneManager.sceneLoaded += LoadScene;
+            SceneManager.sceneLoaded += OnSceneLoaded;
 
             // Additive loading keeps the stacked editor scenes and the scene holding this manager
             // loaded.
@@ -486,7 +486,7 @@ public class MenuManager : MonoBehaviour
         newPanel.FocusAcquired();
 
         // Remove Old Scene if it's only due to this transition
-        if (pushedNewWindow)
+        if (unloadOldScene)
         {
             // Unloading waits until the new panel has focus. The coroutine pauses here, so the
             // swipe starts only after the unload completes.
