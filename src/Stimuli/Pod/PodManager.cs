@@ -215,7 +215,7 @@ namespace Stimuli.Pod
                     changedLeftFilterType = true;
 
                     // 2 is the tone filter type, per the filter numbering in the class remarks.
-                    batchUpdater.Add(PodKey.LeftFilterType, 2);
+                    batchUpdater.Add(PodKey.LeftFilterType, (int)OscillatorFilterType.PureTone);
                 }
 
                 // The frequency is sent again whenever the type changes, even when the cached
@@ -234,7 +234,7 @@ namespace Stimuli.Pod
                 {
                     changedRightFilterType = true;
 
-                    batchUpdater.Add(PodKey.RightFilterType, 2);
+                    batchUpdater.Add(PodKey.RightFilterType, (int)OscillatorFilterType.PureTone);
                 }
 
                 if (changedRightFilterType || podStream.RightFilterFreq != trueFrequency)
@@ -262,7 +262,7 @@ namespace Stimuli.Pod
                 {
                     // Changing filter type to 1
                     changedLeftFilterType = true;
-                    batchUpdater.Add(PodKey.LeftFilterType, 1);
+                    batchUpdater.Add(PodKey.LeftFilterType, (int)OscillatorFilterType.Narrowband);
                 }
 
                 if (changedLeftFilterType || podStream.LeftFilterFreq != trueFrequency)
@@ -279,7 +279,7 @@ namespace Stimuli.Pod
                 {
                     // Changing filter type to 1
                     changedRightFilterType = true;
-                    batchUpdater.Add(PodKey.RightFilterType, 1);
+                    batchUpdater.Add(PodKey.RightFilterType, (int)OscillatorFilterType.Narrowband);
                 }
 
                 if (changedRightFilterType || podStream.RightFilterFreq != trueFrequency)
@@ -301,7 +301,7 @@ namespace Stimuli.Pod
                 // Broadband sets only the type, because a full range filter takes no frequency.
                 if (podStream.LeftFilterType != (int)OscillatorFilterType.FullRange)
                 {
-                    batchUpdater.Add(PodKey.LeftFilterType, 0);
+                    batchUpdater.Add(PodKey.LeftFilterType, (int)OscillatorFilterType.FullRange);
                 }
             }
 
@@ -309,7 +309,7 @@ namespace Stimuli.Pod
             {
                 if (podStream.RightFilterType != (int)OscillatorFilterType.FullRange)
                 {
-                    batchUpdater.Add(PodKey.RightFilterType, 0);
+                    batchUpdater.Add(PodKey.RightFilterType, (int)OscillatorFilterType.FullRange);
                 }
             }
         }
