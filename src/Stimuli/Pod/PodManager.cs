@@ -421,23 +421,21 @@ namespace Stimuli.Pod
                 return;
             }
 
-            // Despite the name, this holds a preamp gain value, minimunGain, and not an
-            // attenuation.
-            int trueAttenuation = minimunGain;
+            int trueGain = minimunGain;
 
-            if (podStream.GetValue(PodKey.LeftPreampGain) != trueAttenuation)
+            if (podStream.GetValue(PodKey.LeftPreampGain) != trueGain)
             {
                 if (channel == AudioChannel.Left || channel == AudioChannel.Both)
                 {
-                    batchUpdater.Add(PodKey.LeftPreampGain, trueAttenuation);
+                    batchUpdater.Add(PodKey.LeftPreampGain, trueGain);
                 }
             }
 
-            if (podStream.GetValue(PodKey.RightPreampGain) != trueAttenuation)
+            if (podStream.GetValue(PodKey.RightPreampGain) != trueGain)
             {
                 if (channel == AudioChannel.Right || channel == AudioChannel.Both)
                 {
-                    batchUpdater.Add(PodKey.RightPreampGain, trueAttenuation);
+                    batchUpdater.Add(PodKey.RightPreampGain, trueGain);
                 }
             }
         }
@@ -449,21 +447,21 @@ namespace Stimuli.Pod
                 return;
             }
 
-            int trueAttenuation = gain;
+            int trueGain = gain;
 
-            if (podStream.GetValue(PodKey.LeftPreampGain) != trueAttenuation)
+            if (podStream.GetValue(PodKey.LeftPreampGain) != trueGain)
             {
                 if (channel == AudioChannel.Left || channel == AudioChannel.Both)
                 {
-                    batchUpdater.Add(PodKey.LeftPreampGain, trueAttenuation);
+                    batchUpdater.Add(PodKey.LeftPreampGain, trueGain);
                 }
             }
 
-            if (podStream.GetValue(PodKey.RightPreampGain) != trueAttenuation)
+            if (podStream.GetValue(PodKey.RightPreampGain) != trueGain)
             {
                 if (channel == AudioChannel.Right || channel == AudioChannel.Both)
                 {
-                    batchUpdater.Add(PodKey.RightPreampGain, trueAttenuation);
+                    batchUpdater.Add(PodKey.RightPreampGain, trueGain);
                 }
             }
         }
