@@ -95,37 +95,37 @@ namespace Stimuli.DichoticSentences
         public static bool GetStimuliAvailable()
         { return File.Exists(Path.Combine(AudioAssessmentModuleDirectory, "SSN_babble_s.wav")); }
 
-        public static AudioClip LoadAudio(string FilePath)
+        public static AudioClip LoadAudio(string filePath)
         {
-            byte[] myarr;
+            byte[] fileBytes;
             AudioClip audioClip = null;
 
-            if (File.Exists(FilePath))
+            if (File.Exists(filePath))
             {
-                myarr = File.ReadAllBytes(FilePath);
+                fileBytes = File.ReadAllBytes(filePath);
                 // The samples follow the id and size of the "data" chunk; the header is skipped,
                 // and each sample takes four bytes.
-                myarr = myarr[(myarr.AsSpan().IndexOf("data"u8) + 8)..];
-                audioClip = AudioClip.Create(FilePath, myarr.Length / 4, 1, 48000, false);
-                float[] floatArr = ConvertByteToFloat(myarr);
+                fileBytes = fileBytes[(fileBytes.AsSpan().IndexOf("data"u8) + 8)..];
+                audioClip = AudioClip.Create(filePath, fileBytes.Length / 4, 1, 48000, false);
+                float[] floatArr = ConvertByteToFloat(fileBytes);
                 audioClip.SetData(floatArr, 0);
             }
             return audioClip;
         }
 
         //Convert byte array to float array
-        private static float[] ConvertByteToFloat(byte[] array)
+        private static float[] ConvertByteToFloat(byte[] bytes)
         {
             // Four bytes make one 32-bit sample, so 4000 bytes give 1000 floats. Any leftover
             // bytes are ignored.
-            float[] floatArr = new float[array.Length / 4];
+            float[] floatArr = new float[bytes.Length / 4];
             for (int i = 0; i < floatArr.Length; i++)
             {
                 // Wave data is little-endian, so only a big-endian system reverses the bytes.
                 if (!BitConverter.IsLittleEndian)
-                    Array.Reverse(array, i * 4, 4);
+                    Array.Reverse(bytes, i * 4, 4);
                 // The integer sample is scaled by 2^31 into [-1, 1).
-                floatArr[i] = BitConverter.ToInt32(array, i * 4) / (float)0x80000000;
+                floatArr[i] = BitConverter.ToInt32(bytes, i * 4) / (float)0x80000000;
             }
             return floatArr;
         }
