@@ -267,11 +267,10 @@ namespace Stimuli.DichoticSentences
                 return includeTrackA ? bufferA : bufferB;
             else
             {
-                IBGCStream stream = new StreamAdder(
+                return new StreamAdder(
                                                         bufferA,
                                                         bufferB
                                                    );
-                return stream;
             }
         }
     }
