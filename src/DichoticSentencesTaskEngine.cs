@@ -110,8 +110,8 @@ public class DichoticSentencesTaskEngine : ModePanel
 		{
 			// Copy the loop index so each listener keeps its own button index. Capturing i
 			// directly would give every button the final value of i.
-			int tempI = i;
-			taskButtons[i].onClick.AddListener(() => ResponseClicked(tempI));
+			int buttonIndex = i;
+			taskButtons[i].onClick.AddListener(() => ResponseClicked(buttonIndex));
 		}
 
 		// Locked sessions hide the quit button, so the only way out is to finish or skip.
