@@ -882,7 +882,7 @@ You can start with a granular search to find around where the peak is, and then 
                     // Puretone and anything above it is not sent as is. It is replaced by the type
                     // PodManager.GetDefaultFilterTypeForFrequency returns for the sine frequency.
                     int leftFilterInt = (leftFilterType >= OscillatorFilterType.Puretone)
-                        ? (int)PodManager.GetDefaultFilterTypeForFrequency(currentFrequency)
+                        ? PodManager.GetDefaultFilterTypeForFrequency(currentFrequency)
                         : (int)leftFilterType;
 
                     filterTypeUpdater.Add(PodKey.LeftFilterType, leftFilterInt);
@@ -891,7 +891,7 @@ You can start with a granular search to find around where the peak is, and then 
                 if (applyRightFilterType)
                 {
                     int rightFilterInt = (rightFilterType >= OscillatorFilterType.Puretone)
-                        ? (int)PodManager.GetDefaultFilterTypeForFrequency(currentFrequency)
+                        ? PodManager.GetDefaultFilterTypeForFrequency(currentFrequency)
                         : (int)rightFilterType;
 
                     filterTypeUpdater.Add(PodKey.RightFilterType, rightFilterInt);
