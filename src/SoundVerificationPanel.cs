@@ -78,9 +78,9 @@ public class SoundVerificationPanel : SubFrame
 
     /// <summary>
     /// Oscillator is appended after the calibration sets, so this index equals the number of
-    /// CalibrationSet entries. It matches only while CalibrationSet.MAX is 3.
+    /// CalibrationSet entries, CalibrationSet.MAX.
     /// </summary>
-    private bool IsOscillatorSelected => stimTypeDropdown.value == 3;
+    private bool IsOscillatorSelected => stimTypeDropdown.value == (int)AudiometricCalibration.CalibrationSet.MAX;
     private GameObject oscillatorFrequencyAdjustementParent => oscillatorFrequencyAdjustementField.gameObject.transform.parent.gameObject;
     private GameObject oscillatorFilterTypeDropdownParent => oscillatorLeftFilterTypeDropdown.gameObject.transform.parent.gameObject;
     private GameObject oscillatorFilterAdjustementParent => oscillatorLeftFilterAdjustementField.gameObject.transform.parent.gameObject;
@@ -150,9 +150,9 @@ public class SoundVerificationPanel : SubFrame
 
         this.stimFrequencyDropdown.ClearOptions();
         this.stimFrequencyDropdown.AddOptions(frequencyList);
-        // The frequency starts at index 2 of the Calibration.Tone list, and FocusAcquired uses the
-        // same index.
-        this.stimFrequencyDropdown.value = 2;
+        // The frequency starts at Calibration.Tone.Hz1000, and FocusAcquired uses the same
+        // tone.
+        this.stimFrequencyDropdown.value = (int)Calibration.Tone.Hz1000;
         this.stimFrequencyDropdown.RefreshShownValue();
 
         List<string> channelList = new List<string>();
@@ -203,11 +203,11 @@ You can start with a granular search to find around where the peak is, and then 
         this.stimTypeDropdown.RefreshShownValue();
 
         this.stimFrequencyDropdown.interactable = true;
-        this.stimFrequencyDropdown.value = 2;
+        this.stimFrequencyDropdown.value = (int)Calibration.Tone.Hz1000;
         this.stimFrequencyDropdown.RefreshShownValue();
 
-        // Index 2 of the channel list is selected.
-        this.stimChannelDropdown.value = 2;
+        // AudioChannel.Both is selected.
+        this.stimChannelDropdown.value = (int)AudioChannel.Both;
         this.stimChannelDropdown.RefreshShownValue();
 
         this.levelSlider.value = 50.0f;
