@@ -27,18 +27,18 @@ namespace Cognitive.CorsiBlocks
             }
             
             // removes the matching values from the front of the sequence
-            int sizeDif = 0;
+            int commonLength = 0;
             if(tempInputSequence.Count < tempTargetSequence.Count)
             {
-                sizeDif = tempInputSequence.Count;
+                commonLength = tempInputSequence.Count;
             }
             else
             {
-                sizeDif = tempTargetSequence.Count;
+                commonLength = tempTargetSequence.Count;
             }
             // Walks backwards so RemoveAt does not shift indices still to be checked. Example:
             // target 1,2,3 and input 1,3,2 give forwardCorrect 1, leaving 2,3 and 3,2.
-            for(int i = sizeDif - 1; i >= 0; i--)
+            for(int i = commonLength - 1; i >= 0; i--)
             {
                 if(tempInputSequence[i] == tempTargetSequence[i])
                 {
@@ -49,12 +49,11 @@ namespace Cognitive.CorsiBlocks
             }
 
             // checks for backward matching values
-            int j = tempInputSequence.Count - 1;
             int counter = tempTargetSequence.Count - 1;
             // Each remaining input item is matched against any remaining target item; on a match
             // both are removed and the target scan restarts from its end. With 2,3 against 3,2
             // this gives backwardCorrect 2.
-            for (int i = j; i >= 0; i--) 
+            for (int i = tempInputSequence.Count - 1; i >= 0; i--) 
             {
                 counter = tempTargetSequence.Count - 1;
                 while (counter >= 0)
