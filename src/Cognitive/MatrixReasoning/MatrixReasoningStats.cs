@@ -56,12 +56,12 @@ namespace Cognitive.MatrixReasoning
 				Destroy (children.gameObject);
 			}
 
-            Outline moodent = statsTitleField.GetComponent<Outline>();
-            if(moodent != null)
+            Outline titleOutline = statsTitleField.GetComponent<Outline>();
+            if(titleOutline != null)
             {
                 // The title outline shows only on the first tutorial screen, which carries the
                 // task title, and stays off on every other stage.
-                moodent.enabled = (stage == MatrixReasoningEngine.Stage.Tutorial_1);
+                titleOutline.enabled = (stage == MatrixReasoningEngine.Stage.Tutorial_1);
             }
 
             switch (stage)
