@@ -23,7 +23,7 @@ namespace Cognitive.MatrixReasoning
 
             if (buttonSlots)
             {
-                newItem = GameObject.Instantiate(matrixButtonPrefab) as GameObject;
+                newItem = GameObject.Instantiate(matrixButtonPrefab);
                 newItem.transform.SetParent(gameObject.transform);
                 newItem.transform.localScale = new Vector3(1, 1, 1);
                 newItem.GetComponent<MatrixImage>().background.color = bgColor;
@@ -39,10 +39,10 @@ namespace Cognitive.MatrixReasoning
 
                 myMatrixImage.background = newItem.AddComponent<Image>();
 
-                GameObject matrixImage = new GameObject("Matrix Image Container");
-                myMatrixImage.image = matrixImage.AddComponent<Image>();
+                GameObject imageContainer = new GameObject("Matrix Image Container");
+                myMatrixImage.image = imageContainer.AddComponent<Image>();
 
-                RectTransform trans = matrixImage.GetComponent<RectTransform>();
+                RectTransform trans = imageContainer.GetComponent<RectTransform>();
                 trans.anchorMin = new Vector2(0, 0);
                 trans.anchorMax = new Vector2(1, 1);
                 // worldPositionStays false, so the zero offsets below make the picture fill the
