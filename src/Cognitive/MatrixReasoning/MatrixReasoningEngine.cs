@@ -731,7 +731,7 @@ namespace Cognitive.MatrixReasoning
 
         public bool IsUCMRTsDataset()
         {
-            return ((int)formNumber >= (int)ProblemSet.UCMRTs_A);
+            return (formNumber >= ProblemSet.UCMRTs_A);
         }
 
         private void ApplyConfiguration()
