@@ -411,9 +411,9 @@ public class AmbientNoiseMonitorPanelUI : ModePanel
 
         foreach (string roomChoice in ambientNoiseStageInfo.GetRoomChoicesList())
         {
-            GameObject roomEntryE = Instantiate(roomChoiceEntryPrefab, roomChoiceContent, false);
+            GameObject roomEntryObject = Instantiate(roomChoiceEntryPrefab, roomChoiceContent, false);
 
-            AmbientNoiseMonitorRoomEntry roomEntry = roomEntryE.GetComponent<AmbientNoiseMonitorRoomEntry>();
+            AmbientNoiseMonitorRoomEntry roomEntry = roomEntryObject.GetComponent<AmbientNoiseMonitorRoomEntry>();
             roomEntry.ChoiceText = "_";
             roomEntry.RoomNameText = roomChoice;
             roomEntry.OnSelected += RoomEntrySelected;
