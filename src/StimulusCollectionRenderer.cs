@@ -292,8 +292,8 @@ public partial class StimulusCollectionRenderer {
 
     static void FillSpectrogram (SpectralDecomp decomp, Texture2D tex, bool linear, double freqLB, double freqUB,
         double minAmplitude, int xOffset, int freqPixels) {
-        var temp1 = decomp.spectralValues.GetLength (0);
-        for (int i = 0; i < temp1; i++) {
+        var columnCount = decomp.spectralValues.GetLength (0);
+        for (int i = 0; i < columnCount; i++) {
             for (int j = 0; j < freqPixels; j++) {
                 // freqPixels must be at least 2, or this divides by zero. j = 0 maps to freqLB and
                 // j = freqPixels - 1 maps to freqUB.
@@ -318,35 +318,35 @@ public partial class StimulusCollectionRenderer {
             Debug.LogError ("Sound wasn't ready");
             return GenerateEmptyGraphic ();
         }
-        double[] leftSpectralWidth = null;
-        double[] rightSpectralWidth = null;
+        double[] psdLeft = null;
+        double[] psdRight = null;
 
         switch (channel) {
             case AudioChannel.Left: {
-                leftSpectralWidth = PowerSpectralDensity.DecomposeAndShift (stimuli[index], 12, 0).Item1;
+                psdLeft = PowerSpectralDensity.DecomposeAndShift (stimuli[index], 12, 0).Item1;
                 break;
             }
             case AudioChannel.Right: {
-                rightSpectralWidth = PowerSpectralDensity.DecomposeAndShift (stimuli[index], 12, 1).Item1;
+                psdRight = PowerSpectralDensity.DecomposeAndShift (stimuli[index], 12, 1).Item1;
                 break;
             }
             case AudioChannel.Both: {
-                (leftSpectralWidth, var leftTotalPower) =
+                (psdLeft, var leftTotalPower) =
                     PowerSpectralDensity.DecomposeAndShift (stimuli[index], 12, 0);
-                (rightSpectralWidth, var rightTotalPower) =
+                (psdRight, var rightTotalPower) =
                     PowerSpectralDensity.DecomposeAndShift (stimuli[index], 12, 1);
 
                 // For stereo, the curve of the channel with less total power is lowered by the
                 // power difference. Both curves are then drawn on one shared scale.
                 if (leftTotalPower > rightTotalPower) {
-                    var temp = leftTotalPower - rightTotalPower;
-                    for (int i = 0; i < rightSpectralWidth.Length; i++) {
-                        rightSpectralWidth[i] -= temp;
+                    var powerDifference = leftTotalPower - rightTotalPower;
+                    for (int i = 0; i < psdRight.Length; i++) {
+                        psdRight[i] -= powerDifference;
                     }
                 } else if (leftTotalPower < rightTotalPower) {
-                    var temp = rightTotalPower - leftTotalPower;
-                    for (int i = 0; i < leftSpectralWidth.Length; i++) {
-                        leftSpectralWidth[i] -= temp;
+                    var powerDifference = rightTotalPower - leftTotalPower;
+                    for (int i = 0; i < psdLeft.Length; i++) {
+                        psdLeft[i] -= powerDifference;
                     }
                 }
 
@@ -356,7 +356,7 @@ public partial class StimulusCollectionRenderer {
                 throw new ArgumentException ($"Unexpected Channel: {channel}");
         }
 
-        return DrawPSDPlot (800, linear, stimuli[index].SamplingRate, leftSpectralWidth, rightSpectralWidth);
+        return DrawPSDPlot (800, linear, stimuli[index].SamplingRate, psdLeft, psdRight);
     }
 
     public static PlotData DrawPSDPlot (int pixelSize, bool linear, float samplingRate,
@@ -416,20 +416,20 @@ public partial class StimulusCollectionRenderer {
 
         //Horizontal Lines
         for (var i = maxValue - 20; i > minValue; i -= 20) {
-            var temp = toY (i);
-            if (temp < 0 || temp >= powerPixels) break;
+            var y = toY (i);
+            if (y < 0 || y >= powerPixels) break;
 
             for (var j = 0; j < freqPixels; j++) {
-                tex.SetPixel (j, temp, UnityEngine.Color.black);
+                tex.SetPixel (j, y, UnityEngine.Color.black);
             }
         }
 
         // The zero line is drawn separately so it still appears when 0 equals maxValue, which the
         // grid loop skips.
-        var temp1 = toY (0);
-        if (temp1 >= 0 && temp1 < powerPixels) {
+        var zeroY = toY (0);
+        if (zeroY >= 0 && zeroY < powerPixels) {
             for (var i = 0; i < freqPixels; i++) {
-                tex.SetPixel (i, temp1, UnityEngine.Color.black);
+                tex.SetPixel (i, zeroY, UnityEngine.Color.black);
             }
         }
 
@@ -437,19 +437,19 @@ public partial class StimulusCollectionRenderer {
         if (linear) {
             //Log10 lines
             for (var i = Math.Pow (10, Math.Ceiling (Math.Log10 (freqLB))); i <= freqUB; i *= 10) {
-                var temp = toX (i);
-                if (temp < 0 || temp > freqPixels) break;
+                var x = toX (i);
+                if (x < 0 || x > freqPixels) break;
                 for (var j = 0; j < powerPixels; j++) {
-                    tex.SetPixel (temp, j, UnityEngine.Color.black);
+                    tex.SetPixel (x, j, UnityEngine.Color.black);
                 }
             }
         } else {
             //Log10 lines
             for (var i = Math.Pow (10, Math.Ceiling (Math.Log10 (freqLB))); i <= freqUB; i *= 10) {
-                var temp = toX (i);
-                if (temp < 0 || temp > freqPixels) break;
+                var x = toX (i);
+                if (x < 0 || x > freqPixels) break;
                 for (var j = 0; j < powerPixels; j++) {
-                    tex.SetPixel (temp, j, UnityEngine.Color.black);
+                    tex.SetPixel (x, j, UnityEngine.Color.black);
                 }
             }
         }
