@@ -372,8 +372,7 @@ public partial class StimulusCollectionRenderer {
         int freqPixels = pixelSize;
         int powerPixels = pixelSize;
 
-        var xTex = new Texture2D (freqPixels, powerPixels) { wrapMode = TextureWrapMode.Clamp };
-        var tex = xTex;
+        var tex = new Texture2D (freqPixels, powerPixels) { wrapMode = TextureWrapMode.Clamp };
 
         //Setup Bounds
         double minValue = psdLeft != null ? psdLeft.Min () : psdRight.Min ();
@@ -616,7 +615,7 @@ public partial class StimulusCollectionRenderer {
         var tempStream2 = altStream.ToAnalyticStream ().ToEnvelopeStream ();
 
         var samples =
-            ((IBGCStream)new StreamMergeFilter (new IBGCStream[] { tempStream, tempStream2 })).HardClip ().Cache ()
+            new StreamMergeFilter (new IBGCStream[] { tempStream, tempStream2 }).HardClip ().Cache ()
             .Samples;
 
         float time = (float)stimuli[index].Duration ();
