@@ -872,7 +872,7 @@ public class PodCalibrationPanel : SubFrame
 
         await clipPlayer.PlayOscillatorStimulusAsync(GetOscillatorPresentation(frequency, referenceAttenuation), false);
 
-        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL((double) frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
+        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL(frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
         await StopToneAsync();
         // A null source, meaning focus was lost, counts as cancelled. In that case nothing is
         // pushed and the sequence stops at DisplayError.
@@ -912,7 +912,7 @@ public class PodCalibrationPanel : SubFrame
 
         await clipPlayer.PlayStreamWithAttenuationAsync(calibrationToneSound.BuildStream(true), referenceAttenuation, referenceAttenuation, false);
 
-        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL((double) frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
+        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL(frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
         await StopToneAsync();
         if (calibrationCancellationSource?.IsCancellationRequested ?? true)
         {
@@ -1048,7 +1048,7 @@ public class PodCalibrationPanel : SubFrame
 
         await clipPlayer.PlayOscillatorStimulusAsync(GetOscillatorPresentation(frequency, expectedAttenuation), false);
 
-        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL((double) frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
+        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL(frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
         await StopToneAsync();
         if (calibrationCancellationSource?.IsCancellationRequested ?? true)
         {
@@ -1096,7 +1096,7 @@ public class PodCalibrationPanel : SubFrame
         
         await clipPlayer.PlayStreamWithAttenuationAsync(calibrationToneSound.BuildStream(true), attenuation, attenuation, false);
 
-        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL((double) frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
+        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL(frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
         await StopToneAsync();
         if (calibrationCancellationSource?.IsCancellationRequested ?? true)
         {
