@@ -1506,11 +1506,11 @@ public class PodCalibrationPanel : SubFrame
         if (recordingClip.channels == 2)
         {
             // The samples are interleaved, so the even indices hold the first channel.
-            float[] samples2 = samples;
-            samples = new float[samples2.Length / 2];
+            float[] interleavedSamples = samples;
+            samples = new float[interleavedSamples.Length / 2];
             for (int i = 0; i < samples.Length; ++i)
             {
-                samples[i] = samples2[i * 2];
+                samples[i] = interleavedSamples[i * 2];
             }
         }
 
