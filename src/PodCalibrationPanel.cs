@@ -1488,10 +1488,10 @@ public class PodCalibrationPanel : SubFrame
         // Requested before the rate is read, but the coroutine finishes setting micFrequency
         // before HandleNewPhase runs on a later frame.
         newPhase = Phase.MicCalibrationRecording;
-        Microphone.GetDeviceCaps(microphoneName, out int minFrequency, out int maxFreqeuency);
+        Microphone.GetDeviceCaps(microphoneName, out int minFrequency, out int maxFrequency);
         // Zero for both limits means the device takes any rate.
-        micFrequency = minFrequency == 0 && maxFreqeuency == 0 ? 44100 : maxFreqeuency;
-        Debug.Log($"Microphone frequency range: {minFrequency}Hz - {maxFreqeuency}Hz. Using {micFrequency}Hz");
+        micFrequency = minFrequency == 0 && maxFrequency == 0 ? 44100 : maxFrequency;
+        Debug.Log($"Microphone frequency range: {minFrequency}Hz - {maxFrequency}Hz. Using {micFrequency}Hz");
         
     }
 
