@@ -1554,7 +1554,7 @@ public class PodCalibrationPanel : SubFrame
 
         double largestError = 0;
         double totalError = 0;
-        int num = 0;
+        int count = 0;
 
         foreach (ValidationFrequencyCollection.FrequencyValidationPoint point in validationResults.Oscillator.Points)
         {
@@ -1569,7 +1569,7 @@ public class PodCalibrationPanel : SubFrame
                         worstOscillator = $"Left {point.Frequency} Hz {level.AttemptedLevelSPL:0.##}dB HL. {largestError:0.##}dB Delta";
                     }
                     totalError += error;
-                    num++;
+                    count++;
                 }
                 if (!double.IsNaN(level.RightLevelSPL))
                 {
@@ -1580,13 +1580,13 @@ public class PodCalibrationPanel : SubFrame
                         worstOscillator = $"Right {point.Frequency} Hz {level.AttemptedLevelSPL:0.##}dB HL. {largestError:0.##}dB Delta";
                     }
                     totalError += error;
-                    num++;
+                    count++;
                 }
             }
         }
-        avgOscillator = $"{totalError / num:0.##}dB";
+        avgOscillator = $"{totalError / count:0.##}dB";
         totalError = 0;
-        num = 0;
+        count = 0;
         // largestError is reset per family so the worst-point text compares only within a family.
         largestError = 0;
 
@@ -1603,7 +1603,7 @@ public class PodCalibrationPanel : SubFrame
                         worstPureTone = $"Left {point.Frequency} Hz {level.AttemptedLevelSPL:0.##}dB HL. {largestError:0.##}dB Delta";
                     }
                     totalError += error;
-                    num++;
+                    count++;
                 }
                 if (!double.IsNaN(level.RightLevelSPL))
                 {
@@ -1614,13 +1614,13 @@ public class PodCalibrationPanel : SubFrame
                         worstPureTone = $"Right {point.Frequency} Hz {level.AttemptedLevelSPL:0.##}dB HL. {largestError:0.##}dB Delta";
                     }
                     totalError += error;
-                    num++;
+                    count++;
                 }
             }
         }
-        avgPureTone = $"{totalError / num:0.##}dB";
+        avgPureTone = $"{totalError / count:0.##}dB";
         totalError = 0;
-        num = 0;
+        count = 0;
         largestError = 0;
 
         foreach (ValidationFrequencyCollection.FrequencyValidationPoint point in validationResults.Narrowband.Points)
@@ -1636,7 +1636,7 @@ public class PodCalibrationPanel : SubFrame
                         worstNarrowband = $"Left {point.Frequency} Hz {level.AttemptedLevelSPL:0.##}dB SPL. {largestError:0.##}dB Delta";
                     }
                     totalError += error;
-                    num++;
+                    count++;
                 }
                 if (!double.IsNaN(level.RightLevelSPL))
                 {
@@ -1647,28 +1647,28 @@ public class PodCalibrationPanel : SubFrame
                         worstNarrowband = $"Right {point.Frequency} Hz {level.AttemptedLevelSPL:0.##}dB SPL. {largestError:0.##}dB Delta";
                     }
                     totalError += error;
-                    num++;
+                    count++;
                 }
             }
         }
-        avgNarrowband = $"{totalError / num:0.##}dB";
+        avgNarrowband = $"{totalError / count:0.##}dB";
         totalError = 0;
-        num = 0;
+        count = 0;
         // Broadband has no frequency axis, so only its average is reported.
         foreach (ValidationFrequencyCollection.ValidationLevelCollection.ValidationPoint level in validationResults.Broadband.Points)
         {
             if (!double.IsNaN(level.LeftLevelSPL))
             {
                 totalError += Math.Abs(level.AttemptedLevelSPL - level.LeftLevelSPL);
-                num++;
+                count++;
             }
             if (!double.IsNaN(level.RightLevelSPL))
             {
                 totalError += Math.Abs(level.AttemptedLevelSPL - level.RightLevelSPL);
-                num++;
+                count++;
             }
         }
-        avgBroadband = $"{totalError / num:0.##}dB";
+        avgBroadband = $"{totalError / count:0.##}dB";
 
         // Dismissing the results returns to Ready, which refreshes the validation summary.
         ModalDialog.ShowCustomSimpleModal("Validation Complete", $"Average Oscillator Delta: {avgOscillator}\nAverage Puretone Delta: {avgPureTone}\nAverage Narrowband Delta: {avgNarrowband}\nAverage Broadband Delta: {avgBroadband}\nWorst Oscillator: {worstOscillator}\nWorst Puretone: {worstPureTone}\nWorst Narrowband: {worstNarrowband}", "OK", "", "", response => { newPhase = Phase.Ready; });
