@@ -165,7 +165,7 @@ public class PodCalibrationPanel : SubFrame
     /// </summary>
     private readonly Dictionary<int, int> calibrationIndexToHistoricIndexMap = new Dictionary<int, int>();
     private MicCalibrationType micCalibrationType;
-    private double micCalibrationLevel = 80;
+    private double micCalibrationLevel = MIC_CALIBRATION_LEVEL;
     private double micMeasuredPower = double.NaN;
     private string microphoneName;
     private int micFrequency = 44100;
@@ -1206,7 +1206,7 @@ public class PodCalibrationPanel : SubFrame
         if (!double.IsNaN(measuredLevelSPL))
         {
             Debug.Log($"Broadband, {levelSPL}dB HL, Attenuation = {attenuation} -> {measuredLevelSPL}dB SPL");
-            AudiometricCalibration.PushValidationValue(levelSPL, AudiometricCalibration.CalibrationSet.BB, 2000, currentCalibrationChannel, attenuation, measuredLevelSPL);
+            AudiometricCalibration.PushValidationValue(levelSPL, AudiometricCalibration.CalibrationSet.BB, frequency, currentCalibrationChannel, attenuation, measuredLevelSPL);
         }
 
         completed = true;
