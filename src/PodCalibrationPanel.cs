@@ -165,7 +165,7 @@ public class PodCalibrationPanel : SubFrame
     /// </summary>
     private readonly Dictionary<int, int> calibrationIndexToHistoricIndexMap = new Dictionary<int, int>();
     private MicCalibrationType micCalibrationType;
-    private double micCalibrationLevel = 80;
+    private double micCalibrationLevel = MIC_CALIBRATION_LEVEL;
     private double micMeasuredPower = double.NaN;
     private string microphoneName;
     private int micFrequency = 44100;
@@ -872,7 +872,7 @@ public class PodCalibrationPanel : SubFrame
 
         await clipPlayer.PlayOscillatorStimulusAsync(GetOscillatorPresentation(frequency, referenceAttenuation), false);
 
-        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL((double) frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
+        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL(frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
         await StopToneAsync();
         // A null source, meaning focus was lost, counts as cancelled. In that case nothing is
         // pushed and the sequence stops at DisplayError.
@@ -912,7 +912,7 @@ public class PodCalibrationPanel : SubFrame
 
         await clipPlayer.PlayStreamWithAttenuationAsync(calibrationToneSound.BuildStream(true), referenceAttenuation, referenceAttenuation, false);
 
-        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL((double) frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
+        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL(frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
         await StopToneAsync();
         if (calibrationCancellationSource?.IsCancellationRequested ?? true)
         {
@@ -1048,7 +1048,7 @@ public class PodCalibrationPanel : SubFrame
 
         await clipPlayer.PlayOscillatorStimulusAsync(GetOscillatorPresentation(frequency, expectedAttenuation), false);
 
-        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL((double) frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
+        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL(frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
         await StopToneAsync();
         if (calibrationCancellationSource?.IsCancellationRequested ?? true)
         {
@@ -1096,7 +1096,7 @@ public class PodCalibrationPanel : SubFrame
         
         await clipPlayer.PlayStreamWithAttenuationAsync(calibrationToneSound.BuildStream(true), attenuation, attenuation, false);
 
-        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL((double) frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
+        double measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL(frequency, MEASURE_SLM_TIME, calibrationCancellationSource.Token);
         await StopToneAsync();
         if (calibrationCancellationSource?.IsCancellationRequested ?? true)
         {
@@ -1206,7 +1206,7 @@ public class PodCalibrationPanel : SubFrame
         if (!double.IsNaN(measuredLevelSPL))
         {
             Debug.Log($"Broadband, {levelSPL}dB HL, Attenuation = {attenuation} -> {measuredLevelSPL}dB SPL");
-            AudiometricCalibration.PushValidationValue(levelSPL, AudiometricCalibration.CalibrationSet.BB, 2000, currentCalibrationChannel, attenuation, measuredLevelSPL);
+            AudiometricCalibration.PushValidationValue(levelSPL, AudiometricCalibration.CalibrationSet.BB, frequency, currentCalibrationChannel, attenuation, measuredLevelSPL);
         }
 
         completed = true;
@@ -1488,10 +1488,10 @@ public class PodCalibrationPanel : SubFrame
         // Requested before the rate is read, but the coroutine finishes setting micFrequency
         // before HandleNewPhase runs on a later frame.
         newPhase = Phase.MicCalibrationRecording;
-        Microphone.GetDeviceCaps(microphoneName, out int minFrequency, out int maxFreqeuency);
+        Microphone.GetDeviceCaps(microphoneName, out int minFrequency, out int maxFrequency);
         // Zero for both limits means the device takes any rate.
-        micFrequency = minFrequency == 0 && maxFreqeuency == 0 ? 44100 : maxFreqeuency;
-        Debug.Log($"Microphone frequency range: {minFrequency}Hz - {maxFreqeuency}Hz. Using {micFrequency}Hz");
+        micFrequency = minFrequency == 0 && maxFrequency == 0 ? 44100 : maxFrequency;
+        Debug.Log($"Microphone frequency range: {minFrequency}Hz - {maxFrequency}Hz. Using {micFrequency}Hz");
         
     }
 
@@ -1506,11 +1506,11 @@ public class PodCalibrationPanel : SubFrame
         if (recordingClip.channels == 2)
         {
             // The samples are interleaved, so the even indices hold the first channel.
-            float[] samples2 = samples;
-            samples = new float[samples2.Length / 2];
+            float[] interleavedSamples = samples;
+            samples = new float[interleavedSamples.Length / 2];
             for (int i = 0; i < samples.Length; ++i)
             {
-                samples[i] = samples2[i * 2];
+                samples[i] = interleavedSamples[i * 2];
             }
         }
 
@@ -1554,7 +1554,7 @@ public class PodCalibrationPanel : SubFrame
 
         double largestError = 0;
         double totalError = 0;
-        int num = 0;
+        int count = 0;
 
         foreach (ValidationFrequencyCollection.FrequencyValidationPoint point in validationResults.Oscillator.Points)
         {
@@ -1569,7 +1569,7 @@ public class PodCalibrationPanel : SubFrame
                         worstOscillator = $"Left {point.Frequency} Hz {level.AttemptedLevelSPL:0.##}dB HL. {largestError:0.##}dB Delta";
                     }
                     totalError += error;
-                    num++;
+                    count++;
                 }
                 if (!double.IsNaN(level.RightLevelSPL))
                 {
@@ -1580,13 +1580,13 @@ public class PodCalibrationPanel : SubFrame
                         worstOscillator = $"Right {point.Frequency} Hz {level.AttemptedLevelSPL:0.##}dB HL. {largestError:0.##}dB Delta";
                     }
                     totalError += error;
-                    num++;
+                    count++;
                 }
             }
         }
-        avgOscillator = $"{totalError / num:0.##}dB";
+        avgOscillator = $"{totalError / count:0.##}dB";
         totalError = 0;
-        num = 0;
+        count = 0;
         // largestError is reset per family so the worst-point text compares only within a family.
         largestError = 0;
 
@@ -1603,7 +1603,7 @@ public class PodCalibrationPanel : SubFrame
                         worstPureTone = $"Left {point.Frequency} Hz {level.AttemptedLevelSPL:0.##}dB HL. {largestError:0.##}dB Delta";
                     }
                     totalError += error;
-                    num++;
+                    count++;
                 }
                 if (!double.IsNaN(level.RightLevelSPL))
                 {
@@ -1614,13 +1614,13 @@ public class PodCalibrationPanel : SubFrame
                         worstPureTone = $"Right {point.Frequency} Hz {level.AttemptedLevelSPL:0.##}dB HL. {largestError:0.##}dB Delta";
                     }
                     totalError += error;
-                    num++;
+                    count++;
                 }
             }
         }
-        avgPureTone = $"{totalError / num:0.##}dB";
+        avgPureTone = $"{totalError / count:0.##}dB";
         totalError = 0;
-        num = 0;
+        count = 0;
         largestError = 0;
 
         foreach (ValidationFrequencyCollection.FrequencyValidationPoint point in validationResults.Narrowband.Points)
@@ -1636,7 +1636,7 @@ public class PodCalibrationPanel : SubFrame
                         worstNarrowband = $"Left {point.Frequency} Hz {level.AttemptedLevelSPL:0.##}dB SPL. {largestError:0.##}dB Delta";
                     }
                     totalError += error;
-                    num++;
+                    count++;
                 }
                 if (!double.IsNaN(level.RightLevelSPL))
                 {
@@ -1647,28 +1647,28 @@ public class PodCalibrationPanel : SubFrame
                         worstNarrowband = $"Right {point.Frequency} Hz {level.AttemptedLevelSPL:0.##}dB SPL. {largestError:0.##}dB Delta";
                     }
                     totalError += error;
-                    num++;
+                    count++;
                 }
             }
         }
-        avgNarrowband = $"{totalError / num:0.##}dB";
+        avgNarrowband = $"{totalError / count:0.##}dB";
         totalError = 0;
-        num = 0;
+        count = 0;
         // Broadband has no frequency axis, so only its average is reported.
         foreach (ValidationFrequencyCollection.ValidationLevelCollection.ValidationPoint level in validationResults.Broadband.Points)
         {
             if (!double.IsNaN(level.LeftLevelSPL))
             {
                 totalError += Math.Abs(level.AttemptedLevelSPL - level.LeftLevelSPL);
-                num++;
+                count++;
             }
             if (!double.IsNaN(level.RightLevelSPL))
             {
                 totalError += Math.Abs(level.AttemptedLevelSPL - level.RightLevelSPL);
-                num++;
+                count++;
             }
         }
-        avgBroadband = $"{totalError / num:0.##}dB";
+        avgBroadband = $"{totalError / count:0.##}dB";
 
         // Dismissing the results returns to Ready, which refreshes the validation summary.
         ModalDialog.ShowCustomSimpleModal("Validation Complete", $"Average Oscillator Delta: {avgOscillator}\nAverage Puretone Delta: {avgPureTone}\nAverage Narrowband Delta: {avgNarrowband}\nAverage Broadband Delta: {avgBroadband}\nWorst Oscillator: {worstOscillator}\nWorst Puretone: {worstPureTone}\nWorst Narrowband: {worstNarrowband}", "OK", "", "", response => { newPhase = Phase.Ready; });
