@@ -5,7 +5,7 @@ using BGC.Settings;
 using Stimuli;
 using Xunit;
 
-/// <summary>J3 protocol and battery run: the Title screen's Begin, the runner's branches, abort, lockdown.</summary>
+/// <summary>Protocol and battery run: the Title screen's Begin, the runner's branches, abort, lockdown.</summary>
 public class BatteryTests
 {
     /// <summary>A stage type the runner has no branch for (found by its class name when loading).</summary>

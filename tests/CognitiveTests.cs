@@ -7,7 +7,7 @@ using LightJson;
 using Stimuli;
 using Xunit;
 
-/// <summary>J6 matrix reasoning, J7 Corsi blocks, J8 ambient-noise monitoring.</summary>
+/// <summary>Matrix reasoning, Corsi blocks, ambient-noise monitoring.</summary>
 public class CognitiveTests : IDisposable
 {
     const string Bands = "'MonitorBands':[{'Type':'FrequencyRange','WarningBehavior':{'Type':'ThresholdWarning','Threshold':-40}}]";

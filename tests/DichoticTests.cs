@@ -10,7 +10,7 @@ using Stimuli.DichoticSentences;
 using Stimuli.SpatialRelease;
 using Xunit;
 
-/// <summary>J4 dichotic sentences task, J5 module downloads, J15 spatial-release selections.</summary>
+/// <summary>Dichotic sentences task, module downloads, spatial-release selections.</summary>
 public class DichoticTests
 {
     internal static void WriteAssessment(App app, int trials) => BatteryTests.Write(app, "Assessments/DSI English.json",

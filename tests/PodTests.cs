@@ -13,7 +13,7 @@ using Stimuli.Pod;
 using Stimuli.Dial;
 using Xunit;
 
-/// <summary>J9 pod calibration, J10 sound verification, J11 sound level meter, J12 pod state console, J13 pod stages.</summary>
+/// <summary>Pod calibration, sound verification, sound level meter, pod state console, pod stages.</summary>
 public class PodTests
 {
     private static string Settings(string meter = "http://localhost:1") => J($"{{'AppServerURL':'http://localhost:1','SoundLevelMeterURL':'{meter}'}}");

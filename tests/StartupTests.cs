@@ -4,7 +4,7 @@ using GaborFunctions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J1 start-up, J2 window navigation, J16 tab colours and the click channel.</summary>
+/// <summary>Start-up, window navigation, tab colours and the click channel.</summary>
 public class StartupTests
 {
     [Fact]

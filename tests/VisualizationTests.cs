@@ -9,7 +9,7 @@ using Stimuli.Transforms;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J14 stimulus visualization: the stage's screen, the renderer's plots and ranges, the PSD.</summary>
+/// <summary>Stimulus visualization: the stage's screen, the renderer's plots and ranges, the PSD.</summary>
 public class VisualizationTests
 {
     private static string Stage(string name, string stimuli) => "{\"Type\":\"Visualization\",\"AssessmentInfo\":{\"Name\":\"" + name +
